@@ -1,0 +1,12 @@
+namespace DradaTra.Helpers
+{
+    internal class ErrorHelper
+    {
+        public static string ErrorMessage(string className, string method, string error)
+        {
+            // Example: ("DB", "Load", "x") gives "Error in - DB, Method - Load \n x \n".
+            string message = "Error in - " + className + ", Method - " + method + " \n " + error + " \n";
+            return message;
+        }
+    }
+}

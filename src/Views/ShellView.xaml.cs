@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace DradaTra.Views
+{
+    public partial class ShellView : Window
+    {
+        public ShellView()
+        {
+        }
+    }
+}
