@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using DradaTra.Helpers;
+using MessageBoxResult = DradaTra.HelpWindows.MessageBoxResult;
 
 namespace DradaTra
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Caliburn.Micro;
 using DradaTra.Interfaces;
 using System.Windows;
-using DradaTra.Libs;
 
 namespace DradaTra
 {

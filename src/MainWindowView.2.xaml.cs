@@ -12,12 +12,10 @@ using DradaTra.Helpers;
 using DradaTra.Mappers;
 using DradaTra.Views;
 using MilelixRealtimeAPI;
-using DradaTra.Helpers.NotifyIconWpf;
 using DradaTra.Helpers.MinimizeToTray;
 using System.Net.Http;
 using Caliburn.Micro;
 using System.Net.Http.Headers;
-using Gma.System.MouseKeyHook;
 using System.Windows.Interop;
 using System.Runtime.InteropServices;
 using MilelixLogger = DradaTra.Helpers.MilelixLogger;
@@ -27,10 +25,6 @@ using static Microsoft.Graph.Constants;
 using Microsoft.Graph;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;
-using F = FlaUI.Core;
-using A = FlaUI.UIA3;
-using FlaUI.UIA3.Patterns;
-using AwsTranscribeService;
 using DradaTra.ViewModels;
 using Microsoft.Win32;
 using System.Net.NetworkInformation;
@@ -126,7 +120,7 @@ namespace DradaTra
                 SpeedDialTab = new NotifyObject<bool>();
                 AllSpeedDialAreShown = new NotifyObject<bool>();
                 RefreshSD = new NotifyObject<bool>();
-                Contacts = new ObservableCollection<Contact>();
+                Contacts = new System.Collections.ObjectModel.ObservableCollection<DradaTra.Helpers.Contact>();
                 HeightTabCallHistory = new NotifyObject<double>();
                 HeightTabSpeedDialList = new NotifyObject<double>();
                 HeightStatusLogList = new NotifyObject<double>();
@@ -143,9 +137,13 @@ namespace DradaTra
                 ContactsButtonIsEnabled.Value = !(StatisticsIsVisible.Value == Visibility.Collapsed && QueueMonitoringIsVisible.Value == Visibility.Collapsed) ? true : !(TeamStatisticsIsVisible.Value == Visibility.Collapsed);
                 SpeedDialIsVisible.Value = Properties.Settings.Default.DisableContacts ? Visibility.Collapsed : Visibility.Visible;
                 MuteNoMicImgVisibility.Value = Visibility.Collapsed;
+                QueueMonitoringViewModel = new QueueMonitoringViewModel();
+                TeamStaticticsViewModel = new TeamStaticticsViewModel();
                 // The NotifyObject values above are created before InitializeComponent, so XAML
                 // bindings find non-null sources.
                 InitializeComponent();
+                settings = new SettingsViewModel();
+                SettingsGrid.Children.Add(settings.SettingsView);
 
 
                 // Loaded is hooked after InitializeComponent and before the window is shown, so

@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Windows;
 using ObservableImmutable;
-using VoicenterRealtimeAPI;
+using MilelixRealtimeAPI;
 using DradaTra.Helpers;
 
 
@@ -9,21 +9,13 @@ namespace DradaTra
 {
     public partial class MainWindowView
     {
-        #region Properties
-
-        public ObservableImmutableList<DradaTra.Helpers.ActiveCall> ActiveCalls { get; } = new ObservableImmutableList<DradaTra.Helpers.ActiveCall>();
-
-        public NotifyObject<Visibility> Record { get; set; }
-
-        public NotifyObject<Visibility> UnRecord { get; set; }
-        #endregion
         #region Helper Methods
 
         /// <summary>
         /// Handles a call-status event. Does nothing unless the SoftphoneMuteRecording setting is
         /// on; events with a reason other than ANSWER or HANGUP leave both controls as they are.
         /// </summary>
-        public void RecordButtonEvent(object sender, VoicenterRealtimeResponseArgs e)
+        public void RecordButtonEvent(object sender, MilelixRealtimeResponseArgs e)
         {
             
 

@@ -18,9 +18,7 @@ using MilelixRealtimeAPI;
 
 using DradaTra.Helpers;
 
-using DradaTra.Classes;
 using DradaTra.ViewModels;
-using DradaTra.MVI.Models;
 using DradaTra.Views;
 
 
@@ -210,7 +208,8 @@ namespace DradaTra
                 milelixLogin.LoginStatusChangeEvent += LoginStatusChangeEventHandler;
                 // A new MilelixLogin is subscribed to status events before re-login, so
                 // server-side status changes reach LoginStatusChangeEventHandler.
-                milelixLogin.SendReLogin(false,false);
+                if (milelixLogin.SendReLogin(false,false) == 0)
+                    StartRealtimeListeners();
             }
             catch (Exception ex)
             {

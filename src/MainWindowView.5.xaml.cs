@@ -288,7 +288,7 @@ namespace DradaTra
             Process thisProc = Process.GetCurrentProcess();
             List<Process> procList = Process.GetProcesses().Where(p => p.ProcessName == thisProc.ProcessName).ToList();
 
-            IncomingCallsData.Items.CollectionChanged += IncomingCallsDataChanged;
+            ((System.Collections.Specialized.INotifyCollectionChanged)IncomingCallsData.Items).CollectionChanged += IncomingCallsDataChanged;
 
             callHistoryController.InitializeHistory();
 
@@ -405,6 +405,7 @@ namespace DradaTra
             {
                 StartTimers();
                 ConntedUserLabel.Content = "Not Login";
+                settings.ShowLoginPage();
             }
             MicrophoneCheckDevice();
             LoadSliderSpeaker();
@@ -444,6 +445,7 @@ namespace DradaTra
                 }
                 settings.SaveButtonClick(true);
                 ((MainWindowView)Application.Current.MainWindow).LoadUserStatusCombo();
+                StartRealtimeListeners();
 
             }
             catch (Exception ex)
@@ -559,7 +561,7 @@ namespace DradaTra
             }
         }
 
-        public void ProvideContactGoogle(PeopleService service, string pageToken)
+        public void ProvideContactGoogle(PeopleService service, string pageToken = null)
         {
             // Define parameters of request.
             PeopleResource.ConnectionsResource.ListRequest peopleRequest = service.People.Connections.List("people/me");

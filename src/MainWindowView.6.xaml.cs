@@ -26,7 +26,6 @@ using System.Web.Script.Serialization;
 using DradaTra.Properties;
 using ObservableImmutable;
 using DradaTra.Models;
-using System.Collections.Immutable;
 using System.Text.RegularExpressions;
 using System.Windows.Threading;
 using System.Net.NetworkInformation;
@@ -36,11 +35,8 @@ using MessageBoxButton = DradaTra.HelpWindows.MessageBoxButton;
 using MessageBoxImage = DradaTra.HelpWindows.MessageBoxImage;
 using MessageBoxResult = DradaTra.HelpWindows.MessageBoxResult;
 using Microsoft.Win32;
-using DradaTra.SquirrelClientApp;
-using WpfAnimatedGif;
 using DradaTra.ViewModels;
 using DradaTra.Enums;
-using MilelixRealtimeAPI.Models;
 
 namespace DradaTra
 {
@@ -619,7 +615,7 @@ namespace DradaTra
                 e.Cancel = false;  //need to close it
             }
         }
-        private void SettingsMenuTaskbarClick(object sender, EventArgs e)
+        internal void SettingsMenuTaskbarClick(object sender, EventArgs e)
         {
             LoadSettingWindow(false, "");
             MainFocus();

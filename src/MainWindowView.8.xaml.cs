@@ -15,7 +15,6 @@ using NAudio.Wave;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using MilelixRealtimeAPI;
-using DradaTra.Controls;
 using DradaTra.Helpers;
 using DradaTra.Models;
 using DradaTra.Views;

@@ -11,33 +11,17 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using ADAudioTest;
-using ADExtensionsTest;
-using ADIvrTest;
-using ADLogeerTest;
-using ADMicrophoneTest;
-using ADOsTest;
-using ADPrecutionTest;
-using ADQueueTest;
-using ADSipServerTest;
-using ADSoftWareTest;
-using ADSpeakerTest;
 using Caliburn.Micro;
 using Newtonsoft.Json;
 using NLog;
 using ObservableImmutable;
 using MilelixRealtimeAPI;
-using DradaTra.Controllers;
 using DradaTra.Enums;
-using DradaTra.Forms;
-using DradaTra.GoogleK;
 using DradaTra.Helpers;
 using DradaTra.Mappers;
 using DradaTra.Models;
-using DradaTra.Notifications;
 using DradaTra.Properties;
 using DradaTra.SpeedDialsResources;
-using DradaTra.UserControls;
 using DradaTra.ViewModels;
 using DradaTra.Views;
 using MessageBox = System.Windows.MessageBox;
@@ -411,6 +395,30 @@ namespace DradaTra
         public void GetTeamsExtensionStatusUpdateEventHandler(object sender, MilelixRealtimeResponseArgs e)
         {
             Dispatcher.Invoke(() => { TeamStaticticsViewModel.ParseExtensionStatusUpdateFromJson(e.Data); });
+        }
+
+        /// <summary>
+        /// After a log-in: listens to the service's queue and team events with the stored token.
+        /// </summary>
+        public void StartRealtimeListeners()
+        {
+            MilelixRealtimeListenerList.ForEach(listener => listener.Stop());
+            MilelixRealtimeListenerList.Clear();
+            string feed = MilelixLogin.ServiceUrl("/realtime?token=" + Uri.EscapeDataString(new DradaTra.SQLite.DB().LoadSettingFromDb().VcToken ?? ""));
+            var queues = new MilelixRealtimeListener(feed, "ALL_QUEUES", "QUEUE");
+            queues.EventReceived += GetQueuesEventHandler;
+            var extensions = new MilelixRealtimeListener(feed, "ALL_EXTENSIONS");
+            extensions.EventReceived += GetTeamsExtensionsEventHandler;
+            var extension = new MilelixRealtimeListener(feed, "EXTENSION");
+            extension.EventReceived += (s, e) =>
+            {
+                if ((string)((Newtonsoft.Json.Linq.JToken)e.Data)["reason"] == "userStatusUpdate")
+                    GetTeamsExtensionStatusUpdateEventHandler(s, e);
+                else
+                    GetTeamsExtensionEventHandler(s, e);
+            };
+            MilelixRealtimeListenerList.AddRange(new[] { queues, extensions, extension });
+            MilelixRealtimeListenerList.ForEach(listener => listener.Start());
         }
         #endregion
 

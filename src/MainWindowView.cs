@@ -14,9 +14,6 @@ using DradaTra.Properties;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using DradaTra.ViewModels;
-using DradaTra.Helpers.VoiAPI;
-using DradaTra.Dal;
-using DradaTra.Helpers.VoiAPI.OLData.TeamStatus;
 
 namespace DradaTra
 {

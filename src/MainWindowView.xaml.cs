@@ -487,11 +487,7 @@ namespace DradaTra
         CollectionView _CallHistoryView;
 
 
-        private enum OpenClose
-        {
-            Open,
-            Close
-        };
+        private delegate void OpenClose(Grid grid, double width);
         OpenClose op;
         private bool UpdateSoundLevelIsRunning;
 

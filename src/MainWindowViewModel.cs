@@ -4,7 +4,6 @@ using Caliburn.Micro;
 using NAudio.CoreAudioApi;
 using NAudio.Wave;
 using DradaTra.Interfaces;
-using VRClientLib;
 
 namespace DradaTra
 {

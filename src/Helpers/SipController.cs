@@ -13,7 +13,6 @@ using System.Net;
 using System.Diagnostics;
 using System.Net.Sockets;
 using Microsoft.Win32;
-using MilelixLogger;
 using ObservableImmutable;
 using DradaTra.ViewModels;
 using DradaTra.HelpWindows;

@@ -8,9 +8,7 @@ using System.Net;
 using System.Text;
 using System.Windows.Controls;
 using DradaTra.Helpers;
-using DradaTra.Managers;
 using DradaTra.Properties;
-using DradaTra.WindowsCli;
 
 namespace DradaTra.SpeedDialsResources
 {

@@ -2,7 +2,6 @@ using DradaTra.Helpers;
 using System.Windows.Media;
 using System.Windows;
 using MilelixRealtimeAPI;
-using DradaTra.Helpers.Models;
 
 namespace DradaTra.ViewModels
 {

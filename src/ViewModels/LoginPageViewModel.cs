@@ -283,6 +283,7 @@ namespace DradaTra.ViewModels
 
             ((MainWindowView)Application.Current.MainWindow).callHistoryController.InitializeHistory();
             ((MainWindowView)Application.Current.MainWindow).LoadSpeedDials();
+            ((MainWindowView)Application.Current.MainWindow).StartRealtimeListeners();
 
 
             // The popup button is collapsed to height 0 unless the server enables it, then 40.
@@ -299,7 +300,7 @@ namespace DradaTra.ViewModels
 
             }));
             // Closes the login screen only after the main window is shown and filled in.
-            TryClose();
+            TryCloseAsync();
         }
 
         #endregion Helper functions

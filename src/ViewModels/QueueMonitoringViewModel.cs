@@ -13,6 +13,7 @@ using System.Windows.Data;
 using DradaTra.Commands;
 using System.Text;
 using System.Windows.Controls;
+using MessageBoxImage = DradaTra.HelpWindows.MessageBoxImage;
 using System.Windows.Input;
 using System.Windows.Controls.Primitives;
 using System.Windows;

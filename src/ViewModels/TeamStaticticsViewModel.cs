@@ -475,7 +475,7 @@ namespace DradaTra.ViewModels
                         // speed-dial phone number. With no match, or no speed dial list, it is
                         // null.
                         string _SpeedDial = _MainWindowView.SpeedDialObserv?.Where(c => c.PhoneNumber == element.userName)?.FirstOrDefault()?.SpeedDialKey;
-                        string _UserID = element.userID;
+                        int _UserID = Convert.ToInt32(element.userID);
 
                         Extension model = new Extension(_TextStatusPeriod, _TextStatusPeriodTimeSpanFormat, _Interval, _Direction, _CallStatus, _CurrentRepresentativeStatusID, _CurrentRepresentativeStatus, _ExtenUser, element.lastCallEventEpoch, element.lastAnsweredCallEventEpoch, rootObject.servertime, _ExtensionDisplayName, _SpeedDial, _UserID);
                         ListTeamExtensions.Add(model);

@@ -1,0 +1,9 @@
+namespace DradaTra.Interfaces
+{
+    /// <summary>
+    /// Marks the root view model that AppBootstrapper resolves.
+    /// </summary>
+    public interface IShell
+    {
+    }
+}
