@@ -49,7 +49,7 @@ namespace DradaTra.Helpers
             {
                 // CurrentDeployment throws when the app was not launched through ClickOnce, so the
                 // saved setting is used as a fallback.
-                version = ApplicationDeployment.CurrentDeployment.CurrentVersion.ToString();
+                version = DeployedVersion();
             }
             catch (Exception)
             {
@@ -87,6 +87,15 @@ namespace DradaTra.Helpers
             }             
            
             return Logger;
+        }
+
+        /// <summary>
+        /// Kept apart so that a runtime without System.Deployment (Mono) fails only this call,
+        /// inside the caller's try, and not the whole logger set-up.
+        /// </summary>
+        private static string DeployedVersion()
+        {
+            return ApplicationDeployment.CurrentDeployment.CurrentVersion.ToString();
         }
 
         /// <summary>

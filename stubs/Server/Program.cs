@@ -1,0 +1,299 @@
+// Stand-in for the cloud PBX service the softphone talks to, which cannot be had here: a small
+// HTTP server on 127.0.0.1 answering from its own store (data.json beside it). It serves log-in,
+// token refresh, status changes, SSO domain lookup, speed dials, statistics, the queue header and
+// a realtime event feed. Start: mono DradaTraServer.exe [port] (default 8765).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace DradaTraServer
+{
+    public class Program
+    {
+        private readonly JObject _store;
+        private readonly List<JObject> _events = new List<JObject>();
+        private readonly Dictionary<string, JObject> _tokens = new Dictionary<string, JObject>();
+        private readonly Dictionary<string, JObject> _refreshTokens = new Dictionary<string, JObject>();
+        private readonly Dictionary<int, List<(DateTime Start, int Status)>> _statusLog = new Dictionary<int, List<(DateTime, int)>>();
+        private readonly object _lock = new object();
+
+        public Program(JObject store)
+        {
+            _store = store;
+        }
+
+        public static void Main(string[] args)
+        {
+            int port = args.Length > 0 ? int.Parse(args[0]) : 8765;
+            var store = JObject.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json")));
+            new Program(store).Run(port);
+        }
+
+        public void Run(int port)
+        {
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            Console.WriteLine("listening on 127.0.0.1:" + port);
+            while (true)
+            {
+                var context = listener.GetContext();
+                ThreadPool.QueueUserWorkItem(_ => Serve(context));
+            }
+        }
+
+        private void Serve(HttpListenerContext context)
+        {
+            int status = 200;
+            JToken answer;
+            try
+            {
+                string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
+                var request = body.TrimStart().StartsWith("{") ? JObject.Parse(body) : new JObject();
+                var auth = context.Request.Headers["Authorization"] ?? "";
+                string bearer = auth.StartsWith("Bearer ") ? auth.Substring(7) : null;
+                lock (_lock)
+                    answer = Answer(context.Request.Url.AbsolutePath, context.Request.QueryString, request, bearer, ref status);
+            }
+            catch (Exception ex)
+            {
+                status = 500;
+                answer = new JObject { ["ErrorCode"] = 1, ["ErrorDesc"] = ex.Message };
+            }
+            var bytes = Encoding.UTF8.GetBytes(answer.ToString(Formatting.None));
+            context.Response.StatusCode = status;
+            context.Response.ContentType = "application/json";
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.Close();
+        }
+
+        private JToken Answer(string path, System.Collections.Specialized.NameValueCollection query, JObject request, string bearer, ref int status)
+        {
+            JObject user;
+            switch (path)
+            {
+                case "/login":
+                    user = FindUser(request);
+                    if (user == null) { status = 401; return Error("wrong user or password"); }
+                    return Session(user);
+                case "/relogin":
+                    if (!_tokens.TryGetValue(bearer ?? "", out user)) { status = 401; return Error("token refused"); }
+                    return Session(user, bearer);
+                case "/refresh":
+                    if (!_refreshTokens.TryGetValue(bearer ?? "", out user)) { status = 401; return Error("refresh token refused"); }
+                    _refreshTokens.Remove(bearer);
+                    return NewTokens(user);
+                case "/status":
+                    if (!_tokens.TryGetValue(bearer ?? "", out user)) { status = 401; return Error("token refused"); }
+                    SetStatus(user, (int)request["LoginStatusId"]);
+                    return Error(null);
+                case "/saml":
+                    var domain = _store["SsoDomains"].FirstOrDefault(d => string.Equals((string)d["Domain"], query["domain"], StringComparison.OrdinalIgnoreCase));
+                    return domain ?? new JObject { ["ID"] = -1 };
+                case "/speeddials":
+                    return Data(new JArray(UserSpeedDials(query["Code"])));
+                case "/speeddials/free":
+                    return Data(new JArray(FreeKeys(query["code"])));
+                case "/speeddials/upsert":
+                    return Upsert(query["authorizationCode"], request);
+                case "/statistics":
+                    return Data(Statistics(query["code"]));
+                case "/queues/header":
+                    return Data(new JArray(_store["Queues"].Select(q => new JObject(((JObject)q).Properties()
+                        .Where(p => p.Name != "Calls" && p.Name != "QueueName" && p.Name != "QueueID")) { ["queue_id"] = q["QueueID"] })));
+                case "/record":
+                    return Error(null);
+                case "/realtime":
+                    if (!_tokens.ContainsKey(query["token"] ?? "")) { status = 401; return Error("token refused"); }
+                    int after = int.Parse(query["after"] ?? "-1");
+                    var events = after < 0 ? Snapshots() : _events.Skip(after);
+                    return new JObject { ["position"] = _events.Count, ["events"] = new JArray(events) };
+                default:
+                    status = 404;
+                    return Error("no such service");
+            }
+        }
+
+        private JObject FindUser(JObject request)
+        {
+            var name = (string)request["UserName"] ?? "";
+            var user = _store["Users"].OfType<JObject>().FirstOrDefault(u => string.Equals((string)u["UserName"], name, StringComparison.OrdinalIgnoreCase));
+            if (user == null) return null;
+            if ((int?)request["ProviderId"] > 0)
+            {
+                // An SSO log-in carries the provider's token, which this stand-in cannot check;
+                // it accepts one for a user of a domain that signs in through that provider.
+                var domain = name.Substring(name.IndexOf('@') + 1);
+                bool sso = _store["SsoDomains"].Any(d => (string)d["Domain"] == domain && (int)d["ID"] == (int)request["ProviderId"]);
+                return sso && !string.IsNullOrEmpty((string)request["AuthResult"]) ? user : null;
+            }
+            return (string)user["Password"] == (string)request["Password"] ? user : null;
+        }
+
+        private JObject Session(JObject user, string token = null)
+        {
+            var session = token == null ? NewTokens(user) : new JObject { ["Token"] = token };
+            session["UserID"] = user["UserID"];
+            session["UserName"] = user["UserName"];
+            session["UserCode"] = user["UserCode"];
+            session["Extension"] = user["Extension"];
+            session["SoftphonePopupButton"] = user["SoftphonePopupButton"];
+            session["Statuses"] = _store["Statuses"];
+            return session;
+        }
+
+        private JObject NewTokens(JObject user)
+        {
+            string token = Guid.NewGuid().ToString("N"), refresh = Guid.NewGuid().ToString("N");
+            _tokens[token] = user;
+            _refreshTokens[refresh] = user;
+            return new JObject
+            {
+                ["Token"] = token,
+                ["TokenExpiry"] = DateTime.Now.AddHours(12).ToString("s"),
+                ["RefreshToken"] = refresh,
+                ["RefreshTokenExpiry"] = DateTime.Now.AddDays(30).ToString("s")
+            };
+        }
+
+        private void SetStatus(JObject user, int statusId)
+        {
+            user["Status"] = statusId;
+            int userId = (int)user["UserID"];
+            if (!_statusLog.ContainsKey(userId)) _statusLog[userId] = new List<(DateTime, int)>();
+            _statusLog[userId].Add((DateTime.Now, statusId));
+            _events.Add(new JObject
+            {
+                ["Name"] = "EXTENSION",
+                ["Data"] = new JObject
+                {
+                    ["eventName"] = "EXTENSION",
+                    ["reason"] = "userStatusUpdate",
+                    ["servertime"] = Now(),
+                    ["data"] = Extension(user)
+                }
+            });
+        }
+
+        private static JObject Extension(JObject user)
+        {
+            return new JObject
+            {
+                ["userID"] = user["UserID"],
+                ["userName"] = user["UserName"],
+                ["extenUser"] = user["ExtenUser"],
+                ["representativeStatus"] = user["Status"],
+                ["representativeUpdated"] = (long)Now() * 1000,
+                ["calls"] = new JArray()
+            };
+        }
+
+        private IEnumerable<JObject> Snapshots()
+        {
+            yield return new JObject
+            {
+                ["Name"] = "ALL_QUEUES",
+                ["Data"] = new JObject { ["queues"] = _store["Queues"], ["servertime"] = Now() }
+            };
+            yield return new JObject
+            {
+                ["Name"] = "ALL_EXTENSIONS",
+                ["Data"] = new JObject { ["extensions"] = new JArray(_store["Users"].Select(u => Extension((JObject)u))), ["servertime"] = Now() }
+            };
+        }
+
+        private IEnumerable<JToken> UserSpeedDials(string userCode)
+        {
+            return _store["SpeedDials"].Where(s => (string)s["UserCode"] == userCode);
+        }
+
+        private IEnumerable<int> FreeKeys(string userCode)
+        {
+            var used = UserSpeedDials(userCode).Select(s => (int)s["SpeedDialKey"]).ToList();
+            return Enumerable.Range(1, (int)_store["SpeedDialKeys"]).Where(k => !used.Contains(k));
+        }
+
+        private JObject Upsert(string userCode, JObject request)
+        {
+            int key = (int)request["myHotKey"];
+            int id = (int?)request["ident"] ?? -1;
+            var dials = (JArray)_store["SpeedDials"];
+            if (UserSpeedDials(userCode).Any(s => (int)s["SpeedDialKey"] == key && (int)s["ID"] != id))
+                return Error("key " + key + " is taken");
+            var dial = (JObject)dials.FirstOrDefault(s => (int)s["ID"] == id);
+            if (dial == null)
+            {
+                dial = new JObject { ["ID"] = dials.Max(s => (int)s["ID"]) + 1, ["UserCode"] = userCode, ["Type"] = "Personal", ["DestType"] = "0" };
+                dials.Add(dial);
+            }
+            dial["Name"] = request["displayName"];
+            dial["SpeedDialKey"] = key.ToString();
+            dial["SpeedDialNumber"] = request["phoneNumber"];
+            return Error(null);
+        }
+
+        /// <summary>
+        /// The agent's calls from the store, and the time spent in each status since the server
+        /// started, from the status changes it has seen.
+        /// </summary>
+        private JObject Statistics(string userCode)
+        {
+            var calls = _store["Calls"].Where(c => (string)c["UserCode"] == userCode).ToList();
+            var user = _store["Users"].First(u => (string)u["UserCode"] == userCode);
+            List<(DateTime Start, int Status)> log;
+            _statusLog.TryGetValue((int)user["UserID"], out log);
+            log = log ?? new List<(DateTime, int)>();
+            var spans = log.Select((entry, i) => new
+            {
+                entry.Start,
+                Name = (string)_store["Statuses"].First(s => (int)s["LoginStatusId"] == entry.Status)["LoginStatusName"],
+                Seconds = (int)((i + 1 < log.Count ? log[i + 1].Start : DateTime.Now) - entry.Start).TotalSeconds
+            }).ToList();
+            int answered = calls.Count(c => (bool)c["Answered"]);
+            int talk = calls.Sum(c => (int)c["Duration"]);
+            return JObject.FromObject(new
+            {
+                Breaks = spans.Select(s => new { Date = s.Start, ActionName = s.Name }),
+                BreaksStatistics = spans.GroupBy(s => s.Name).Select(g => new { ActionName = g.Key, Duration = g.Sum(s => s.Seconds) }),
+                CallStatistics = new
+                {
+                    TotalCalls = calls.Count,
+                    ShiftDuration = spans.Sum(s => s.Seconds),
+                    AvgCallsDuration = answered == 0 ? 0 : talk / answered,
+                    WorkDuration = spans.Where(s => s.Name == "Available").Sum(s => s.Seconds),
+                    TotalCallsDuration = talk,
+                    PersonalBreaksDuration = spans.Where(s => s.Name == "Break").Sum(s => s.Seconds)
+                },
+                AdditinalStatistics = new
+                {
+                    TotalcallsIncomming = calls.Count(c => (string)c["Direction"] == "in"),
+                    CallsOutgoing = calls.Count(c => (string)c["Direction"] == "out"),
+                    UniqueAnswerdCallsOutgoing = calls.Count(c => (string)c["Direction"] == "out" && (bool)c["Answered"]),
+                    AnswerdCallsOutgoing = calls.Count(c => (string)c["Direction"] == "out" && (bool)c["Answered"]),
+                    AnswerdCallsIncomming = calls.Count(c => (string)c["Direction"] == "in" && (bool)c["Answered"])
+                }
+            });
+        }
+
+        private static int Now()
+        {
+            return (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
+        }
+
+        private static JObject Data(JToken data)
+        {
+            return new JObject { ["ErrorCode"] = 0, ["Data"] = data };
+        }
+
+        private static JObject Error(string description)
+        {
+            return new JObject { ["ErrorCode"] = description == null ? 0 : 1, ["ErrorDesc"] = description };
+        }
+    }
+}

@@ -1,0 +1,98 @@
+using System;
+using System.Linq;
+using System.Threading;
+using DradaTra.Helpers;
+using DradaTra.SQLite;
+using MilelixRealtimeAPI;
+using Xunit;
+
+namespace DradaTra.Tests
+{
+    [Collection("service")]
+    public class LoginTests
+    {
+        private static MilelixLogin LogIn(string user = "agent1@example.com", string password = "secret1")
+        {
+            var login = new MilelixLogin();
+            Assert.Equal(0, login.SendLogin(user, password, "", "", 0));
+            return login;
+        }
+
+        [Fact]
+        public void SendLogin_FillsTheLineUserStatusesAndStoredTokens()
+        {
+            var login = LogIn("agent2@example.com", "secret2");
+            Assert.Equal("agent2", login.ExtensionUsername);
+            Assert.Equal("linepass2", login.ExtensionPassword);
+            Assert.True(login.IsSRtp);
+            Assert.Equal("102", AppSettings.Default["MilelixUserID"]);
+            Assert.Equal("code102", AppSettings.Default["MilelixUserCode"]);
+            Assert.Contains(MilelixLogin.LoginStatusList, s => s.LoginStatusName == "Offline" && s.LoginStatusId == 2);
+            var stored = new DB().LoadSettingFromDb();
+            Assert.Equal("agent2@example.com", stored.VcLoginUser);
+            Assert.False(string.IsNullOrEmpty(stored.VcToken));
+            Assert.False(string.IsNullOrEmpty(stored.VcRefreshToken));
+        }
+
+        [Fact]
+        public void WithoutService_LoginAnswersMinusThreeAndReLoginFallsBackOnCachedStatuses()
+        {
+            Assert.Equal(-1, new MilelixLogin().SendLogin("agent1@example.com", "wrong", "", "", 0));
+            LogIn();
+            MilelixLogin.LoginStatusList = null;
+            var url = AppSettings.Default["RefreshTokenUrl"];
+            AppSettings.Default["RefreshTokenUrl"] = "http://127.0.0.1:1/refresh";
+            try
+            {
+                Assert.Equal(-3, new MilelixLogin().SendLogin("agent1@example.com", "secret1", "", "", 0));
+                Assert.Equal(-3, new MilelixLogin().SendReLogin(false, false));
+                Assert.Equal(4, MilelixLogin.LoginStatusList.Count);
+            }
+            finally
+            {
+                AppSettings.Default["RefreshTokenUrl"] = url;
+            }
+        }
+
+        [Fact]
+        public void SendReLogin_BuysNewTokensWithTheStoredRefreshToken()
+        {
+            LogIn();
+            var before = new DB().LoadSettingFromDb();
+            var login = new MilelixLogin();
+            Assert.Equal(0, login.SendReLogin(true, false));
+            var after = new DB().LoadSettingFromDb();
+            Assert.NotEqual(before.VcToken, after.VcToken);
+            Assert.NotEqual(before.VcRefreshToken, after.VcRefreshToken);
+            Assert.Equal("agent1", login.ExtensionUsername);
+            // The spent refresh token is refused, and the stored token still signs in.
+            Assert.Equal(0, new MilelixLogin().SendReLogin(false, false));
+        }
+
+        [Fact]
+        public void StatusChange_ComesBackAsLoginStatusChangeEvent()
+        {
+            var login = LogIn();
+            var received = new ManualResetEventSlim();
+            MilelixRealtimeResponseArgs args = null;
+            login.LoginStatusChangeEvent += (s, e) => { args = e; received.Set(); };
+            Thread.Sleep(800); // the feed's first read
+            login.SetLoginStatus(3, true);
+            Assert.True(received.Wait(TimeSpan.FromSeconds(5)));
+            dynamic data = args.Data;
+            Assert.Equal("EXTENSION", args.Name);
+            Assert.Equal(101, (int)data.data.userID);
+            Assert.Equal(3, (int)data.data.representativeStatus);
+        }
+
+        [Fact]
+        public void SamlHelper_AsksTheServiceForTheDomainsProvider()
+        {
+            Assert.Equal("google-sso.example", SamlHelper.GetDomain("a@Google-SSO.example"));
+            Assert.Equal("", SamlHelper.GetDomain("no-domain"));
+            Assert.Equal(2, SamlHelper.IsSamlDomail("google-sso.example").ID);
+            Assert.Equal(1, SamlHelper.IsSamlDomail("microsoft-sso.example").ID);
+            Assert.Equal(-1, SamlHelper.IsSamlDomail("example.com").ID);
+        }
+    }
+}
