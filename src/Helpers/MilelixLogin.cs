@@ -158,7 +158,6 @@ namespace DradaTra.Helpers
             Settings.Default.MilelixUserName = (string)answer["UserName"];
             Settings.Default.MilelixUserID = (string)answer["UserID"];
             Settings.Default.MilelixUserCode = (string)answer["UserCode"];
-            Settings.Default.Save();
 
             LoginStatusList = answer["Statuses"].ToObject<List<LoginStatus>>();
             db.ClearLoginStatusTable();

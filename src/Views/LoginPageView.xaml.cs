@@ -70,6 +70,16 @@ namespace DradaTra.Views
                 ((sender as System.Windows.Controls.TextBox).Text) = "";
         }
 
+        private void LoginPageView_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            ((DradaTra.ViewModels.LoginPageViewModel)DataContext).OnLoaded(this);
+        }
+
+        private void PasswordBox_OnPreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            ((DradaTra.ViewModels.LoginPageViewModel)DataContext).PasswordBox_PreviewKeyDown(new Caliburn.Micro.ActionExecutionContext { EventArgs = e });
+        }
+
         private void LoginTextBox_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             System.Windows.Controls.TextBox textBox = sender as System.Windows.Controls.TextBox;

@@ -69,6 +69,7 @@ namespace DradaTraServer
             var bytes = Encoding.UTF8.GetBytes(answer.ToString(Formatting.None));
             context.Response.StatusCode = status;
             context.Response.ContentType = "application/json";
+            context.Response.KeepAlive = false;
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();
         }

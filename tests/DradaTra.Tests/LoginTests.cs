@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using DradaTra.Helpers;
+using DradaTra.SpeedDialsResources;
 using DradaTra.SQLite;
 using MilelixRealtimeAPI;
 using Xunit;
@@ -93,6 +94,14 @@ namespace DradaTra.Tests
             Assert.Equal(2, SamlHelper.IsSamlDomail("google-sso.example").ID);
             Assert.Equal(1, SamlHelper.IsSamlDomail("microsoft-sso.example").ID);
             Assert.Equal(-1, SamlHelper.IsSamlDomail("example.com").ID);
+        }
+
+        [Fact]
+        public void SpeedDialModel_GetsTheUsersFreeKeys()
+        {
+            var free = new SpeedDialModel().GetAvailableNumbers("code101");
+            Assert.Equal(18, free.Count);
+            Assert.DoesNotContain(1, free);
         }
     }
 }
