@@ -69,7 +69,7 @@ namespace ObservableImmutable
         private void Raise(NotifyCollectionChangedEventArgs e)
         {
             if (_context != null && SynchronizationContext.Current != _context)
-                _context.Send(_ => Raise(e), null);
+                _context.Send(_ => RaiseHere(e), null);
             else
                 RaiseHere(e);
         }

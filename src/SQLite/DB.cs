@@ -471,7 +471,7 @@ namespace DradaTra.SQLite
                         CallStart = DateTime.Parse(sqlite_select_rdr["CallStart"].ToString()),
                         CallType = (CALL_HISTORY_TYPES)int.Parse(sqlite_select_rdr["CallType"].ToString()),
                         TransferedTo = sqlite_select_rdr["TransferedTo"].ToString(),
-                        duration = TimeSpan.FromSeconds(double.Parse(sqlite_select_rdr["duration"].ToString())),
+                        duration = TimeSpan.FromSeconds(int.Parse(sqlite_select_rdr["duration"].ToString())),
                     });
 
                 }
