@@ -135,7 +135,6 @@ namespace DradaTra.ViewModels
         /// </summary>
         public void SignOutClick()
         {
-            var main = (MainWindowView)Application.Current.MainWindow;
             new MilelixLogin().SetLoginStatus((int)Common.Enums.LoginStatus.Offline, true);
             new DB().SettingSignOut();
             var settings = Properties.Settings.Default;
@@ -146,13 +145,17 @@ namespace DradaTra.ViewModels
             SipController.Instance.SimpleUnRegister();
             if (microsoft)
                 SamlHelper.SamlLogout();
-            main.Visibility = Visibility.Hidden;
             ShowLoginPage();
         }
 
+        /// <summary>
+        /// Hides the main window behind the log-in page; a successful log-in shows it again.
+        /// </summary>
         public void ShowLoginPage()
         {
-            new WindowManager().ShowWindowAsync(new LoginPageViewModel(this, (MainWindowView)Application.Current.MainWindow));
+            var main = (MainWindowView)Application.Current.MainWindow;
+            main.Visibility = Visibility.Hidden;
+            new WindowManager().ShowWindowAsync(new LoginPageViewModel(this, main));
         }
 
         private static void Fill(ComboBox comboBox, Dictionary<int, string> items, int selected)

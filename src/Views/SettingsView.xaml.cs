@@ -10,5 +10,15 @@ namespace DradaTra.Views
             // name.
             InitializeComponent();
         }
+
+        private void SaveButton_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            ((DradaTra.ViewModels.SettingsViewModel)DataContext).SaveButtonClick(true);
+        }
+
+        private void SignOutButton_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            ((DradaTra.ViewModels.SettingsViewModel)DataContext).SignOutClick();
+        }
     }
 }

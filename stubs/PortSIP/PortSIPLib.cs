@@ -1,7 +1,8 @@
 // Stand-in for the PortSIP SIP engine and its audio devices, which cannot be had here. It keeps
 // registration, sessions, hold, mute, conference and volume state from its inputs and answers
 // through SIPCallbackEvents the way a registrar and a peer would, on its own thread; there is no
-// audio and no network. setLicenseKey always refuses the key.
+// audio and no network. A call to the agent's own extension comes back to the line as an incoming
+// call. setLicenseKey always refuses the key.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -20,6 +21,7 @@ namespace PortSIP
         private readonly BlockingCollection<Action> _callbacks = new BlockingCollection<Action>();
         private readonly ConcurrentDictionary<int, bool> _sessions = new ConcurrentDictionary<int, bool>(); // id -> on hold
         private readonly HashSet<int> _conference = new HashSet<int>();
+        private readonly ConcurrentDictionary<int, int> _peers = new ConcurrentDictionary<int, int>(); // both ends of a call to oneself
         private readonly List<AUDIOCODEC_TYPE> _audioCodecs = new List<AUDIOCODEC_TYPE>();
         private int _lastSessionId;
         private bool _initialized;
@@ -122,6 +124,21 @@ namespace PortSIP
             if (!Registered) return PortSIP_Errors.ECoreUserNotSet;
             int sessionId = Interlocked.Increment(ref _lastSessionId);
             _sessions[sessionId] = false;
+            if (callee.StartsWith("sip:" + _user + "@"))
+            {
+                // The PBX routes a call to the agent's own extension back to this line, where it
+                // rings until it is answered or rejected.
+                int incoming = Interlocked.Increment(ref _lastSessionId);
+                _sessions[incoming] = false;
+                _peers[sessionId] = incoming;
+                _peers[incoming] = sessionId;
+                string caller = "sip:" + _user + "@" + _server;
+                Post(() => _events.onInviteTrying(0, 0, sessionId));
+                Post(() => _events.onReceivedSignaling(0, 0, incoming, new StringBuilder("INVITE " + callee + " SIP/2.0\r\nFrom: <" + caller + ">\r\n")));
+                Post(() => _events.onInviteIncoming(0, 0, incoming, _user, caller, "", callee, "PCMU", "", true, false));
+                Post(() => _events.onInviteRinging(0, 0, sessionId, "Ringing", 180));
+                return sessionId;
+            }
             // The peer rings, then answers.
             Post(() => _events.onInviteTrying(0, 0, sessionId));
             Post(() => _events.onInviteRinging(0, 0, sessionId, "Ringing", 180));
@@ -133,6 +150,12 @@ namespace PortSIP
         public int answerCall(int sessionId, bool videoCall)
         {
             if (!_sessions.ContainsKey(sessionId)) return PortSIP_Errors.ECoreSessionNotFound;
+            int caller;
+            if (_peers.TryGetValue(sessionId, out caller))
+            {
+                Post(() => _events.onInviteAnswered(0, 0, caller, _user, "sip:" + _user + "@" + _server, _user, "sip:" + _user + "@" + _server, "PCMU", "", true, false));
+                Post(() => _events.onInviteConnected(0, 0, caller));
+            }
             Post(() => _events.onInviteConnected(0, 0, sessionId));
             return PortSIP_Errors.ECoreErrorNone;
         }
@@ -307,6 +330,9 @@ namespace PortSIP
         private int End(int sessionId)
         {
             bool onHold;
+            int peer;
+            if (_peers.TryRemove(sessionId, out peer) && _peers.TryRemove(peer, out _) && _sessions.TryRemove(peer, out onHold))
+                Post(() => _events.onInviteClosed(0, 0, peer));
             lock (_conference) _conference.Remove(sessionId);
             return _sessions.TryRemove(sessionId, out onHold) ? PortSIP_Errors.ECoreErrorNone : PortSIP_Errors.ECoreSessionNotFound;
         }
