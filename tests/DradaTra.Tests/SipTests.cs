@@ -41,6 +41,7 @@ namespace DradaTra.Tests
             Thread.Sleep(1100);
             sip.ConnectSip();
             sip.Connected = true; // what the registrar's answer sets, which cannot run here
+            Assert.Equal(-100, sip.attendedRefer()); // a transfer needs two calls
 
             sip.onInviteIncoming(0, 0, 41, "Dana", "sip:0541112222@127.0.0.1", "", "sip:agent1@127.0.0.1", "PCMU", "", true, false);
             var call = sip.incomingCallsList.Single(c => c.SessionID == 41);
