@@ -35,7 +35,7 @@ namespace DradaTra
         public static IPublicClientApplication PublicClientApp { get => _clientApp; set => _clientApp = value; }
 
         /// <summary>
-        /// Last-chance handler. It logs what it can, starts JalviNix.exe with "crash", then exits
+        /// Last-chance handler. It logs what it can, starts this program again with "crash", then exits
         /// the process. Exit(0) runs even if the relaunch failed.
         /// </summary>
         private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
@@ -71,7 +71,7 @@ namespace DradaTra
             try
             {
                 var app = new System.Diagnostics.ProcessStartInfo();
-                app.FileName = AssemblyDirectory + "\\JalviNix.exe";
+                app.FileName = System.Reflection.Assembly.GetExecutingAssembly().Location;
                 app.Arguments = "crash";
                 MilelixLogger.LOGGER.Error("Global unhandler try to restart File:" + app.FileName);
                 System.Diagnostics.Process.Start(app);
