@@ -93,5 +93,14 @@ namespace DradaTra.Views
                 MilelixLogger.LOGGER.ErrorException("Exception: DataGridCell_LostFocus ", ex);
             }
         }
+
+        // Events that have no Command property hand their sender on to the view model's commands.
+        private TeamStaticticsViewModel ViewModel => DataContext as TeamStaticticsViewModel;
+
+        private void Actions_DropDownOpened(object sender, EventArgs e) => ViewModel?.DropDownOpenedCommand.Execute(sender);
+
+        private void Actions_LostFocus(object sender, RoutedEventArgs e) => ViewModel?.LostFocusCommand.Execute(sender);
+
+        private void ActionBorder_SizeChanged(object sender, SizeChangedEventArgs e) => ViewModel?.SizeChangedCommand.Execute(sender);
     }
 }

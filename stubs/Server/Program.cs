@@ -26,6 +26,9 @@ namespace DradaTraServer
         public Program(JObject store)
         {
             _store = store;
+            // The stored waiting callers joined when the service started.
+            foreach (var call in _store["Queues"].SelectMany(q => q["Calls"]).Where(c => (int)c["JoinTimeStamp"] == 0))
+                call["JoinTimeStamp"] = Now();
         }
 
         public static void Main(string[] args)
@@ -106,8 +109,14 @@ namespace DradaTraServer
                 case "/statistics":
                     return Data(Statistics(query["code"]));
                 case "/queues/header":
+                    // ExitCounts: billing_cdr_queue_type 1 counts the answered callers, 2 the abandoned.
                     return Data(new JArray(_store["Queues"].Select(q => new JObject(((JObject)q).Properties()
-                        .Where(p => p.Name != "Calls" && p.Name != "QueueName" && p.Name != "QueueID")) { ["queue_id"] = q["QueueID"] })));
+                        .Where(p => p.Name != "Calls" && p.Name != "QueueName" && p.Name != "QueueID"))
+                    {
+                        ["queue_id"] = q["QueueID"],
+                        ["ExitCounts"] = new JArray(new JObject { ["billing_cdr_queue_type"] = 1, ["ExitTypeCount"] = q["Answered"] },
+                                                    new JObject { ["billing_cdr_queue_type"] = 2, ["ExitTypeCount"] = q["Abandoned"] })
+                    })));
                 case "/record":
                     return Error(null);
                 case "/realtime":
@@ -187,7 +196,8 @@ namespace DradaTraServer
             return new JObject
             {
                 ["userID"] = user["UserID"],
-                ["userName"] = user["UserName"],
+                // The team view shows the extension's number and finds its speed dial by it.
+                ["userName"] = user["ExtenUser"],
                 ["extenUser"] = user["ExtenUser"],
                 ["representativeStatus"] = user["Status"],
                 ["representativeUpdated"] = (long)Now() * 1000,

@@ -23,7 +23,7 @@ namespace DradaTra.Tests
         public void SendLogin_FillsTheLineUserStatusesAndStoredTokens()
         {
             var login = LogIn("agent2@example.com", "secret2");
-            Assert.Equal("agent2", login.ExtensionUsername);
+            Assert.Equal("102", login.ExtensionUsername);
             Assert.Equal("linepass2", login.ExtensionPassword);
             Assert.True(login.IsSRtp);
             Assert.Equal("102", AppSettings.Default["MilelixUserID"]);
@@ -47,7 +47,7 @@ namespace DradaTra.Tests
             {
                 Assert.Equal(-3, new MilelixLogin().SendLogin("agent1@example.com", "secret1", "", "", 0));
                 Assert.Equal(-3, new MilelixLogin().SendReLogin(false, false));
-                Assert.Equal(4, MilelixLogin.LoginStatusList.Count);
+                Assert.Equal(5, MilelixLogin.LoginStatusList.Count);
             }
             finally
             {
@@ -65,7 +65,7 @@ namespace DradaTra.Tests
             var after = new DB().LoadSettingFromDb();
             Assert.NotEqual(before.VcToken, after.VcToken);
             Assert.NotEqual(before.VcRefreshToken, after.VcRefreshToken);
-            Assert.Equal("agent1", login.ExtensionUsername);
+            Assert.Equal("101", login.ExtensionUsername);
             // The spent refresh token is refused, and the stored token still signs in.
             Assert.Equal(0, new MilelixLogin().SendReLogin(false, false));
         }
@@ -100,7 +100,7 @@ namespace DradaTra.Tests
         public void SpeedDialModel_GetsTheUsersFreeKeys()
         {
             var free = new SpeedDialModel().GetAvailableNumbers("code101");
-            Assert.Equal(18, free.Count);
+            Assert.Equal(17, free.Count);
             Assert.DoesNotContain(1, free);
         }
     }
