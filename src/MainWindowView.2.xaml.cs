@@ -142,6 +142,7 @@ namespace DradaTra
                 // The NotifyObject values above are created before InitializeComponent, so XAML
                 // bindings find non-null sources.
                 InitializeComponent();
+                MilelixLogin.LoadCachedStatuses();
                 settings = new SettingsViewModel();
                 SettingsGrid.Children.Add(settings.SettingsView);
 

@@ -206,10 +206,15 @@ namespace DradaTra
             {
                 MilelixLogin milelixLogin = new MilelixLogin();
                 milelixLogin.LoginStatusChangeEvent += LoginStatusChangeEventHandler;
+                milelixLogin.StartRecButton += RecordButtonEvent;
                 // A new MilelixLogin is subscribed to status events before re-login, so
                 // server-side status changes reach LoginStatusChangeEventHandler.
                 if (milelixLogin.SendReLogin(false,false) == 0)
+                {
+                    LoadUserStatusCombo();
+                    settings.SetDefaultValues();
                     StartRealtimeListeners();
+                }
             }
             catch (Exception ex)
             {

@@ -39,7 +39,7 @@ namespace DradaTra
         public QueueMonitoringViewModel QueueMonitoringViewModel { get; set; }
         public TeamStaticticsViewModel TeamStaticticsViewModel { get; set; }
 
-        public MilelixLoginTokenInfo MilelixLoginTokenInfo { get; set; }
+        public MilelixLoginTokenInfo MilelixLoginTokenInfo { get => MilelixLogin.Tokens; set => MilelixLogin.Tokens = value; }
 
         /// <summary>
         /// Counts as logged out only when all three settings are exactly empty; a null value does

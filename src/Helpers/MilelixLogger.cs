@@ -177,11 +177,11 @@ namespace DradaTra.Helpers
 
         public static void Reconfigure(LogLevel logLevel)
         {
-            // Only enables the given level on each rule; levels already enabled stay on. Throws if
-            // no NLog configuration is loaded.
+            // Enables the given level and every level above it on each rule; levels already
+            // enabled stay on. Throws if no NLog configuration is loaded.
             foreach (var item in LogManager.Configuration.LoggingRules)
             {
-                item.EnableLoggingForLevel(logLevel);
+                item.EnableLoggingForLevels(logLevel, LogLevel.Fatal);
             }
 
             LogManager.ReconfigExistingLoggers();

@@ -31,6 +31,11 @@ namespace DradaTra.Helpers
         /// </summary>
         public static List<LoginStatus> LoginStatusList;
 
+        /// <summary>
+        /// Tokens stored by the last log-in or refresh.
+        /// </summary>
+        public static MilelixLoginTokenInfo Tokens;
+
         // One feed serves the agent's events, whichever MilelixLogin signed in last.
         private static MilelixRealtimeListener realtimeListener;
 
@@ -76,14 +81,15 @@ namespace DradaTra.Helpers
             Settings.Default.MilelixHashPassWord = string.IsNullOrEmpty(password) ? "" : Hash(password);
             var db = new DB();
             db.InitDB();
+            Tokens = new MilelixLoginTokenInfo((string)answer["Token"], (string)answer["TokenExpiry"], (string)answer["RefreshToken"], (string)answer["RefreshTokenExpiry"]);
             db.SettingSave(new MilelixSetting
             {
                 VcLoginUser = Settings.Default.MilelixLoginEmail,
                 VcLoginHashPassword = Settings.Default.MilelixHashPassWord,
-                VcToken = (string)answer["Token"],
-                VcTokenExpiry = (string)answer["TokenExpiry"],
-                VcRefreshToken = (string)answer["RefreshToken"],
-                VcRefreshTokenExpiry = (string)answer["RefreshTokenExpiry"]
+                VcToken = Tokens.Token,
+                VcTokenExpiry = Tokens.TokenExpiry,
+                VcRefreshToken = Tokens.RefreshToken,
+                VcRefreshTokenExpiry = Tokens.RefreshTokenExpiry
             });
             Accept(answer, db);
             return 0;
@@ -109,6 +115,7 @@ namespace DradaTra.Helpers
                 {
                     var tokenInfo = new MilelixLoginTokenInfo((string)tokens["Token"], (string)tokens["TokenExpiry"], (string)tokens["RefreshToken"], (string)tokens["RefreshTokenExpiry"]);
                     db.SettingUpdateToken(setting.VcToken, tokenInfo);
+                    Tokens = tokenInfo;
                     result = Post("/relogin", new JObject(), tokenInfo.Token, out answer);
                 }
             }
@@ -123,23 +130,38 @@ namespace DradaTra.Helpers
         }
 
         /// <summary>
-        /// Sends the agent's status; with wait false it is sent on a worker thread. Either way
-        /// LoginStatusSendComplete is raised once the service has answered.
+        /// Sends the agent's status before it returns, so that a program about to exit has sent
+        /// it. LoginStatusSendComplete is raised once the service has answered; with wait false on
+        /// a worker thread.
         /// </summary>
         public void SetLoginStatus(int loginStatusId, bool wait)
         {
-            ThreadStart send = () =>
-            {
-                JObject answer;
-                int result = Post("/status", new JObject { ["LoginStatusId"] = loginStatusId }, new DB().LoadSettingFromDb().VcToken, out answer);
-                if (result != 0)
-                    MilelixLogger.LOGGER.Error("SetLoginStatus failed: " + result);
-                LoginStatusSendComplete?.Invoke(this, EventArgs.Empty);
-            };
+            JObject answer;
+            int result = Post("/status", new JObject { ["LoginStatusId"] = loginStatusId }, new DB().LoadSettingFromDb().VcToken, out answer);
+            if (result != 0)
+                MilelixLogger.LOGGER.Error("SetLoginStatus failed: " + result);
             if (wait)
-                send();
+                LoginStatusSendComplete?.Invoke(this, EventArgs.Empty);
             else
-                new Thread(send) { IsBackground = true }.Start();
+                new Thread(() => LoginStatusSendComplete?.Invoke(this, EventArgs.Empty)) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// Fills LoginStatusList with the statuses cached by the last log-in.
+        /// </summary>
+        public static void LoadCachedStatuses()
+        {
+            var db = new DB();
+            db.InitDB();
+            LoginStatusList = db.GetLoginStatusListFromDb();
+        }
+
+        /// <summary>
+        /// Stops the agent's realtime events (on sign-out).
+        /// </summary>
+        public static void StopRealtime()
+        {
+            realtimeListener?.Stop();
         }
 
         /// <summary>
@@ -154,6 +176,12 @@ namespace DradaTra.Helpers
             ServerIP = (string)line["ServerIP"];
             IsSRtp = (bool)line["IsSRtp"];
             SoftphonePopupButton = (bool)answer["SoftphonePopupButton"];
+            Settings.Default.SoftphonePopupButton = SoftphonePopupButton;
+            Settings.Default.SoftphoneMuteRecording = (bool)answer["SoftphoneMuteRecording"];
+            Settings.Default.SoftphoneEndCallStatusEnabled = (bool)answer["SoftphoneEndCallStatusEnabled"];
+            Settings.Default.SoftphoneHideSSO = (bool)answer["SoftphoneHideSSO"];
+            Settings.Default.SoftphoneDisableDND = (bool)answer["SoftphoneDisableDND"];
+            Settings.Default.SpeedDialsTeamExtensions = answer["SpeedDialsTeamExtensions"].ToObject<List<SpeedDialsJsonMapper>>();
 
             Settings.Default.MilelixUserName = (string)answer["UserName"];
             Settings.Default.MilelixUserID = (string)answer["UserID"];

@@ -187,10 +187,8 @@ namespace Miscellaneous
         public List<T> GetObjectsList<T>(string sqlQuery, CommandType sqlCommandType, IDbDataParameter[] IDbDataParameters) where T : class
         {
             List<T> headers = new List<T>();
-            System.Data.DataSet headerDs = new DataSet();
-            // The table name is passed only as the name of the DataSet that GetDataTable creates
-            // internally.
-            headerDs.Tables.Add(GetDataTable(sqlQuery, sqlCommandType, IDbDataParameters, typeof(T).ToString()));
+            // The table stays in the DataSet that GetDataTable creates, named after T.
+            System.Data.DataSet headerDs = GetDataTable(sqlQuery, sqlCommandType, IDbDataParameters, typeof(T).ToString()).DataSet;
             XmlDataDocument headerXmlDoc = new XmlDataDocument(headerDs);
             for (int i = 0; i < headerXmlDoc.DataSet.Tables[0].Rows.Count; i++)
             {
@@ -206,8 +204,7 @@ namespace Miscellaneous
         }
         public T GetObject<T>(string sqlQuery, CommandType sqlCommandType, IDbDataParameter[] IDbDataParameters) where T : class
         {
-            System.Data.DataSet headerDs = new DataSet();
-            headerDs.Tables.Add(GetDataTable(sqlQuery, sqlCommandType, IDbDataParameters, typeof(T).ToString()));
+            System.Data.DataSet headerDs = GetDataTable(sqlQuery, sqlCommandType, IDbDataParameters, typeof(T).ToString()).DataSet;
             XmlDataDocument headerXmlDoc = new XmlDataDocument(headerDs);
             if (headerXmlDoc.DataSet.Tables[0].Rows.Count > 0)
             {

@@ -31,10 +31,11 @@ namespace DradaTra.ViewModels
 
         public SettingsView SettingsView { get; } = new SettingsView();
 
-        public string MilelixSocketInfoLabel { get; set; }
-        public string SipUserText { get; set; }
-        public string SipPassword { get; set; }
-        public string ServerAdress { get; set; }
+        private string _milelixSocketInfoLabel, _sipUserText, _sipPassword, _serverAdress;
+        public string MilelixSocketInfoLabel { get => _milelixSocketInfoLabel; set { _milelixSocketInfoLabel = value; OnPropertyChanged(nameof(MilelixSocketInfoLabel)); } }
+        public string SipUserText { get => _sipUserText; set { _sipUserText = value; OnPropertyChanged(nameof(SipUserText)); } }
+        public string SipPassword { get => _sipPassword; set { _sipPassword = value; OnPropertyChanged(nameof(SipPassword)); } }
+        public string ServerAdress { get => _serverAdress; set { _serverAdress = value; OnPropertyChanged(nameof(ServerAdress)); } }
 
         public SettingsViewModel()
         {
@@ -143,6 +144,8 @@ namespace DradaTra.ViewModels
             settings.SipUserName = settings.SipPassword = settings.SipServer = settings.SipDomain = "";
             settings.Save();
             SipController.Instance.SimpleUnRegister();
+            MilelixLogin.StopRealtime();
+            ((MainWindowView)Application.Current.MainWindow).MilelixRealtimeListenerList.ForEach(listener => listener.Stop());
             if (microsoft)
                 SamlHelper.SamlLogout();
             ShowLoginPage();

@@ -2,6 +2,7 @@
 // event feed of the service stand-in (stubs/Server) on its own thread and raises each event whose
 // name it listens for.
 using System;
+using System.Diagnostics;
 using System.Net;
 using System.Threading;
 using Newtonsoft.Json.Linq;
@@ -64,8 +65,13 @@ namespace MilelixRealtimeAPI
                         foreach (JObject item in answer["events"])
                         {
                             var name = (string)item["Name"];
-                            if (_running && Array.IndexOf(_names, name) >= 0)
-                                EventReceived?.Invoke(this, new MilelixRealtimeResponseArgs { Name = name, Data = item["Data"] });
+                            // An exception in a handler stops here, as it would in the real client.
+                            try
+                            {
+                                if (_running && Array.IndexOf(_names, name) >= 0)
+                                    EventReceived?.Invoke(this, new MilelixRealtimeResponseArgs { Name = name, Data = item["Data"] });
+                            }
+                            catch (Exception e) { Trace.WriteLine("Realtime handler failed: " + e); }
                         }
                     }
                     catch (WebException)

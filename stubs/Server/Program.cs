@@ -18,8 +18,9 @@ namespace DradaTraServer
     {
         private readonly JObject _store;
         private readonly List<JObject> _events = new List<JObject>();
-        private readonly Dictionary<string, JObject> _tokens = new Dictionary<string, JObject>();
-        private readonly Dictionary<string, JObject> _refreshTokens = new Dictionary<string, JObject>();
+        // Each token with its user and the expiry it was issued with.
+        private readonly Dictionary<string, (JObject User, DateTime Expiry)> _tokens = new Dictionary<string, (JObject, DateTime)>();
+        private readonly Dictionary<string, (JObject User, DateTime Expiry)> _refreshTokens = new Dictionary<string, (JObject, DateTime)>();
         private readonly Dictionary<int, List<(DateTime Start, int Status)>> _statusLog = new Dictionary<int, List<(DateTime, int)>>();
         private readonly object _lock = new object();
 
@@ -87,14 +88,14 @@ namespace DradaTraServer
                     if (user == null) { status = 401; return Error("wrong user or password"); }
                     return Session(user);
                 case "/relogin":
-                    if (!_tokens.TryGetValue(bearer ?? "", out user)) { status = 401; return Error("token refused"); }
+                    if ((user = Valid(_tokens, bearer)) == null) { status = 401; return Error("token refused"); }
                     return Session(user, bearer);
                 case "/refresh":
-                    if (!_refreshTokens.TryGetValue(bearer ?? "", out user)) { status = 401; return Error("refresh token refused"); }
+                    if ((user = Valid(_refreshTokens, bearer)) == null) { status = 401; return Error("refresh token refused"); }
                     _refreshTokens.Remove(bearer);
                     return NewTokens(user);
                 case "/status":
-                    if (!_tokens.TryGetValue(bearer ?? "", out user)) { status = 401; return Error("token refused"); }
+                    if ((user = Valid(_tokens, bearer)) == null) { status = 401; return Error("token refused"); }
                     SetStatus(user, (int)request["LoginStatusId"]);
                     return Error(null);
                 case "/saml":
@@ -120,7 +121,7 @@ namespace DradaTraServer
                 case "/record":
                     return Error(null);
                 case "/realtime":
-                    if (!_tokens.ContainsKey(query["token"] ?? "")) { status = 401; return Error("token refused"); }
+                    if (Valid(_tokens, query["token"]) == null) { status = 401; return Error("token refused"); }
                     int after = int.Parse(query["after"] ?? "-1");
                     var events = after < 0 ? Snapshots() : _events.Skip(after);
                     return new JObject { ["position"] = _events.Count, ["events"] = new JArray(events) };
@@ -130,9 +131,17 @@ namespace DradaTraServer
             }
         }
 
+        private static JObject Valid(Dictionary<string, (JObject User, DateTime Expiry)> tokens, string token)
+        {
+            (JObject User, DateTime Expiry) entry;
+            return tokens.TryGetValue(token ?? "", out entry) && entry.Expiry > DateTime.Now ? entry.User : null;
+        }
+
         private JObject FindUser(JObject request)
         {
             var name = (string)request["UserName"] ?? "";
+            if (name == "" && (int?)request["ProviderId"] > 0)
+                name = EmailClaim((string)request["AuthResult"]) ?? "";
             var user = _store["Users"].OfType<JObject>().FirstOrDefault(u => string.Equals((string)u["UserName"], name, StringComparison.OrdinalIgnoreCase));
             if (user == null) return null;
             if ((int?)request["ProviderId"] > 0)
@@ -146,6 +155,20 @@ namespace DradaTraServer
             return (string)user["Password"] == (string)request["Password"] ? user : null;
         }
 
+        /// <summary>
+        /// The e-mail claim of a JWT's payload, read without checking its signature (which this
+        /// stand-in cannot do); null for a token that is not a JWT.
+        /// </summary>
+        private static string EmailClaim(string token)
+        {
+            var parts = (token ?? "").Split('.');
+            if (parts.Length != 3) return null;
+            var payload = parts[1].Replace('-', '+').Replace('_', '/');
+            payload = payload.PadRight(payload.Length + (4 - payload.Length % 4) % 4, '=');
+            var claims = JObject.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(payload)));
+            return (string)(claims["email"] ?? claims["preferred_username"] ?? claims["upn"]);
+        }
+
         private JObject Session(JObject user, string token = null)
         {
             var session = token == null ? NewTokens(user) : new JObject { ["Token"] = token };
@@ -153,7 +176,9 @@ namespace DradaTraServer
             session["UserName"] = user["UserName"];
             session["UserCode"] = user["UserCode"];
             session["Extension"] = user["Extension"];
-            session["SoftphonePopupButton"] = user["SoftphonePopupButton"];
+            foreach (var name in new[] { "SoftphonePopupButton", "SoftphoneMuteRecording", "SoftphoneEndCallStatusEnabled", "SoftphoneHideSSO", "SoftphoneDisableDND" })
+                session[name] = user[name];
+            session["SpeedDialsTeamExtensions"] = _store["TeamCodes"];
             session["Statuses"] = _store["Statuses"];
             return session;
         }
@@ -161,14 +186,15 @@ namespace DradaTraServer
         private JObject NewTokens(JObject user)
         {
             string token = Guid.NewGuid().ToString("N"), refresh = Guid.NewGuid().ToString("N");
-            _tokens[token] = user;
-            _refreshTokens[refresh] = user;
+            DateTime expiry = DateTime.Now.AddSeconds((int)_store["TokenSeconds"]), refreshExpiry = DateTime.Now.AddSeconds((int)_store["RefreshTokenSeconds"]);
+            _tokens[token] = (user, expiry);
+            _refreshTokens[refresh] = (user, refreshExpiry);
             return new JObject
             {
                 ["Token"] = token,
-                ["TokenExpiry"] = DateTime.Now.AddHours(12).ToString("s"),
+                ["TokenExpiry"] = expiry.ToString("s"),
                 ["RefreshToken"] = refresh,
-                ["RefreshTokenExpiry"] = DateTime.Now.AddDays(30).ToString("s")
+                ["RefreshTokenExpiry"] = refreshExpiry.ToString("s")
             };
         }
 
@@ -277,7 +303,7 @@ namespace DradaTraServer
                     TotalCalls = calls.Count,
                     ShiftDuration = spans.Sum(s => s.Seconds),
                     AvgCallsDuration = answered == 0 ? 0 : talk / answered,
-                    WorkDuration = spans.Where(s => s.Name == "Available").Sum(s => s.Seconds),
+                    WorkDuration = spans.Where(s => s.Name == "Administrative").Sum(s => s.Seconds),
                     TotalCallsDuration = talk,
                     PersonalBreaksDuration = spans.Where(s => s.Name == "Break").Sum(s => s.Seconds)
                 },

@@ -27,6 +27,14 @@ namespace DradaTra.Tests
             Assert.Equal("a\\/b\\\\c\\\"d", MilelixLogger.EscapeStringValue("a/b\\c\"d"));
         }
 
+        [Fact]
+        public void Logger_TraceLevelEnablesEveryLevelAboveIt()
+        {
+            MilelixLogger.Reconfigure(NLog.LogLevel.Trace); // what the "Full" setting chooses
+            var logger = NLog.LogManager.GetLogger("test");
+            Assert.True(logger.IsTraceEnabled && logger.IsInfoEnabled && logger.IsWarnEnabled && logger.IsErrorEnabled);
+        }
+
         public class Item
         {
             public string Name { get; set; }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using DradaTra.Helpers;
 using DradaTra.SpeedDialsResources;
@@ -27,6 +29,12 @@ namespace DradaTra.Tests
             Assert.Equal("linepass2", login.ExtensionPassword);
             Assert.True(login.IsSRtp);
             Assert.Equal("102", AppSettings.Default["MilelixUserID"]);
+            // The account's data from the answer is kept where the program reads it.
+            Assert.Equal(false, AppSettings.Default["SoftphoneMuteRecording"]);
+            Assert.Equal(true, AppSettings.Default["SoftphoneHideSSO"]);
+            Assert.Equal(true, AppSettings.Default["SoftphoneDisableDND"]);
+            Assert.Contains((List<SpeedDialsJsonMapper>)AppSettings.Default["SpeedDialsTeamExtensions"], c => c.extension_user == "101" && c.whisper == "*31101");
+            Assert.Contains(MilelixLogin.LoginStatusList, s => s.LoginStatusId == -1);
             Assert.Equal("code102", AppSettings.Default["MilelixUserCode"]);
             Assert.Contains(MilelixLogin.LoginStatusList, s => s.LoginStatusName == "Offline" && s.LoginStatusId == 2);
             var stored = new DB().LoadSettingFromDb();
@@ -48,6 +56,9 @@ namespace DradaTra.Tests
                 Assert.Equal(-3, new MilelixLogin().SendLogin("agent1@example.com", "secret1", "", "", 0));
                 Assert.Equal(-3, new MilelixLogin().SendReLogin(false, false));
                 Assert.Equal(5, MilelixLogin.LoginStatusList.Count);
+                MilelixLogin.LoginStatusList = null;
+                MilelixLogin.LoadCachedStatuses(); // what the window does on start
+                Assert.Equal(5, MilelixLogin.LoginStatusList.Count);
             }
             finally
             {
@@ -68,6 +79,38 @@ namespace DradaTra.Tests
             Assert.Equal("101", login.ExtensionUsername);
             // The spent refresh token is refused, and the stored token still signs in.
             Assert.Equal(0, new MilelixLogin().SendReLogin(false, false));
+        }
+
+        [Fact]
+        public void ExpiredToken_IsRefusedAndTheRefreshTokenBuysNewOnes()
+        {
+            ServiceFixture.Store["TokenSeconds"] = 1;
+            try { LogIn(); }
+            finally { ServiceFixture.Store["TokenSeconds"] = 43200; }
+            var spent = MilelixLogin.Tokens;
+            Thread.Sleep(1500);
+            Assert.Equal(0, new MilelixLogin().SendReLogin(false, false));
+            Assert.NotEqual(spent.Token, MilelixLogin.Tokens.Token);
+            Assert.NotEqual(spent.RefreshToken, MilelixLogin.Tokens.RefreshToken);
+            Assert.Equal(MilelixLogin.Tokens.Token, new DB().LoadSettingFromDb().VcToken);
+        }
+
+        [Fact]
+        public void SsoLogIn_FindsTheUserFromTheTokensEmailClaim()
+        {
+            string Part(string json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            string token = Part("{\"alg\":\"none\"}") + "." + Part("{\"email\":\"gil@google-sso.example\"}") + ".sig";
+            Assert.Equal(0, new MilelixLogin().SendLogin("", "", "", token, 2));
+            Assert.Equal("104", AppSettings.Default["MilelixUserID"]);
+            Assert.Equal(-1, new MilelixLogin().SendLogin("", "", "", token, 1)); // not a Microsoft domain
+        }
+
+        [Fact]
+        public void SetLoginStatus_IsSentBeforeItReturns()
+        {
+            LogIn();
+            new MilelixLogin().SetLoginStatus(4, false);
+            Assert.Equal(4, (int)ServiceFixture.Store["Users"][0]["Status"]);
         }
 
         [Fact]

@@ -11,9 +11,14 @@ namespace DradaTra.Tests
     /// </summary>
     public class ServiceFixture
     {
+        /// <summary>
+        /// The stand-in's store, to read what the service was told.
+        /// </summary>
+        public static JObject Store;
+
         public ServiceFixture()
         {
-            var store = JObject.Parse(File.ReadAllText("data.json"));
+            var store = Store = JObject.Parse(File.ReadAllText("data.json"));
             new Thread(() => new DradaTraServer.Program(store).Run(8765)) { IsBackground = true }.Start();
             Thread.Sleep(500);
         }
