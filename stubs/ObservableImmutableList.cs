@@ -32,12 +32,24 @@ namespace ObservableImmutable
 
         public void Add(T item)
         {
+            Insert(item, null);
+        }
+
+        public void Insert(int index, T item)
+        {
+            Insert(item, index);
+        }
+
+        private void Insert(T item, int? at)
+        {
             int index;
             lock (_lock)
             {
                 // Readers enumerate a snapshot, so each change swaps in a new list.
-                _items = new List<T>(_items) { item };
-                index = _items.Count - 1;
+                var copy = new List<T>(_items);
+                index = at ?? copy.Count;
+                copy.Insert(index, item);
+                _items = copy;
             }
             Raise(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
         }

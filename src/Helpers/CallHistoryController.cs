@@ -55,7 +55,8 @@ namespace DradaTra.Helpers
                 TransferedTo = transferedTo
             };
             db.AddCallToDB(call);
-            callHistoryList.Add(call);
+            // Newest first, as the list is loaded.
+            callHistoryList.Insert(0, call);
         }
     }
 }

@@ -192,17 +192,19 @@ namespace DradaTra.Helpers
             db.InsertIntoLoginStatusTanble(LoginStatusList);
 
             realtimeListener?.Stop();
-            realtimeListener = new MilelixRealtimeListener(ServiceUrl("/realtime?token=" + Uri.EscapeDataString((string)answer["Token"] ?? "")), "EXTENSION");
+            realtimeListener = new MilelixRealtimeListener(ServiceUrl("/realtime?token=" + Uri.EscapeDataString((string)answer["Token"] ?? "")), "EXTENSION", "CALL");
             realtimeListener.EventReceived += RealtimeEvent;
             realtimeListener.Start();
         }
 
         private void RealtimeEvent(object sender, MilelixRealtimeResponseArgs e)
         {
+            // CALL events are the agent's own calls (answered, hung up); EXTENSION events carry the
+            // team's statuses, this agent's among them.
             string reason = (string)((JToken)e.Data)["reason"];
-            if (reason == "userStatusUpdate")
+            if (e.Name == "EXTENSION" && reason == "userStatusUpdate")
                 LoginStatusChangeEvent?.Invoke(this, e);
-            else if (reason == "ANSWER" || reason == "HANGUP")
+            else if (e.Name == "CALL")
                 StartRecButton?.Invoke(this, e);
         }
 

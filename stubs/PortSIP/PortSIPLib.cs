@@ -1,14 +1,19 @@
 // Stand-in for the PortSIP SIP engine and its audio devices, which cannot be had here. It keeps
-// registration, sessions, hold, mute, conference and volume state from its inputs and answers
-// through SIPCallbackEvents the way a registrar and a peer would, on its own thread; there is no
-// audio and no network. A call to the agent's own extension comes back to the line as an incoming
-// call. setLicenseKey always refuses the key.
+// session, hold, mute, conference and volume state from its inputs and answers through
+// SIPCallbackEvents on its own thread. Registration and calls go to the service stand-in
+// (stubs/Server) on the line's server and SIP port, in that stand-in's plain protocol over HTTP
+// instead of SIP: it checks the line's password, routes calls and rings the line, which reads its
+// signalling while registered. There is no audio. setLicenseKey always refuses the key.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
+using System.Net;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 
 namespace PortSIP
 {
@@ -21,12 +26,14 @@ namespace PortSIP
         private readonly BlockingCollection<Action> _callbacks = new BlockingCollection<Action>();
         private readonly ConcurrentDictionary<int, bool> _sessions = new ConcurrentDictionary<int, bool>(); // id -> on hold
         private readonly HashSet<int> _conference = new HashSet<int>();
-        private readonly ConcurrentDictionary<int, int> _peers = new ConcurrentDictionary<int, int>(); // both ends of a call to oneself
+        // Each session's call at the service and its side of it ("caller" or "callee").
+        private readonly ConcurrentDictionary<int, (string CallId, string Side)> _calls = new ConcurrentDictionary<int, (string, string)>();
         private readonly List<AUDIOCODEC_TYPE> _audioCodecs = new List<AUDIOCODEC_TYPE>();
         private int _lastSessionId;
         private bool _initialized;
         private bool _conferenceCreated;
         private string _user, _password, _server;
+        private int _port;
         private int _speakerVolume = 255;
 
         public PortSIPLib(int callbackIndex, int callbackObject, SIPCallbackEvents events)
@@ -34,7 +41,7 @@ namespace PortSIP
             _events = events;
         }
 
-        private bool Registered;
+        private volatile bool Registered;
         private bool MicrophoneMuted;
         private bool SpeakerMuted;
         private bool DoNotDisturb;
@@ -90,6 +97,7 @@ namespace PortSIP
             _user = userName;
             _password = password;
             _server = sipServer;
+            _port = sipServerPort;
             return PortSIP_Errors.ECoreErrorNone;
         }
 
@@ -97,13 +105,20 @@ namespace PortSIP
         {
             if (!_initialized) return PortSIP_Errors.ECoreNotInitialized;
             if (_user == null) return PortSIP_Errors.ECoreUserNotSet;
-            // The registrar accepts a user that comes with a password.
-            bool accepted = !string.IsNullOrEmpty(_password);
-            Registered = accepted;
-            Post(() =>
+            string user = _user;
+            Task.Run(() =>
             {
-                if (accepted) _events.onRegisterSuccess(0, 0, "OK", 200);
-                else _events.onRegisterFailure(0, 0, "Unauthorized", 401);
+                // The registrar checks the line's password; no answer is a failure too (408).
+                int code = Send("register", new JObject { ["user"] = user, ["password"] = _password }, out _);
+                bool listening = Registered;
+                Registered = code == 200;
+                if (Registered && !listening)
+                    new Thread(() => Listen(user)) { IsBackground = true }.Start();
+                Post(() =>
+                {
+                    if (code == 200) _events.onRegisterSuccess(0, 0, "OK", 200);
+                    else _events.onRegisterFailure(0, 0, code == 401 ? "Unauthorized" : "Request Timeout", code == 0 ? 408 : code);
+                });
             });
             return PortSIP_Errors.ECoreErrorNone;
         }
@@ -111,7 +126,68 @@ namespace PortSIP
         public int unRegisterServer()
         {
             Registered = false;
+            Send("unregister", new JObject { ["user"] = _user }, out _);
             return PortSIP_Errors.ECoreErrorNone;
+        }
+
+        /// <summary>
+        /// While registered, reads the line's signalling from the service: an INVITE rings the line
+        /// (listed by onInviteIncoming before onReceivedSignaling, which may answer it), "answered"
+        /// and "closed" reach the session of that side of the call.
+        /// </summary>
+        private void Listen(string user)
+        {
+            while (Registered && user == _user)
+            {
+                JObject answer;
+                if (Send("events", new JObject { ["user"] = user }, out answer) == 200)
+                    foreach (JObject signal in answer["events"])
+                    {
+                        var call = ((string)signal["callId"], (string)signal["side"]);
+                        if ((string)signal["type"] == "invite")
+                        {
+                            int sessionId = Interlocked.Increment(ref _lastSessionId);
+                            _sessions[sessionId] = false;
+                            _calls[sessionId] = call;
+                            string caller = "sip:" + signal["from"] + "@" + _server, callee = "sip:" + user + "@" + _server;
+                            Post(() => _events.onInviteIncoming(0, 0, sessionId, (string)signal["fromName"], caller, "", callee, "PCMU", "", true, false));
+                            Post(() => _events.onReceivedSignaling(0, 0, sessionId, new StringBuilder("INVITE " + callee + " SIP/2.0\r\nFrom: <" + caller + ">\r\n" + signal["headers"])));
+                            continue;
+                        }
+                        foreach (var session in _calls.Where(c => c.Value.Equals(call)).Select(c => c.Key).ToList())
+                        {
+                            if ((string)signal["type"] == "answered")
+                            {
+                                Post(() => _events.onInviteAnswered(0, 0, session, "", "", "", "", "PCMU", "", true, false));
+                                Post(() => _events.onInviteConnected(0, 0, session));
+                            }
+                            else if (_calls.TryRemove(session, out _) && _sessions.TryRemove(session, out _))
+                                Post(() => _events.onInviteClosed(0, 0, session));
+                        }
+                    }
+                Thread.Sleep(200);
+            }
+        }
+
+        /// <summary>
+        /// Posts to the service stand-in's /sip/ protocol on the line's server and SIP port: the
+        /// HTTP status, or 0 when nothing answers.
+        /// </summary>
+        private int Send(string what, JObject request, out JObject answer)
+        {
+            answer = null;
+            try
+            {
+                using (var client = new WebClient())
+                {
+                    answer = JObject.Parse(client.UploadString("http://" + _server + ":" + _port + "/sip/" + what, request.ToString()));
+                    return 200;
+                }
+            }
+            catch (WebException e)
+            {
+                return (int?)(e.Response as HttpWebResponse)?.StatusCode ?? 0;
+            }
         }
 
         public int setKeepAliveTime(int seconds)
@@ -124,38 +200,31 @@ namespace PortSIP
             if (!Registered) return PortSIP_Errors.ECoreUserNotSet;
             int sessionId = Interlocked.Increment(ref _lastSessionId);
             _sessions[sessionId] = false;
-            if (callee.StartsWith("sip:" + _user + "@"))
-            {
-                // The PBX routes a call to the agent's own extension back to this line, where it
-                // rings until it is answered or rejected.
-                int incoming = Interlocked.Increment(ref _lastSessionId);
-                _sessions[incoming] = false;
-                _peers[sessionId] = incoming;
-                _peers[incoming] = sessionId;
-                string caller = "sip:" + _user + "@" + _server;
-                Post(() => _events.onInviteTrying(0, 0, sessionId));
-                Post(() => _events.onReceivedSignaling(0, 0, incoming, new StringBuilder("INVITE " + callee + " SIP/2.0\r\nFrom: <" + caller + ">\r\n")));
-                Post(() => _events.onInviteIncoming(0, 0, incoming, _user, caller, "", callee, "PCMU", "", true, false));
-                Post(() => _events.onInviteRinging(0, 0, sessionId, "Ringing", 180));
-                return sessionId;
-            }
-            // The peer rings, then answers.
+            string number = callee.StartsWith("sip:") ? callee.Substring(4).Split('@')[0] : callee;
             Post(() => _events.onInviteTrying(0, 0, sessionId));
-            Post(() => _events.onInviteRinging(0, 0, sessionId, "Ringing", 180));
-            Post(() => _events.onInviteAnswered(0, 0, sessionId, "", callee, "", callee, "PCMU", "", true, false));
-            Post(() => _events.onInviteConnected(0, 0, sessionId));
+            Task.Run(() =>
+            {
+                // The service rings the extension (one's own included) or an outside party, and
+                // the answer comes with the line's signalling.
+                JObject answer;
+                int code = Send("invite", new JObject { ["from"] = _user, ["to"] = number }, out answer);
+                if (code != 200)
+                {
+                    _sessions.TryRemove(sessionId, out _);
+                    Post(() => _events.onInviteFailure(0, 0, sessionId, "Temporarily Unavailable", code == 0 ? 408 : code));
+                    return;
+                }
+                _calls[sessionId] = ((string)answer["callId"], "caller");
+                Post(() => _events.onInviteRinging(0, 0, sessionId, "Ringing", 180));
+            });
             return sessionId;
         }
 
         public int answerCall(int sessionId, bool videoCall)
         {
-            if (!_sessions.ContainsKey(sessionId)) return PortSIP_Errors.ECoreSessionNotFound;
-            int caller;
-            if (_peers.TryGetValue(sessionId, out caller))
-            {
-                Post(() => _events.onInviteAnswered(0, 0, caller, _user, "sip:" + _user + "@" + _server, _user, "sip:" + _user + "@" + _server, "PCMU", "", true, false));
-                Post(() => _events.onInviteConnected(0, 0, caller));
-            }
+            (string CallId, string Side) call;
+            if (!_sessions.ContainsKey(sessionId) || !_calls.TryGetValue(sessionId, out call)) return PortSIP_Errors.ECoreSessionNotFound;
+            Send("answer", new JObject { ["callId"] = call.CallId, ["user"] = _user }, out _);
             Post(() => _events.onInviteConnected(0, 0, sessionId));
             return PortSIP_Errors.ECoreErrorNone;
         }
@@ -330,9 +399,9 @@ namespace PortSIP
         private int End(int sessionId)
         {
             bool onHold;
-            int peer;
-            if (_peers.TryRemove(sessionId, out peer) && _peers.TryRemove(peer, out _) && _sessions.TryRemove(peer, out onHold))
-                Post(() => _events.onInviteClosed(0, 0, peer));
+            (string CallId, string Side) call;
+            if (_calls.TryRemove(sessionId, out call))
+                Send("bye", new JObject { ["callId"] = call.CallId, ["user"] = _user, ["side"] = call.Side }, out _);
             lock (_conference) _conference.Remove(sessionId);
             return _sessions.TryRemove(sessionId, out onHold) ? PortSIP_Errors.ECoreErrorNone : PortSIP_Errors.ECoreSessionNotFound;
         }

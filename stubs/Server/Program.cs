@@ -1,7 +1,11 @@
 // Stand-in for the cloud PBX service the softphone talks to, which cannot be had here: a small
 // HTTP server on 127.0.0.1 answering from its own store (data.json beside it). It serves log-in,
 // token refresh, status changes, SSO domain lookup, speed dials, statistics, the queue header and
-// a realtime event feed. Start: mono DradaTraServer.exe [port] (default 8765).
+// a realtime event feed. On the lines' SIP port (store's SipPort) it is also the registrar and
+// router of the lines in its own plain protocol over HTTP (/sip/...), with no real SIP: it checks
+// registrations, rings extensions, has an outside party answer other numbers, rings an extension
+// or a queue from an outside caller (/ring) and publishes the calls' events.
+// Start: mono DradaTraServer.exe [port] (default 8765).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,6 +27,10 @@ namespace DradaTraServer
         private readonly Dictionary<string, (JObject User, DateTime Expiry)> _refreshTokens = new Dictionary<string, (JObject, DateTime)>();
         private readonly Dictionary<int, List<(DateTime Start, int Status)>> _statusLog = new Dictionary<int, List<(DateTime, int)>>();
         private readonly object _lock = new object();
+        // Registered extensions, each with the signalling waiting for its line.
+        private readonly Dictionary<string, List<JObject>> _lines = new Dictionary<string, List<JObject>>();
+        private readonly Dictionary<string, JObject> _calls = new Dictionary<string, JObject>();
+        private int _lastCall;
 
         public Program(JObject store)
         {
@@ -43,6 +51,7 @@ namespace DradaTraServer
         {
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Prefixes.Add("http://127.0.0.1:" + _store["SipPort"] + "/");
             listener.Start();
             Console.WriteLine("listening on 127.0.0.1:" + port);
             while (true)
@@ -119,15 +128,237 @@ namespace DradaTraServer
                                                     new JObject { ["billing_cdr_queue_type"] = 2, ["ExitTypeCount"] = q["Abandoned"] })
                     })));
                 case "/record":
+                    // Only a live call that is being recorded can have its recording muted.
+                    var recorded = _calls.Values.FirstOrDefault(c => (string)c["ivrid"] == query["ivrid"] && (string)c["state"] == "answered" && (string)c["recording"] != "");
+                    if (recorded == null) { status = 404; return Error("no recorded call " + query["ivrid"]); }
+                    recorded["muted"] = query["state"] == "1";
                     return Error(null);
+                case "/sip/register":
+                    user = _store["Users"].OfType<JObject>().FirstOrDefault(u => (string)u["Extension"]["Username"] == (string)request["user"]);
+                    if (user == null || (string)user["Extension"]["Password"] != (string)request["password"]) { status = 401; return Error("unauthorized"); }
+                    if (!_lines.ContainsKey((string)request["user"])) _lines[(string)request["user"]] = new List<JObject>();
+                    return Error(null);
+                case "/sip/unregister":
+                    _lines.Remove((string)request["user"] ?? "");
+                    return Error(null);
+                case "/sip/events":
+                    List<JObject> pending;
+                    if (!_lines.TryGetValue((string)request["user"] ?? "", out pending)) { status = 401; return Error("not registered"); }
+                    var signalling = new JArray(pending);
+                    pending.Clear();
+                    return new JObject { ["events"] = signalling };
+                case "/sip/invite":
+                    return Invite((string)request["from"], LineUser((string)request["from"])?["UserName"]?.ToString(), (string)request["to"], false, ref status);
+                case "/ring":
+                    if (request["queue"] != null)
+                        return RingQueue((int)request["queue"], (string)request["from"], (string)request["name"], ref status);
+                    return Invite((string)request["from"], (string)request["name"], (string)request["to"], (bool?)request["autoAnswer"] ?? false, ref status);
+                case "/sip/answer":
+                    return Answered(Call((string)request["callId"], ref status), (string)request["user"]);
+                case "/sip/bye":
+                    return Bye(Call((string)request["callId"], ref status), (string)request["user"], (string)request["side"] != "callee");
                 case "/realtime":
-                    if (Valid(_tokens, query["token"]) == null) { status = 401; return Error("token refused"); }
+                    if ((user = Valid(_tokens, query["token"])) == null) { status = 401; return Error("token refused"); }
                     int after = int.Parse(query["after"] ?? "-1");
-                    var events = after < 0 ? Snapshots() : _events.Skip(after);
+                    // An event addressed to one user (To) reaches only that user's feed.
+                    var events = after < 0 ? Snapshots() : _events.Skip(after).Where(e => e["To"] == null || (int)e["To"] == (int)user["UserID"]);
                     return new JObject { ["position"] = _events.Count, ["events"] = new JArray(events) };
                 default:
                     status = 404;
                     return Error("no such service");
+            }
+        }
+
+        private JObject LineUser(string extension)
+        {
+            return _store["Users"].OfType<JObject>().FirstOrDefault(u => (string)u["ExtenUser"] == extension);
+        }
+
+        private JObject Call(string callId, ref int status)
+        {
+            JObject call;
+            if (_calls.TryGetValue(callId ?? "", out call) && (string)call["state"] != "ended") return call;
+            status = 404;
+            return null;
+        }
+
+        private JObject NewCall(string from, string fromName, string to)
+        {
+            var id = (++_lastCall).ToString();
+            var call = new JObject
+            {
+                ["callId"] = id, ["ivrid"] = "ivr-" + id, ["from"] = from, ["fromName"] = fromName ?? from, ["to"] = to,
+                ["state"] = "ringing", ["started"] = Now(), ["ringing"] = new JArray(), ["recording"] = "", ["muted"] = false, ["queue"] = null
+            };
+            _calls[id] = call;
+            return call;
+        }
+
+        /// <summary>
+        /// Rings a registered extension's line; a number that is no extension is answered by an
+        /// outside party after it has rung for a second. An extension that is not registered
+        /// cannot be reached (480).
+        /// </summary>
+        private JObject Invite(string from, string fromName, string to, bool autoAnswer, ref int status)
+        {
+            if (!_lines.ContainsKey(to ?? "") && LineUser(to) != null) { status = 480; return Error("extension " + to + " is not registered"); }
+            var call = NewCall(from, fromName, to);
+            if (_lines.ContainsKey(to))
+                RingLine(call, to, autoAnswer);
+            else
+                System.Threading.Tasks.Task.Delay(1000).ContinueWith(_ => { lock (_lock) if ((string)call["state"] == "ringing") Answered(call, null); });
+            return new JObject { ["ErrorCode"] = 0, ["callId"] = call["callId"] };
+        }
+
+        /// <summary>
+        /// Sends the INVITE to a line: with the auto-answer header when asked, and the account's
+        /// popup address when its user has one.
+        /// </summary>
+        private void RingLine(JObject call, string extension, bool autoAnswer)
+        {
+            var popup = (string)LineUser(extension)["PopupUrl"];
+            var headers = (autoAnswer ? "Call-Info: <sip:" + extension + ">;answer-after=0;delay=0\r\n" : "")
+                + (popup != null ? "X-VC-JSON-URL: " + popup.Replace("{caller}", (string)call["from"]) + "\r\n" : "");
+            ((JArray)call["ringing"]).Add(extension);
+            _lines[extension].Add(new JObject { ["type"] = "invite", ["side"] = "callee", ["callId"] = call["callId"], ["from"] = call["from"], ["fromName"] = call["fromName"], ["headers"] = headers });
+        }
+
+        /// <summary>
+        /// An outside caller joins a queue, which rings every registered agent who is Available;
+        /// with none the caller leaves the queue again.
+        /// </summary>
+        private JObject RingQueue(int queueId, string from, string name, ref int status)
+        {
+            var queue = _store["Queues"].FirstOrDefault(q => (int)q["QueueID"] == queueId);
+            if (queue == null) { status = 404; return Error("no queue " + queueId); }
+            var call = NewCall(from, name, null);
+            call["queue"] = queueId;
+            ((JArray)queue["Calls"]).Add(new JObject { ["CallerID"] = from, ["CallerName"] = name, ["JoinTimeStamp"] = Now(), ["IvrUniqueID"] = call["ivrid"] });
+            QueueEvent(queue, "JOIN");
+            foreach (var agent in _store["Users"].Where(u => (int)u["Status"] == 1 && _lines.ContainsKey((string)u["ExtenUser"])))
+                RingLine(call, (string)agent["ExtenUser"], false);
+            if (!((JArray)call["ringing"]).Any())
+                LeaveQueue(call, "EXIT");
+            return new JObject { ["ErrorCode"] = 0, ["callId"] = call["callId"] };
+        }
+
+        private void QueueEvent(JToken queue, string reason)
+        {
+            var data = new JObject { ["QueueID"] = queue["QueueID"], ["QueueName"] = queue["QueueName"], ["Calls"] = queue["Calls"].DeepClone() };
+            _events.Add(new JObject { ["Name"] = "QUEUE", ["Data"] = new JObject { ["reason"] = reason, ["servertime"] = Now(), ["data"] = data } });
+        }
+
+        /// <summary>
+        /// The caller leaves its queue: ANSWER, ABANDONED (hung up while waiting) or EXIT (no agent
+        /// took the call); answered and abandoned callers are counted in the queue header.
+        /// </summary>
+        private void LeaveQueue(JObject call, string reason)
+        {
+            var queue = _store["Queues"].First(q => (int)q["QueueID"] == (int)call["queue"]);
+            queue["Calls"].First(c => (string)c["IvrUniqueID"] == (string)call["ivrid"]).Remove();
+            if (reason == "ANSWER") queue["Answered"] = (int)queue["Answered"] + 1;
+            if (reason == "ABANDONED") queue["Abandoned"] = (int)queue["Abandoned"] + 1;
+            QueueEvent(queue, reason);
+            call["queue"] = null;
+        }
+
+        private static bool InQueue(JObject call)
+        {
+            return call["queue"].Type != JTokenType.Null;
+        }
+
+        /// <summary>
+        /// Signalling for one side of a call on a line: "callee" is the side that was rung,
+        /// "caller" the side that dialled (both are on one line when it dialled itself).
+        /// </summary>
+        private void Signal(string line, string type, JObject call, string side)
+        {
+            if (line != null && _lines.ContainsKey(line))
+                _lines[line].Add(new JObject { ["type"] = type, ["callId"] = call["callId"], ["side"] = side });
+        }
+
+        /// <summary>
+        /// The call is answered by a line (null: the outside party): the other lines that rang stop
+        /// ringing, a calling line hears the answer, and the service publishes the call.
+        /// </summary>
+        private JObject Answered(JObject call, string extension)
+        {
+            if (call == null || (string)call["state"] != "ringing") return Error("no ringing call");
+            call["state"] = "answered";
+            call["answered"] = Now();
+            call["answeredBy"] = extension;
+            foreach (var line in call["ringing"].Select(l => (string)l).Where(l => l != extension))
+                Signal(line, "closed", call, "callee");
+            Signal((string)call["from"], "answered", call, "caller");
+            if (InQueue(call))
+                LeaveQueue(call, "ANSWER");
+            var recordingUser = new[] { extension, (string)call["from"] }.Select(LineUser).FirstOrDefault(u => u != null && (bool)u["RecordCalls"]);
+            call["recording"] = recordingUser != null ? call["ivrid"] + ".wav" : "";
+            CallEvents(call, "ANSWER");
+            return Error(null);
+        }
+
+        /// <summary>
+        /// A side hangs up (user null: the outside caller) and the other side is closed. A queue
+        /// caller that hangs up is ABANDONED; when every agent declines it leaves with EXIT.
+        /// </summary>
+        private JObject Bye(JObject call, string extension, bool callerSide)
+        {
+            if (call == null) return Error("no such call");
+            var ringing = (JArray)call["ringing"];
+            if (!callerSide && (string)call["state"] == "ringing")
+            {
+                // One ringing line declines; the call goes on while another still rings.
+                ringing.Where(l => (string)l == extension).ToList().ForEach(l => l.Remove());
+                if (ringing.Any()) return Error(null);
+                if (InQueue(call)) LeaveQueue(call, "EXIT");
+            }
+            else if (InQueue(call))
+                LeaveQueue(call, "ABANDONED");
+            if (callerSide)
+                foreach (var line in ringing.Select(l => (string)l))
+                    Signal(line, "closed", call, "callee");
+            else
+                Signal((string)call["from"], "closed", call, "caller");
+            bool wasAnswered = (string)call["state"] == "answered";
+            call["state"] = "ended";
+            if (wasAnswered)
+                CallEvents(call, "HANGUP");
+            return Error(null);
+        }
+
+        /// <summary>
+        /// For each agent in the call: its own event (CALL, read as StartRecButton) and the team's
+        /// EXTENSION event; a finished call is counted in the agent's statistics.
+        /// </summary>
+        private void CallEvents(JObject call, string reason)
+        {
+            foreach (var extension in new[] { (string)call["from"], (string)call["answeredBy"] }.Where(e => e != null).Distinct())
+            {
+                var user = LineUser(extension);
+                if (user == null) continue;
+                bool outgoing = extension == (string)call["from"];
+                var other = outgoing ? (string)call["to"] : (string)call["from"];
+                _events.Add(new JObject
+                {
+                    ["Name"] = "CALL", ["To"] = user["UserID"],
+                    ["Data"] = new JObject
+                    {
+                        ["reason"] = reason, ["servertime"] = Now(),
+                        ["calls"] = new JArray(new JObject { ["data"] = new JObject { ["ivrid"] = call["ivrid"], ["recording"] = new JObject { ["Filename"] = call["recording"] } } })
+                    }
+                });
+                var team = Extension(user);
+                if (reason == "ANSWER")
+                    ((JArray)team["calls"]).Add(new JObject
+                    {
+                        ["ivrid"] = call["ivrid"], ["callername"] = outgoing ? other : call["fromName"], ["callerphone"] = other,
+                        ["callstatus"] = "talking", ["direction"] = outgoing ? "out" : "in", ["callStarted"] = call["started"],
+                        ["callAnswered"] = call["answered"], ["answered"] = 1, ["recording"] = new JObject { ["Filename"] = call["recording"] }
+                    });
+                else
+                    ((JArray)_store["Calls"]).Add(new JObject { ["UserCode"] = user["UserCode"], ["Direction"] = outgoing ? "out" : "in", ["Answered"] = true, ["Duration"] = Now() - (int)call["answered"] });
+                _events.Add(new JObject { ["Name"] = "EXTENSION", ["Data"] = new JObject { ["eventName"] = "EXTENSION", ["reason"] = reason, ["servertime"] = Now(), ["data"] = team } });
             }
         }
 
