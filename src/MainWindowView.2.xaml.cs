@@ -233,6 +233,7 @@ namespace DradaTra
             try
             {
                 AddUIcontentToUserStatusCombo(); // Use cache
+                if (UserStatusCombo.Items.Count > 0) NotifyUserStatusLoadingVisibility.Value = Visibility.Collapsed;
             }
             catch (Exception ex)
             {

@@ -222,7 +222,7 @@ namespace DradaTra.Helpers
                     client.Headers[HttpRequestHeader.ContentType] = "application/json";
                     if (!string.IsNullOrEmpty(bearer))
                         client.Headers[HttpRequestHeader.Authorization] = "Bearer " + bearer;
-                    answer = JObject.Parse(client.UploadString(ServiceUrl(path), request.ToString(Formatting.None)));
+                    answer = JsonConvert.DeserializeObject<JObject>(client.UploadString(ServiceUrl(path), request.ToString(Formatting.None)), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
                     return 0;
                 }
             }

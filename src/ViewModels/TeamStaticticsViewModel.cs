@@ -299,8 +299,8 @@ namespace DradaTra.ViewModels
                 var SettingsSpeedDial = Settings.Default.SpeedDialsTeamExtensions;
                 if (SelectedExtension != null)
                 {
-                    // This holds null when no speed-dial setting has this extension user, and the
-                    // permission cases below read it.
+                    // This holds null when no speed-dial setting has this extension user; the
+                    // permission cases below then show the missing-permission warning.
                     SpeedDialsJsonMapper SettingsSpeedDialItem = SettingsSpeedDial.Where(c => c.extension_user == SelectedExtension.ExtenUser)?.FirstOrDefault();
 
                     switch (SelectedExtension.ActionSelectedItem)
@@ -389,7 +389,7 @@ namespace DradaTra.ViewModels
                             // The whisper, pull, eavesdrop and conference actions each dial the
                             // code stored for this extension in settings. A null code shows a
                             // missing-permission warning instead.
-                            if (SettingsSpeedDialItem.whisper != null)
+                            if (SettingsSpeedDialItem?.whisper != null)
                             {
                                 ((MainWindowView)(Application.Current.MainWindow)).CreateCall(SettingsSpeedDialItem.whisper, "", "");
                             }
@@ -399,7 +399,7 @@ namespace DradaTra.ViewModels
                             }
                             break;
                         case "Pull":
-                            if (SettingsSpeedDialItem.pickup != null)
+                            if (SettingsSpeedDialItem?.pickup != null)
                             {
                                 ((MainWindowView)(Application.Current.MainWindow)).CreateCall(SettingsSpeedDialItem.pickup, "", "");
                             }
@@ -409,7 +409,7 @@ namespace DradaTra.ViewModels
                             }
                             break;
                         case "Eavesdrop":
-                            if (SettingsSpeedDialItem.spy != null)
+                            if (SettingsSpeedDialItem?.spy != null)
                             {
                                 ((MainWindowView)(Application.Current.MainWindow)).CreateCall(SettingsSpeedDialItem.spy, "", "");
                             }
@@ -419,7 +419,7 @@ namespace DradaTra.ViewModels
                             }
                             break;
                         case "Conference":
-                            if (SettingsSpeedDialItem.conference != null)
+                            if (SettingsSpeedDialItem?.conference != null)
                             {
                                 ((MainWindowView)(Application.Current.MainWindow)).CreateCall(SettingsSpeedDialItem.conference, "", "");
                             }

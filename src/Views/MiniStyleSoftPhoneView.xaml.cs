@@ -349,11 +349,9 @@ namespace DradaTra.Views
         private void FullScreenButton_Click(object sender, RoutedEventArgs e)
         {
 
-            // The window is hidden before the main window is shown modally. ShowFullView then
-            // closes it.
+            // The window is hidden, and ShowFullView shows the main window again and closes it.
             Hide();
             ShowFullView();
-            MainWindowView.ShowDialog();
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -93,6 +94,21 @@ namespace DradaTra.Tests
             Assert.NotEqual(spent.Token, MilelixLogin.Tokens.Token);
             Assert.NotEqual(spent.RefreshToken, MilelixLogin.Tokens.RefreshToken);
             Assert.Equal(MilelixLogin.Tokens.Token, new DB().LoadSettingFromDb().VcToken);
+        }
+
+        [Fact]
+        public void StoredTokenExpiry_ReadsBackUnderADayFirstCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-GB");
+            try
+            {
+                LogIn();
+                // As the window reads it at start and in its refresh timer.
+                var expiry = Convert.ToDateTime(new DB().LoadSettingFromDb().VcTokenExpiry);
+                Assert.InRange((expiry - DateTime.Now).TotalSeconds, 43190, 43200);
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
         }
 
         [Fact]
