@@ -3,7 +3,8 @@
 // SIPCallbackEvents on its own thread. Registration and calls go to the service stand-in
 // (stubs/Server) on the line's server and SIP port, in that stand-in's plain protocol over HTTP
 // instead of SIP: it checks the line's password, routes calls and rings the line, which reads its
-// signalling while registered. There is no audio. setLicenseKey always refuses the key.
+// signalling while registered, and hands transfers to it. There is no audio. setLicenseKey always
+// refuses the key.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -28,6 +29,8 @@ namespace PortSIP
         private readonly HashSet<int> _conference = new HashSet<int>();
         // Each session's call at the service and its side of it ("caller" or "callee").
         private readonly ConcurrentDictionary<int, (string CallId, string Side)> _calls = new ConcurrentDictionary<int, (string, string)>();
+        // The party each dialled (or transferred) session is calling, as a SIP URI.
+        private readonly ConcurrentDictionary<int, string> _dialled = new ConcurrentDictionary<int, string>();
         private readonly List<AUDIOCODEC_TYPE> _audioCodecs = new List<AUDIOCODEC_TYPE>();
         private int _lastSessionId;
         private bool _initialized;
@@ -133,7 +136,8 @@ namespace PortSIP
         /// <summary>
         /// While registered, reads the line's signalling from the service: an INVITE rings the line
         /// (listed by onInviteIncoming before onReceivedSignaling, which may answer it), "answered"
-        /// and "closed" reach the session of that side of the call.
+        /// and "closed" reach the session of that side of the call, and "moved" hands the session
+        /// to the call a transfer put it in.
         /// </summary>
         private void Listen(string user)
         {
@@ -156,9 +160,16 @@ namespace PortSIP
                         }
                         foreach (var session in _calls.Where(c => c.Value.Equals(call)).Select(c => c.Key).ToList())
                         {
-                            if ((string)signal["type"] == "answered")
+                            if ((string)signal["type"] == "moved")
                             {
-                                Post(() => _events.onInviteAnswered(0, 0, session, "", "", "", "", "PCMU", "", true, false));
+                                _calls[session] = ((string)signal["newCallId"], (string)signal["newSide"]);
+                                _dialled[session] = "sip:" + signal["party"] + "@" + _server;
+                            }
+                            else if ((string)signal["type"] == "answered")
+                            {
+                                string dialled;
+                                _dialled.TryGetValue(session, out dialled);
+                                Post(() => _events.onInviteAnswered(0, 0, session, "", "", "", dialled ?? "", "PCMU", "", true, false));
                                 Post(() => _events.onInviteConnected(0, 0, session));
                             }
                             else if (_calls.TryRemove(session, out _) && _sessions.TryRemove(session, out _))
@@ -200,7 +211,8 @@ namespace PortSIP
             if (!Registered) return PortSIP_Errors.ECoreUserNotSet;
             int sessionId = Interlocked.Increment(ref _lastSessionId);
             _sessions[sessionId] = false;
-            string number = callee.StartsWith("sip:") ? callee.Substring(4).Split('@')[0] : callee;
+            string number = Number(callee);
+            _dialled[sessionId] = "sip:" + number + "@" + _server;
             Post(() => _events.onInviteTrying(0, 0, sessionId));
             Task.Run(() =>
             {
@@ -249,16 +261,36 @@ namespace PortSIP
             return SetHold(sessionId, false);
         }
 
+        /// <summary>
+        /// The service moves the other party's call to referTo and closes this side.
+        /// </summary>
         public int refer(int sessionId, string referTo)
         {
-            if (!_sessions.ContainsKey(sessionId)) return PortSIP_Errors.ECoreSessionNotFound;
+            (string CallId, string Side) call;
+            if (!_calls.TryGetValue(sessionId, out call)) return PortSIP_Errors.ECoreSessionNotFound;
+            int code = Send("refer", new JObject { ["callId"] = call.CallId, ["side"] = call.Side, ["to"] = Number(referTo) }, out _);
+            if (code != 200)
+            {
+                Post(() => _events.onReferRejected(0, 0, sessionId, "Transfer refused", code == 0 ? 408 : code));
+                return -code;
+            }
             Post(() => _events.onReferAccepted(0, 0, sessionId));
             return PortSIP_Errors.ECoreErrorNone;
         }
 
+        /// <summary>
+        /// The service connects the other parties of the two sessions and closes this line's sides.
+        /// </summary>
         public int attendedRefer(int sessionId, int replaceSessionId, string referTo)
         {
-            if (!_sessions.ContainsKey(sessionId) || !_sessions.ContainsKey(replaceSessionId)) return PortSIP_Errors.ECoreSessionNotFound;
+            (string CallId, string Side) call, replaced;
+            if (!_calls.TryGetValue(sessionId, out call) || !_calls.TryGetValue(replaceSessionId, out replaced)) return PortSIP_Errors.ECoreSessionNotFound;
+            int code = Send("attended", new JObject { ["callId"] = call.CallId, ["side"] = call.Side, ["callId2"] = replaced.CallId, ["side2"] = replaced.Side }, out _);
+            if (code != 200)
+            {
+                Post(() => _events.onACTVTransferFailure(0, 0, sessionId, "Transfer refused", code == 0 ? 408 : code));
+                return -code;
+            }
             Post(() => _events.onACTVTransferSuccess(0, 0, sessionId));
             return PortSIP_Errors.ECoreErrorNone;
         }
@@ -411,6 +443,11 @@ namespace PortSIP
             if (!_sessions.ContainsKey(sessionId)) return PortSIP_Errors.ECoreSessionNotFound;
             _sessions[sessionId] = hold;
             return PortSIP_Errors.ECoreErrorNone;
+        }
+
+        private static string Number(string uri)
+        {
+            return uri.StartsWith("sip:") ? uri.Substring(4).Split('@')[0] : uri;
         }
 
         private static int DeviceName(int index, string device, StringBuilder name)

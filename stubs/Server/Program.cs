@@ -3,8 +3,10 @@
 // token refresh, status changes, SSO domain lookup, speed dials, statistics, the queue header and
 // a realtime event feed. On the lines' SIP port (store's SipPort) it is also the registrar and
 // router of the lines in its own plain protocol over HTTP (/sip/...), with no real SIP: it checks
-// registrations, rings extensions, has an outside party answer other numbers, rings an extension
-// or a queue from an outside caller (/ring) and publishes the calls' events.
+// registrations, rings extensions (a caller's speed-dial key rings its number), has an outside
+// party answer other numbers, transfers calls, rings an extension or a queue from an outside
+// caller (/ring) and publishes the calls' events. It also serves the accounts' call popup service
+// (/popup), which answers the caller's page address (/caller).
 // Start: mono DradaTraServer.exe [port] (default 8765).
 using System;
 using System.Collections.Generic;
@@ -31,6 +33,7 @@ namespace DradaTraServer
         private readonly Dictionary<string, List<JObject>> _lines = new Dictionary<string, List<JObject>>();
         private readonly Dictionary<string, JObject> _calls = new Dictionary<string, JObject>();
         private int _lastCall;
+        private string _address;
 
         public Program(JObject store)
         {
@@ -49,6 +52,7 @@ namespace DradaTraServer
 
         public void Run(int port)
         {
+            _address = "http://127.0.0.1:" + port;
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Prefixes.Add("http://127.0.0.1:" + _store["SipPort"] + "/");
@@ -68,7 +72,11 @@ namespace DradaTraServer
             try
             {
                 string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                var request = body.TrimStart().StartsWith("{") ? JObject.Parse(body) : new JObject();
+                bool json = body.TrimStart().StartsWith("{");
+                var request = json ? JObject.Parse(body) : new JObject();
+                // A form body (the popup service's) is read into the same shape.
+                foreach (var pair in body.Split('&').Select(p => p.Split('=')).Where(p => !json && p.Length == 2))
+                    request[Uri.UnescapeDataString(pair[0])] = Uri.UnescapeDataString(pair[1].Replace('+', ' '));
                 var auth = context.Request.Headers["Authorization"] ?? "";
                 string bearer = auth.StartsWith("Bearer ") ? auth.Substring(7) : null;
                 lock (_lock)
@@ -148,7 +156,14 @@ namespace DradaTraServer
                     pending.Clear();
                     return new JObject { ["events"] = signalling };
                 case "/sip/invite":
-                    return Invite((string)request["from"], LineUser((string)request["from"])?["UserName"]?.ToString(), (string)request["to"], false, ref status);
+                    user = LineUser((string)request["from"]);
+                    // A caller's speed-dial key is dialled as the key's number.
+                    var key = user == null ? null : UserSpeedDials((string)user["UserCode"]).FirstOrDefault(s => (string)s["SpeedDialKey"] == (string)request["to"]);
+                    return Invite((string)request["from"], user?["UserName"]?.ToString(), (string)key?["SpeedDialNumber"] ?? (string)request["to"], false, ref status);
+                case "/sip/refer":
+                    return Refer(Call((string)request["callId"], ref status), (string)request["side"], (string)request["to"], ref status);
+                case "/sip/attended":
+                    return Attended(Call((string)request["callId"], ref status), (string)request["side"], Call((string)request["callId2"], ref status), (string)request["side2"], ref status);
                 case "/ring":
                     if (request["queue"] != null)
                         return RingQueue((int)request["queue"], (string)request["from"], (string)request["name"], ref status);
@@ -158,11 +173,18 @@ namespace DradaTraServer
                 case "/sip/bye":
                     return Bye(Call((string)request["callId"], ref status), (string)request["user"], (string)request["side"] != "callee");
                 case "/realtime":
-                    if ((user = Valid(_tokens, query["token"])) == null) { status = 401; return Error("token refused"); }
                     int after = int.Parse(query["after"] ?? "-1");
+                    // A feed that has started is an open connection: it keeps the token it began with.
+                    if ((user = Valid(_tokens, query["token"], after >= 0)) == null) { status = 401; return Error("token refused"); }
                     // An event addressed to one user (To) reaches only that user's feed.
                     var events = after < 0 ? Snapshots() : _events.Skip(after).Where(e => e["To"] == null || (int)e["To"] == (int)user["UserID"]);
                     return new JObject { ["position"] = _events.Count, ["events"] = new JArray(events) };
+                case "/popup":
+                    // The call popup service: the address of the caller's page.
+                    return new JObject { ["URL"] = _address + "/caller?number=" + Uri.EscapeDataString((string)request["number"] ?? "") };
+                case "/caller":
+                    // The caller's page: the calls the service has from that number.
+                    return Data(new JArray(_calls.Values.Where(c => (string)c["from"] == query["number"])));
                 default:
                     status = 404;
                     return Error("no such service");
@@ -218,7 +240,7 @@ namespace DradaTraServer
         {
             var popup = (string)LineUser(extension)["PopupUrl"];
             var headers = (autoAnswer ? "Call-Info: <sip:" + extension + ">;answer-after=0;delay=0\r\n" : "")
-                + (popup != null ? "X-VC-JSON-URL: " + popup.Replace("{caller}", (string)call["from"]) + "\r\n" : "");
+                + (popup != null ? "X-VC-JSON-URL: " + popup.Replace("{service}", _address).Replace("{caller}", (string)call["from"]) + "\r\n" : "");
             ((JArray)call["ringing"]).Add(extension);
             _lines[extension].Add(new JObject { ["type"] = "invite", ["side"] = "callee", ["callId"] = call["callId"], ["from"] = call["from"], ["fromName"] = call["fromName"], ["headers"] = headers });
         }
@@ -328,6 +350,80 @@ namespace DradaTraServer
         }
 
         /// <summary>
+        /// The number on one side of a call: the caller, or the line that answered (else the
+        /// number dialled).
+        /// </summary>
+        private static string Party(JObject call, string side)
+        {
+            return side == "caller" ? (string)call["from"] : (string)call["answeredBy"] ?? (string)call["to"];
+        }
+
+        private static string OtherSide(string side)
+        {
+            return side == "caller" ? "callee" : "caller";
+        }
+
+        /// <summary>
+        /// A party's line (when it is one) goes on in another call, on the given side of it, with the
+        /// party on its other side.
+        /// </summary>
+        private void Move(JObject call, string side, JObject newCall, string newSide)
+        {
+            List<JObject> line;
+            if (_lines.TryGetValue(Party(call, side) ?? "", out line))
+                line.Add(new JObject { ["type"] = "moved", ["callId"] = call["callId"], ["side"] = side, ["newCallId"] = newCall["callId"], ["newSide"] = newSide, ["party"] = Party(newCall, OtherSide(newSide)) });
+        }
+
+        /// <summary>
+        /// The agent's side leaves an answered call that goes on elsewhere.
+        /// </summary>
+        private void Leave(JObject call, string side)
+        {
+            Signal(Party(call, side), "closed", call, side);
+            call["state"] = "ended";
+            CallEvents(call, "HANGUP");
+        }
+
+        /// <summary>
+        /// Blind transfer: the other party calls the target (a line rings with it as the caller,
+        /// another number is answered by an outside party) and the agent's side leaves.
+        /// </summary>
+        private JObject Refer(JObject call, string side, string to, ref int status)
+        {
+            if (call == null || (string)call["state"] != "answered") { status = 404; return Error("no answered call"); }
+            string other = OtherSide(side), number = Party(call, other);
+            var moved = Invite(number, other == "caller" ? (string)call["fromName"] : number, to, false, ref status);
+            if (status != 200) return moved;
+            Move(call, other, _calls[(string)moved["callId"]], "caller");
+            Leave(call, side);
+            return Error(null);
+        }
+
+        /// <summary>
+        /// Attended transfer: the other parties of the agent's two calls are connected with each
+        /// other, and the agent leaves both calls.
+        /// </summary>
+        private JObject Attended(JObject call, string side, JObject call2, string side2, ref int status)
+        {
+            if ((string)call?["state"] != "answered" || (string)call2?["state"] != "answered") { status = 404; return Error("no answered calls"); }
+            string other = OtherSide(side), other2 = OtherSide(side2);
+            var joined = NewCall(Party(call, other), other == "caller" ? (string)call["fromName"] : Party(call, other), Party(call2, other2));
+            joined["state"] = "answered";
+            joined["answered"] = Now();
+            if (_lines.ContainsKey((string)joined["to"]))
+            {
+                joined["answeredBy"] = joined["to"];
+                ((JArray)joined["ringing"]).Add(joined["to"]);
+            }
+            Move(call, other, joined, "caller");
+            Move(call2, other2, joined, "callee");
+            Leave(call, side);
+            Leave(call2, side2);
+            CallEvents(joined, "ANSWER");
+            return Error(null);
+        }
+
+        /// <summary>
         /// For each agent in the call: its own event (CALL, read as StartRecButton) and the team's
         /// EXTENSION event; a finished call is counted in the agent's statistics.
         /// </summary>
@@ -354,7 +450,8 @@ namespace DradaTraServer
                     {
                         ["ivrid"] = call["ivrid"], ["callername"] = outgoing ? other : call["fromName"], ["callerphone"] = other,
                         ["callstatus"] = "talking", ["direction"] = outgoing ? "out" : "in", ["callStarted"] = call["started"],
-                        ["callAnswered"] = call["answered"], ["answered"] = 1, ["recording"] = new JObject { ["Filename"] = call["recording"] }
+                        ["callAnswered"] = call["answered"], ["answered"] = 1, ["recording"] = new JObject { ["Filename"] = call["recording"] },
+                        ["channel"] = "SIP/" + Party(call, "caller") + "-" + call["callId"], ["channel2"] = "SIP/" + Party(call, "callee") + "-" + call["callId"]
                     });
                 else
                     ((JArray)_store["Calls"]).Add(new JObject { ["UserCode"] = user["UserCode"], ["Direction"] = outgoing ? "out" : "in", ["Answered"] = true, ["Duration"] = Now() - (int)call["answered"] });
@@ -362,10 +459,10 @@ namespace DradaTraServer
             }
         }
 
-        private static JObject Valid(Dictionary<string, (JObject User, DateTime Expiry)> tokens, string token)
+        private static JObject Valid(Dictionary<string, (JObject User, DateTime Expiry)> tokens, string token, bool evenExpired = false)
         {
             (JObject User, DateTime Expiry) entry;
-            return tokens.TryGetValue(token ?? "", out entry) && entry.Expiry > DateTime.Now ? entry.User : null;
+            return tokens.TryGetValue(token ?? "", out entry) && (evenExpired || entry.Expiry > DateTime.Now) ? entry.User : null;
         }
 
         private JObject FindUser(JObject request)
