@@ -75,8 +75,9 @@ namespace DradaTraServer
                 bool json = body.TrimStart().StartsWith("{");
                 var request = json ? JObject.Parse(body) : new JObject();
                 // A form body (the popup service's) is read into the same shape.
-                foreach (var pair in body.Split('&').Select(p => p.Split('=')).Where(p => !json && p.Length == 2))
-                    request[Uri.UnescapeDataString(pair[0])] = Uri.UnescapeDataString(pair[1].Replace('+', ' '));
+                if (!json)
+                    foreach (var pair in body.Split('&').Select(p => p.Split('=')).Where(p => p.Length == 2))
+                        request[Uri.UnescapeDataString(pair[0])] = Uri.UnescapeDataString(pair[1].Replace('+', ' '));
                 var auth = context.Request.Headers["Authorization"] ?? "";
                 string bearer = auth.StartsWith("Bearer ") ? auth.Substring(7) : null;
                 lock (_lock)
