@@ -172,12 +172,18 @@ namespace PortSIP
                                 Post(() => _events.onInviteAnswered(0, 0, session, "", "", "", dialled ?? "", "PCMU", "", true, false));
                                 Post(() => _events.onInviteConnected(0, 0, session));
                             }
-                            else if (_calls.TryRemove(session, out _) && _sessions.TryRemove(session, out _))
-                                Post(() => _events.onInviteClosed(0, 0, session));
+                            else
+                                Close(session);
                         }
                     }
                 Thread.Sleep(200);
             }
+        }
+
+        private void Close(int session)
+        {
+            if (_calls.TryRemove(session, out _) && _sessions.TryRemove(session, out _))
+                Post(() => _events.onInviteClosed(0, 0, session));
         }
 
         /// <summary>
@@ -226,7 +232,12 @@ namespace PortSIP
                     Post(() => _events.onInviteFailure(0, 0, sessionId, "Temporarily Unavailable", code == 0 ? 408 : code));
                     return;
                 }
-                _calls[sessionId] = ((string)answer["callId"], "caller");
+                // A dial that takes a ringing call joins it on the callee side, in place of this
+                // line's own ringing session of it.
+                var joined = ((string)answer["callId"], (string)answer["side"] ?? "caller");
+                foreach (var ringing in _calls.Where(c => c.Value.Equals(joined)).Select(c => c.Key).ToList())
+                    Close(ringing);
+                _calls[sessionId] = joined;
                 Post(() => _events.onInviteRinging(0, 0, sessionId, "Ringing", 180));
             });
             return sessionId;

@@ -4,7 +4,8 @@
 // a realtime event feed. On the lines' SIP port (store's SipPort) it is also the registrar and
 // router of the lines in its own plain protocol over HTTP (/sip/...), with no real SIP: it checks
 // registrations, rings extensions (a caller's speed-dial key rings its number), has an outside
-// party answer other numbers, transfers calls, rings an extension or a queue from an outside
+// party answer other numbers, transfers calls, has a line take a waiting queue caller or the call
+// ringing at a team member's extension (pickup code), rings an extension or a queue from an outside
 // caller (/ring) and publishes the calls' events. It also serves the accounts' call popup service
 // (/popup), which answers the caller's page address (/caller).
 // Start: mono DradaTraServer.exe [port] (default 8765).
@@ -158,9 +159,16 @@ namespace DradaTraServer
                     return new JObject { ["events"] = signalling };
                 case "/sip/invite":
                     user = LineUser((string)request["from"]);
+                    string to = (string)request["to"];
+                    // A waiting queue caller (qp_<IvrUniqueID>) or a team member's pickup code takes that ringing call.
+                    var pickup = _store["TeamCodes"].FirstOrDefault(c => (string)c["pickup"] == to);
+                    if (to.StartsWith("qp_") || pickup != null)
+                        return Take(pickup == null ? Waiting(to.Substring(3))
+                            : _calls.Values.FirstOrDefault(c => (string)c["state"] == "ringing" && c["ringing"].Any(l => (string)l == (string)pickup["extension_user"])),
+                            (string)request["from"], ref status);
                     // A caller's speed-dial key is dialled as the key's number.
-                    var key = user == null ? null : UserSpeedDials((string)user["UserCode"]).FirstOrDefault(s => (string)s["SpeedDialKey"] == (string)request["to"]);
-                    return Invite((string)request["from"], user?["UserName"]?.ToString(), (string)key?["SpeedDialNumber"] ?? (string)request["to"], false, ref status);
+                    var key = user == null ? null : UserSpeedDials((string)user["UserCode"]).FirstOrDefault(s => (string)s["SpeedDialKey"] == to);
+                    return Invite((string)request["from"], user?["UserName"]?.ToString(), (string)key?["SpeedDialNumber"] ?? to, false, ref status);
                 case "/sip/refer":
                     return Refer(Call((string)request["callId"], ref status), (string)request["side"], (string)request["to"], ref status);
                 case "/sip/attended":
@@ -244,6 +252,43 @@ namespace DradaTraServer
                 + (popup != null ? "X-VC-JSON-URL: " + popup.Replace("{service}", _address).Replace("{caller}", (string)call["from"]) + "\r\n" : "");
             ((JArray)call["ringing"]).Add(extension);
             _lines[extension].Add(new JObject { ["type"] = "invite", ["side"] = "callee", ["callId"] = call["callId"], ["from"] = call["from"], ["fromName"] = call["fromName"], ["headers"] = headers });
+        }
+
+        /// <summary>
+        /// The call of a caller waiting in a queue; a stored caller, which has no call yet, gets one.
+        /// </summary>
+        private JObject Waiting(string ivrid)
+        {
+            var queue = _store["Queues"].FirstOrDefault(q => q["Calls"].Any(c => (string)c["IvrUniqueID"] == ivrid));
+            if (queue == null) return null;
+            var call = _calls.Values.FirstOrDefault(c => (string)c["ivrid"] == ivrid && (string)c["state"] == "ringing");
+            if (call != null) return call;
+            var waiting = queue["Calls"].First(c => (string)c["IvrUniqueID"] == ivrid);
+            call = NewCall((string)waiting["CallerID"], (string)waiting["CallerName"], null);
+            call["ivrid"] = ivrid;
+            call["queue"] = queue["QueueID"];
+            return call;
+        }
+
+        /// <summary>
+        /// A line takes a ringing call (none: refused) on its callee side: it rings with it, and after
+        /// a second answers it as a rung line would, so the other lines ringing with it are closed; a
+        /// call that has been answered or ended by then closes the line's side.
+        /// </summary>
+        private JObject Take(JObject call, string extension, ref int status)
+        {
+            if (call == null) { status = 404; return Error("no such ringing call"); }
+            ((JArray)call["ringing"]).Add(extension);
+            System.Threading.Tasks.Task.Delay(1000).ContinueWith(_ =>
+            {
+                lock (_lock)
+                {
+                    if ((string)call["state"] != "ringing") { Signal(extension, "closed", call, "callee"); return; }
+                    Answered(call, extension);
+                    Signal(extension, "answered", call, "callee");
+                }
+            });
+            return new JObject { ["ErrorCode"] = 0, ["callId"] = call["callId"], ["side"] = "callee" };
         }
 
         /// <summary>
