@@ -63,6 +63,7 @@ namespace DradaTra
                     // WaitForExit returns.
                     process.StandardInput.WriteLine("exit");
                     process.WaitForExit();
+                    process.Dispose();
                 }
                 return true;
             }

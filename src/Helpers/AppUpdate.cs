@@ -34,11 +34,10 @@ namespace DradaTra.Helpers
             {
                 try
                 {
-                    if (cd.CheckForUpdate())
+                    UpdateCheckInfo info = cd.CheckForDetailedUpdate();
+                    if (info.UpdateAvailable)
                     {
-                        // CurrentVersion is the installed version, not the one found on the
-                        // server.
-                        NewVersionTitle = cd.CurrentVersion.ToString();
+                        NewVersionTitle = info.AvailableVersion.ToString();
                         MilelixLogger.LOGGER.Info(" CurrentVersion" + cd.CurrentVersion.ToString() + "ad.CheckForUpdate() Is true");
                     }
                 }
@@ -100,7 +99,7 @@ namespace DradaTra.Helpers
                     // Handlers are added on each call, so repeated calls register them more than
                     // once.
                     ad.UpdateCompleted += UpdateCompleted;
-                    ad.CheckForUpdateProgressChanged += UpdateProgress;
+                    ad.UpdateProgressChanged += UpdateProgress;
                     ad.UpdateAsync();
                 }
                 catch (DeploymentDownloadException dde)

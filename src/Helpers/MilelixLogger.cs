@@ -124,8 +124,8 @@ namespace DradaTra.Helpers
         }
 
         /// <summary>
-        /// Escapes slash, backslash and double quote with a leading backslash so the text can sit
-        /// inside a JSON string. A null value throws.
+        /// Escapes slash, backslash and double quote with a leading backslash, and control
+        /// characters as \uXXXX, so the text can sit inside a JSON string. A null value throws.
         /// </summary>
         public static string EscapeStringValue(string value)
         {
@@ -152,7 +152,11 @@ namespace DradaTra.Helpers
                         break;
 
                     default:
-                        output.Append(c);
+                        // JSON allows no raw control characters, line breaks included.
+                        if (c < ' ')
+                            output.AppendFormat("\\u{0:x4}", (int)c);
+                        else
+                            output.Append(c);
                         break;
                 }
             }

@@ -33,10 +33,10 @@ namespace DradaTra.Helpers
         private const int MAX_PORT = 66000;
 
         private WaveOutEvent soundPlayer;
+        private Mp3FileReader ringFile;
         PortSIP.PortSIPLib portSipLib;
         private static SipController instance = null;
         private static readonly object instanceLock = new object();
-        private int _sessionId;
 
         public DateTime ConnectSipLastRun;
         public SIP_STATES SipState = SIP_STATES.UNKNOWN;
@@ -188,7 +188,6 @@ namespace DradaTra.Helpers
         public ObservableImmutableList<ActiveCall> incomingCallsList { get; set; }
 
         private bool PlayingDialtone = false;
-        private bool _openWithCmd = false;
         public bool ConnectSipIsRunning = false;
         public bool NetworkStatus = true;
         public DateTime SipSignalingLastTimeStemp = DateTime.Now;
@@ -278,8 +277,8 @@ namespace DradaTra.Helpers
                     {
                         ac.Selected = false;
                     }
-                    if (activeCallsList.Where(x => (x.Line != line)).Any())
-                        activeCallsList.Where(x => (x.Line != line)).FirstOrDefault().Selected = true;
+                    if (activeCallsList.Where(x => (x.Line == line)).Any())
+                        activeCallsList.Where(x => (x.Line == line)).FirstOrDefault().Selected = true;
                 }
             }
             catch (Exception e)
@@ -332,6 +331,7 @@ namespace DradaTra.Helpers
                 string RingMusic = ((Properties.Settings.Default.RingFolder + Properties.Settings.Default.RingMusic).Replace("\\", "/")) + ".mp3";
                 Mp3FileReader mp3File = new Mp3FileReader(RingMusic);
                 StopRinging();
+                ringFile = mp3File;
                 soundPlayerInit();
                 LoopStream loop = new LoopStream(mp3File);
                 soundPlayer.Volume = 1;
@@ -353,6 +353,7 @@ namespace DradaTra.Helpers
                         soundPlayer.Stop();
                     soundPlayer.Dispose();
                     soundPlayer = null;
+                    ringFile?.Dispose();
                 }
                 catch (Exception e)
                 {
@@ -490,7 +491,7 @@ namespace DradaTra.Helpers
             if (localAddress == null || string.IsNullOrWhiteSpace(localAddress) || localAddress == "127.0.0.1" || localAddress == "Auto")
             {
                 // Get the source IP via open Socket
-                var endPoint = new IPEndPoint(IPAddress.Parse(Properties.Settings.Default.SipServer), 5060);
+                var endPoint = new IPEndPoint(Dns.GetHostAddresses(Properties.Settings.Default.SipServer).First(a => a.AddressFamily == AddressFamily.InterNetwork), 5060);
 
                 using (Socket socket = new Socket(endPoint.AddressFamily, System.Net.Sockets.SocketType.Dgram, ProtocolType.Udp))
                 {
@@ -756,9 +757,8 @@ namespace DradaTra.Helpers
                                     try
                                     {
                                         myWebClient.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-                                        _sessionId = sessionId;
-                                        _openWithCmd = openWithCmd;
-                                        myWebClient.UploadStringCompleted += new UploadStringCompletedEventHandler(Client_UploadStringCompleted);
+                                        // Each request carries its own session, mode and URL to its completion.
+                                        myWebClient.UploadStringCompleted += (s, e) => Client_UploadStringCompleted(s, e, sessionId, openWithCmd, lastPopupURL);
                                         string requestUrl = header1.Split('?')[0];
                                         if (IsWebUrl(requestUrl))
                                         {
@@ -789,7 +789,7 @@ namespace DradaTra.Helpers
             }
         }
 
-        private void Client_UploadStringCompleted(object sender, UploadStringCompletedEventArgs e) 
+        private void Client_UploadStringCompleted(object sender, UploadStringCompletedEventArgs e, int sessionId, bool openWithCmd, string lastPopupURL)
         {
             if (e.Error != null)
             {
@@ -803,7 +803,6 @@ namespace DradaTra.Helpers
                     var Username = Properties.Settings.Default.MilelixUserName;
                     var header = new StringBuilder();
                     var openHeader = false;
-                    var lastPopupURL = "";
                     String response = e.Result;
                     response = response.Trim(new Char[] { '"' });
                     response = response.Replace("\\", "");
@@ -820,9 +819,9 @@ namespace DradaTra.Helpers
                             MilelixLogger.LOGGER.Info(String.Format("User - {0}: popup URL is not an http or https address {1}", Username, popupLink));
                         }
                         else
-                            if (ProcessStarter.Start(popupLink, false, _openWithCmd)) 
+                            if (ProcessStarter.Start(popupLink, false, openWithCmd)) 
                                 {
-                                    ActiveCall.openedInviteHeaders.TryAdd(_sessionId, ActiveCall.inviteHeaders[_sessionId]);
+                                    ActiveCall.openedInviteHeaders.TryAdd(sessionId, ActiveCall.inviteHeaders[sessionId]);
                                 }
                             }
                     ActiveCall.LastPopupURL = lastPopupURL;
@@ -1495,7 +1494,8 @@ namespace DradaTra.Helpers
                 string LOCAL_IP_ADDRESS = getLocalIP();
 
                 int LOCAL_SIP_PORT = 0;
-                LOCAL_SIP_PORT = ((IPEndPoint)new UdpClient(0, AddressFamily.InterNetwork).Client.LocalEndPoint).Port;
+                using (var udpClient = new UdpClient(0, AddressFamily.InterNetwork))
+                    LOCAL_SIP_PORT = ((IPEndPoint)udpClient.Client.LocalEndPoint).Port;
                 int nRet = portSipLib.setUser(USER_NAME, DISPLAY_NAME, USER_NAME,
                     USER_PASSWORD, LOCAL_IP_ADDRESS, LOCAL_SIP_PORT,
                     SIP_SERVER_Domain, SIP_SERVER, SIP_PORT,
@@ -1611,6 +1611,7 @@ namespace DradaTra.Helpers
             catch (Exception e)
             {
                 MilelixLogger.LOGGER.ErrorException("SOFTLOG Got ConnectSip portSipLib.RegisterServer exception.", e);
+                ConnectSipIsRunning = false;
             }
             
 
@@ -1621,7 +1622,7 @@ namespace DradaTra.Helpers
         {
             portSipLib.unInitialize();
             portSipLib.releaseCallbackHandlers();
-            _SIPInitialized = false;
+            SIPInitialized = false;
             ConnectSipIsRunning = false;
         }
 
@@ -1654,7 +1655,7 @@ namespace DradaTra.Helpers
         {
             if (!SIPInitialized || !Connected)
                 return false;
-            int nRet = 0;
+            int nRet = -1;
             try
             {
                 nRet = portSipLib.setAudioDeviceId(Properties.Settings.Default.Microphone, Properties.Settings.Default.Speakers);
@@ -1664,7 +1665,7 @@ namespace DradaTra.Helpers
                 MilelixLogger.LOGGER.ErrorException("setAudioDevice ErrorException", e);
                 DradaTra.HelpWindows.AlertBox.Show("Attention", "AudioDevice error, doesn't support device", MessageBoxType.Warning, DradaTra.HelpWindows.MessageBoxImage.Warning);
             }
-            if (nRet != 0)
+            if (nRet == 0)
             {
                 return true;
             }
@@ -1980,6 +1981,7 @@ namespace DradaTra.Helpers
                 MilelixLogger.LOGGER.Trace("onInviteIncoming call callerDisplayName:" + callerDisplayName);
 
                 IntPtr strBuf = Marshal.StringToHGlobalUni(callerDisplayName);
+                Marshal.FreeHGlobal(strBuf);
 
                 bool playRinging = true;
                 if (incomingCallsList.Any() || activeCallsList.Any())
@@ -2260,7 +2262,7 @@ namespace DradaTra.Helpers
         {
             if (!ConnectSipIsRunning)
             {
-                MilelixLogger.LOGGER.Info(String.Format("onReceivedSignaling:", signaling.ToString()));
+                MilelixLogger.LOGGER.Info(String.Format("onReceivedSignaling: {0}", signaling.ToString()));
                 // Update last signal to keep the active connection alive
                 SipSignalingUpdateTimeStemp();
                 // get headers signaling

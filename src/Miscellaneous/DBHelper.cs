@@ -86,7 +86,9 @@ namespace Miscellaneous
             // exception from the Execute call that follows.
             Connect();
             // A new command replaces _cmd on every call, so one instance cannot serve overlapping
-            // or concurrent queries.
+            // or concurrent queries. The previous command lets go of its parameters, so the same
+            // parameter objects can be passed again.
+            _cmd?.Parameters.Clear();
             _cmd = CreateCommand(_connection);
             _cmd.CommandType = sqlCommandType;
             // A null query throws here, before anything is sent.
@@ -94,8 +96,8 @@ namespace Miscellaneous
             _cmd.Parameters.Clear();
             for (int i = 0; i < IDbDataParameters.Length; i++)
             {
-                // Since I have clear all the items in _cmd.Parameters beforehand, I can pass the parameter itself
-                // instead of cloning it (using Clone())
+                // The previous command's collection was cleared above, so the parameter itself is
+                // passed instead of a clone (using Clone())
                 _cmd.Parameters.Add(IDbDataParameters[i]);
             }
         }
@@ -111,7 +113,7 @@ namespace Miscellaneous
         }
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return _connection.ConnectionString.Trim().ToLower().GetHashCode();
         }
         public T ExecuteScalar<T>(string sqlQuery)
         {
@@ -173,7 +175,8 @@ namespace Miscellaneous
                 tableName = string.Empty;
             tableName = tableName.Trim();
             PrepareMethodForExecute(sqlQuery, sqlCommandType, IDbDataParameters);
-            DataSet ds = new DataSet(tableName);
+            // A DataSet cannot have an empty name, so the default overloads get the default one.
+            DataSet ds = tableName.Length == 0 ? new DataSet() : new DataSet(tableName);
             IDbDataAdapter da = CreateAdapter(_cmd);
             da.Fill(ds);
             // Only the first result set is returned; a batch that yields no result set leaves

@@ -66,7 +66,7 @@ namespace DradaTra.Models
         /// <summary>
         /// Shows month/day and 24-hour time with no year, for example 03/07 14:05:09.
         /// </summary>
-        public string Time => Date.ToString("MM/dd HH:mm:ss");
+        public string Time => Date.ToString("MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
         public string ActionName { get; set; }
         public string Name => ActionName;
     }

@@ -191,6 +191,7 @@ namespace DradaTra.SQLite
             catch (System.Exception ex)
             {
                 MilelixLogger.LOGGER.ErrorException("createSettingTable Error ...", ex);
+                dbCon?.Dispose();
 
             }
         }
@@ -216,6 +217,7 @@ namespace DradaTra.SQLite
             catch (System.Exception ex)
             {
                 MilelixLogger.LOGGER.ErrorException("createSettingTable Error ...", ex);
+                dbCon?.Dispose();
 
             }
         }
@@ -268,8 +270,9 @@ namespace DradaTra.SQLite
         #region ExecuteNonQuery, exequte sql query, Return the affected rows, return -500 for fail
 
         /// <summary>
-        /// Opens its own connection, runs the statement and closes it. Returns the affected row
-        /// count, or -500 on any exception, so callers must test for -500 rather than catch.
+        /// Opens its own connection, runs the statement and closes it, also when it fails. Returns
+        /// the affected row count, or -500 on any exception, so callers must test for -500 rather
+        /// than catch.
         /// </summary>
         public int ExecuteNonQuery(string SqlStr)
         {
@@ -284,6 +287,7 @@ namespace DradaTra.SQLite
             catch (Exception ex)
             {
                 MilelixLogger.LOGGER.ErrorException("ExecuteNonQuery Error ...: ", ex);
+                dbCon?.Dispose();
                 res = -500;
             }
             return res;
@@ -308,6 +312,7 @@ namespace DradaTra.SQLite
             catch (Exception ex)
             {
                 MilelixLogger.LOGGER.ErrorException("ExecuteNonQuery Error ...: ", ex);
+                dbCon?.Dispose();
                 res = -500;
             }
             return res;
@@ -379,6 +384,7 @@ namespace DradaTra.SQLite
                             isExists = int.Parse(sqlite_loginstatus_res["LoginStatusExists"].ToString());
 
                         }
+                        sqlite_loginstatus_res.Dispose();
                     }
 
                     if (isExists > 0)
@@ -400,6 +406,7 @@ namespace DradaTra.SQLite
                             });
 
                         }
+                        sqlite_loginstatus_Reader.Dispose();
                     }
 
                 }
@@ -424,6 +431,7 @@ namespace DradaTra.SQLite
                         });
 
                     }
+                    sqlite_loginstatus_Reader.Dispose();
                     dbCon.Close();
                 }
                 return loginlist;
@@ -455,9 +463,11 @@ namespace DradaTra.SQLite
             // The user ID is parsed as an int before being put in the SQL, so non-numeric settings
             // throw FormatException instead of reaching the query.
             var sqlite_select_rdr = ExecuteQuery("SELECT [SoftPhoneCallId] ,[CallerID] ,[CallerName] ,[CallStart] ,[Duration] ,[CallType] ,[RecordUrl] ,[TransferedTo] FROM [calls] WHERE [UserID] = '" + int.Parse(Settings.Default.MilelixUserID.Trim()).ToString() + "' ORDER BY Calls.SoftPhoneCallId DESC LIMIT 500;");
-            // On a null reader the connection is left open.
             if (sqlite_select_rdr == null)
+            {
+                CloseCon();
                 return res;
+            }
 
             while (sqlite_select_rdr.Read())
             {
@@ -484,6 +494,7 @@ namespace DradaTra.SQLite
 
             }
 
+            sqlite_select_rdr.Dispose();
             CloseCon();
             return res;
         }
@@ -512,7 +523,7 @@ namespace DradaTra.SQLite
                 + "   ORDER BY `SettingId` DESC"
                 + "   LIMIT 1;");
 
-            if (sqlite_select_rdr == null) return res;
+            if (sqlite_select_rdr == null) { CloseCon(); return res; }
 
             while (sqlite_select_rdr.Read())
             {
@@ -532,6 +543,7 @@ namespace DradaTra.SQLite
                 }
             }
 
+            sqlite_select_rdr.Dispose();
             CloseCon();
             return res;
         }
@@ -562,6 +574,7 @@ namespace DradaTra.SQLite
             catch (System.Exception ex)
             {
                 MilelixLogger.LOGGER.ErrorException("SettingUpdateToken Error ...", ex);
+                dbCon?.Dispose();
 
             }
         }

@@ -23,7 +23,8 @@ namespace DradaTra.Tests
         {
             var flat = MilelixLogger.FlattenException(new InvalidOperationException("outer/part", new Exception("inner")));
             Assert.Contains("outer\\/part", flat);
-            Assert.Contains("\ninner\n", flat.Replace("\r", ""));
+            Assert.DoesNotContain("\n", flat); // a JSON string holds its line breaks escaped
+            Assert.Contains("\\u000ainner\\u000a", flat.Replace("\\u000d", ""));
             Assert.Equal("a\\/b\\\\c\\\"d", MilelixLogger.EscapeStringValue("a/b\\c\"d"));
         }
 

@@ -89,6 +89,26 @@ namespace DradaTra.Tests
             Assert.Equal(0, sip.ConnectSip());
             Assert.True(sip.SIPInitialized);
             Assert.Equal(-500, sip.ConnectSip());
+
+            // A server named by host name, with the local address left on Auto.
+            Idle();
+            AppSettings.Default["SipServer"] = "localhost";
+            Thread.Sleep(1100);
+            Assert.Equal(0, sip.ConnectSip());
+        }
+
+        [Fact]
+        public void SetCurrentLine_SelectsTheRequestedLineOnly()
+        {
+            var sip = Idle();
+            var first = new ActiveCall { Line = 1, Selected = true };
+            var second = new ActiveCall { Line = 2 };
+            sip.activeCallsList.Add(first);
+            sip.activeCallsList.Add(second);
+            sip.SetCurrentLine(2);
+            Assert.True(second.Selected);
+            Assert.False(first.Selected);
+            Idle();
         }
 
         [Fact]
