@@ -129,11 +129,13 @@ namespace DradaTra
             {
                 // The chosen index is shared through NotifySelectedIndex. When the change came
                 // from another combo, such as the mini window's, the main combo is moved to the
-                // same index, which raises this handler again for the main combo.
+                // same index, which raises this handler again for the main combo; that run sends
+                // the status.
                 NotifySelectedIndex.Value = ((System.Windows.Controls.ComboBox)sender).SelectedIndex;
-                if (!Equals(this.UserStatusCombo, sender))
+                if (!Equals(this.UserStatusCombo, sender) && this.UserStatusCombo.SelectedIndex != NotifySelectedIndex.Value)
                 {
                     this.UserStatusCombo.SelectedIndex = NotifySelectedIndex.Value;
+                    return;
                 }
 
                 try
@@ -311,7 +313,7 @@ namespace DradaTra
                 CurrentLineInCall.Value = -1;
 
             }
-            else if (Connected.Value && !MicrophoneAlert && trayConnectedAlert)
+            else if (Connected.Value && !MicrophoneAlert && (trayConnectedAlert || CurrentLineInCall.Value == -1))
             {
                 CurrentLineInCall.Value = 0;
                 if (trayConnectedAlert)

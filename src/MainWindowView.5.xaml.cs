@@ -502,6 +502,11 @@ namespace DradaTra
 
                 }
             }
+            catch (MsalException ex)
+            {
+                // A service or network failure of the silent request leaves AuthResult as it was.
+                MilelixLogger.LOGGER.ErrorException("LoginToAzure exception", ex);
+            }
         }
         public async Task LoginToGoogle()
         {

@@ -287,6 +287,7 @@ namespace DradaTra
             if (e.Key == Key.Return && sipController.CurrentLineInCall.Value == 0)
             {
                 DialInput.Text = DialInput.Text = Regex.Replace(DialInput.Text, _RegexPatternDialInput, "");
+                if (string.IsNullOrWhiteSpace(DialInput.Text)) return; // no number, as with the dial button
                 sipController.Call(DialInput.Text, "", "");
                 DialInput.Clear();
             }
@@ -720,10 +721,9 @@ namespace DradaTra
         protected internal void LoadSliderSpeaker()
         {
             int volume = sipController.GetVolSpeaker();
-            // A zero volume is raised to the default, but the slider is always set to the default,
-            // even when the stored volume is something else.
+            // A zero volume is raised to the default; the slider shows the volume in use.
             if (volume == 0) sipController.SetVolSpeaker(DefaultSpeakersVolume);
-            sliderSpeaker.Value = DefaultSpeakersVolume;
+            sliderSpeaker.Value = volume == 0 ? DefaultSpeakersVolume : volume;
         }
         private void SliderSpeaker_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {

@@ -433,9 +433,10 @@ namespace DradaTra
                 mp3Src = (Properties.Settings.Default.RingFolder + "Click\\" + mp3File).Replace("\\", "/") + ".mp3";
                 Mp3FileReader mp3 = new Mp3FileReader(mp3Src);
                 var WO = new WaveOutEvent();
-                WO.Init(mp3);
-                // The device is set after Init; the reader and player are never disposed here.
+                // The device is set before Init opens it; both are released when the sound ends.
                 WO.DeviceNumber = sipController.GetSpeakerRingDeviceID((int.Parse(Properties.Settings.Default.SpeakersRing)));
+                WO.Init(mp3);
+                WO.PlaybackStopped += (s, e) => { WO.Dispose(); mp3.Dispose(); };
                 WO.Play();
             }
             catch (Exception Exp)

@@ -280,7 +280,7 @@ namespace DradaTra
             // result is empty. Only a non-empty reply with no error switches the icons.
             if (!(e.Error == null && e.Result != null) || e.Result.Length == 0)
             {
-                MilelixLogger.LOGGER.Trace("RecordActive_OnMouseLeftButtonUp error :" + e.Error.ToString());
+                MilelixLogger.LOGGER.Trace("RecordActive_OnMouseLeftButtonUp error :" + e.Error?.ToString());
             }
             else
             {
@@ -347,7 +347,7 @@ namespace DradaTra
             MilelixLogger.LOGGER.Trace("RecordUnActive_OnMouseLeftButtonDown begin");
             if (!(e.Error == null && e.Result != null) || e.Result.Length == 0)
             {
-                MilelixLogger.LOGGER.Trace("RecordUnActive_OnMouseLeftButtonDown error :" + e.Error.ToString());
+                MilelixLogger.LOGGER.Trace("RecordUnActive_OnMouseLeftButtonDown error :" + e.Error?.ToString());
             }
             else
             {

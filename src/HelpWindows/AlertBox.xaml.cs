@@ -14,9 +14,8 @@ namespace DradaTra.HelpWindows
     public partial class AlertBox : Window
     {
         /// <summary>
-        /// This result is shared by every box and is not reset by Show. A box closed without one of
-        /// its buttons returns whatever the last click set, or No if no button has been clicked
-        /// yet.
+        /// This result is shared by every box and reset to No by each Show, so a box closed
+        /// without one of its buttons returns No.
         /// </summary>
         private static MessageBoxResult _result = MessageBoxResult.No;
 
@@ -163,6 +162,7 @@ namespace DradaTra.HelpWindows
             _messageBox.Left = Application.Current.MainWindow.Left + 40;
 
             // This blocks until Button_Click sets _result and closes the box.
+            _result = MessageBoxResult.No;
             _messageBox.ShowDialog();
             return _result;
         }

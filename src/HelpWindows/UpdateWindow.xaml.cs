@@ -62,6 +62,7 @@ namespace DradaTra.HelpWindows
                 ApplicationDeployment ad = ApplicationDeployment.CurrentDeployment;
 
                 //ask for updats
+                ad.CheckForUpdateCompleted -= ad_CheckForUpdateCompleted;
                 ad.CheckForUpdateCompleted += new CheckForUpdateCompletedEventHandler(ad_CheckForUpdateCompleted);
                 // The check finishes in ad_CheckForUpdateCompleted, which starts the download when
                 // an update is available.
@@ -118,6 +119,13 @@ namespace DradaTra.HelpWindows
         {
             // Cancelling returns to the pre-update view, from which the user can start again.
             appUpdate.CancelUpdate();
+            // The check or download this window started is cancelled too, so a new start finds
+            // the deployment free.
+            if (ApplicationDeployment.IsNetworkDeployed)
+            {
+                ApplicationDeployment.CurrentDeployment.CheckForUpdateAsyncCancel();
+                ApplicationDeployment.CurrentDeployment.UpdateAsyncCancel();
+            }
 
             DoingUpdateGrid.Visibility = Visibility.Collapsed;
             BeforeUpdateGrid.Visibility = Visibility.Visible;
@@ -150,13 +158,13 @@ namespace DradaTra.HelpWindows
 
         long sizeOfUpdate = 0;
         /// <summary>
-        /// An error alerts and stops. A cancellation alerts but falls through to the
-        /// UpdateAvailable test. A mandatory update shows its notice first and then installs like
-        /// an optional one. When no update is found, nothing changes and the progress view stays
-        /// up.
+        /// An error or a cancellation alerts and stops. A mandatory update shows its notice first
+        /// and then installs like an optional one. When no update is found, nothing changes and
+        /// the progress view stays up.
         /// </summary>
         private void ad_CheckForUpdateCompleted(object sender, System.Deployment.Application.CheckForUpdateCompletedEventArgs e)
         {
+            ApplicationDeployment.CurrentDeployment.CheckForUpdateCompleted -= ad_CheckForUpdateCompleted;
             if (e.Error != null)
             {
                 AlertBox.Show("Attention", "ERROR: Could not retrieve new version of the application. Reason: \n"
@@ -166,6 +174,7 @@ namespace DradaTra.HelpWindows
             if (e.Cancelled == true)
             {
                 AlertBox.Show("Attention", "The update was cancelled.", MessageBoxType.Warning, MessageBoxImage.Warning);
+                return;
             }
             if (e.UpdateAvailable == true)
             {
@@ -226,6 +235,8 @@ namespace DradaTra.HelpWindows
 
         private void ad_UpdateCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            ApplicationDeployment.CurrentDeployment.UpdateCompleted -= ad_UpdateCompleted;
+            ApplicationDeployment.CurrentDeployment.UpdateProgressChanged -= ad_UpdateProgressChanged;
             // On cancellation or error the progress view stays visible. Only success switches to
             // the restart view.
             if (e.Cancelled == true)

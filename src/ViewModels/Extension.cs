@@ -288,9 +288,7 @@ namespace DradaTra.ViewModels
             set
             {
                 _SpeedDial = value;
-                // Raises the change notice under "ISpeedDial", so a binding to SpeedDial is not
-                // refreshed.
-                OnPropertyChanged("ISpeedDial");
+                OnPropertyChanged("SpeedDial");
             }
         }
 

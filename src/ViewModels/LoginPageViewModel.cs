@@ -100,6 +100,7 @@ namespace DradaTra.ViewModels
                 else
                 {
                     AlertBox.Show("Attention", "This email account is not associated with any Milelix extension.", MessageBoxType.Warning, MessageBoxImage.Warning);
+                    return;
                 }
             }
 

@@ -596,10 +596,10 @@ namespace DradaTra.ViewModels
                     var starttime = GetDateTimeFromTimeStamp(joinTimeStamp);
                     var servertime = GetDateTimeFromTimeStamp(serverTimeStamp);
                     TimeSpan durationTo = Calltimecalc(starttime, servertime);
-                    // Team statistics use TotalHours with the "G" format, so hours are not
-                    // wrapped. This can show a fraction: 1h 30m 0s gives "1.5:30:00".
-                    answertimeStr = string.Format("{0:G}:{1:D2}:{2:D2}",
-                    durationTo.TotalHours, durationTo.Minutes, durationTo.Seconds);
+                    // Team statistics use the whole TotalHours, so hours are not wrapped: 25h 3m
+                    // 4s gives "25:03:04".
+                    answertimeStr = string.Format("{0:D2}:{1:D2}:{2:D2}",
+                    (int)durationTo.TotalHours, durationTo.Minutes, durationTo.Seconds);
                     datesArray[0] = durationTo.ToString();
                     datesArray[1] = answertimeStr;
                 }
@@ -792,11 +792,11 @@ namespace DradaTra.ViewModels
 
                                 queue.QueueHeaderAdditional.InSLA = queueHeaderJsonMapper.InSLACount;
                                 queue.QueueHeaderAdditional.OutOfSLA = queueHeaderJsonMapper.NotInSLACount;
-                                // Answered, Exited and Timeout all read the type 1 exit count, and
-                                // Abandoned reads type 2.
+                                // Exit types in the order QueueHeaderAdditional takes them: 1
+                                // Answered, 2 Abandoned, 3 Exited, 4 Timeout.
                                 queue.QueueHeaderAdditional.Answered = (queueHeaderJsonMapper.ExitCounts.Where(c => c.billing_cdr_queue_type == 1).FirstOrDefault()?.ExitTypeCount ?? 0);
-                                queue.QueueHeaderAdditional.Exited = (queueHeaderJsonMapper.ExitCounts.Where(c => c.billing_cdr_queue_type == 1).FirstOrDefault()?.ExitTypeCount ?? 0);
-                                queue.QueueHeaderAdditional.Timeout = (queueHeaderJsonMapper.ExitCounts.Where(c => c.billing_cdr_queue_type == 1).FirstOrDefault()?.ExitTypeCount ?? 0);
+                                queue.QueueHeaderAdditional.Exited = (queueHeaderJsonMapper.ExitCounts.Where(c => c.billing_cdr_queue_type == 3).FirstOrDefault()?.ExitTypeCount ?? 0);
+                                queue.QueueHeaderAdditional.Timeout = (queueHeaderJsonMapper.ExitCounts.Where(c => c.billing_cdr_queue_type == 4).FirstOrDefault()?.ExitTypeCount ?? 0);
                                 queue.QueueHeaderAdditional.Abandoned = (queueHeaderJsonMapper.ExitCounts.Where(c => c.billing_cdr_queue_type == 2).FirstOrDefault()?.ExitTypeCount ?? 0);
                             }
                         }

@@ -572,7 +572,10 @@ namespace DradaTra.ViewModels
             {
                 // This takes the two characters starting at index 3 of the conference code, for
                 // example "*88123" gives "12". It is then compared with the caller name of the
-                // softphone's calls, and a code shorter than 5 characters throws.
+                // softphone's calls, and a code shorter than 5 characters throws. A setting
+                // without a conference code (no permission) cannot link a call.
+                if (setteingResult?.conference == null)
+                    continue;
                 var speedDialNumber = setteingResult?.conference.Substring(3, 2);
 
                 // For outgoing calls, the first setting with a matching active call wins.
@@ -673,7 +676,7 @@ namespace DradaTra.ViewModels
             var firstCall = extension.Calls.OrderByDescending(c => c.ivrid)?.FirstOrDefault();
             // Hangup and Forward are offered when there is no call, or when this softphone's SIP
             // user appears on either channel of the newest call. Otherwise the action list is
-            // rebuilt from the selected extension.
+            // rebuilt from this extension.
             if (!(firstCall != null && !firstCall.channel.ToUpper().Contains(Settings.Default.SipUserName.ToUpper())) || firstCall.channel2.ToUpper().Contains(Settings.Default.SipUserName.ToUpper()))
             {
                 if (extension.Actions != null)
@@ -690,7 +693,7 @@ namespace DradaTra.ViewModels
             }
             else
             {
-                extension.Actions = SelectedExtension.SetActions();
+                extension.Actions = extension.SetActions();
             }
 
         }

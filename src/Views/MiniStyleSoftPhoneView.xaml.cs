@@ -87,11 +87,19 @@ namespace DradaTra.Views
             // handler below keeps them in step afterwards.
             MuteBtn.Visibility = MuteBtnVisibility.Value = MuteNoMicImgVisibility.Value == Visibility.Visible? Visibility.Collapsed : Visibility.Visible;
             MuteNoMicImgVisibility.PropertyChanged += MuteNoMicImgVisibility_PropertyChanged;
-            // These handlers are attached to objects the main window owns. ShowFullView removes
-            // them so a closed mini window stops reacting to call changes.
+            // These handlers are attached to objects the main window owns. They are removed when
+            // the window closes, however it closes, so a closed mini window stops reacting.
             ActiveCalls.PropertyChanged += ActiveCalls_PropertyChanged;
+            ActiveCalls_PropertyChanged(ActiveCalls, null);
             GridSplitterInTwoIncomingCallsVisibility.Value = Visibility.Collapsed;
             IncomingCalls.PropertyChanged += IncomingCalls_PropertyChanged;
+            Closed += (s, e) =>
+            {
+                MuteNoMicImgVisibility.PropertyChanged -= MuteNoMicImgVisibility_PropertyChanged;
+                ActiveCalls.PropertyChanged -= ActiveCalls_PropertyChanged;
+                IncomingCalls.PropertyChanged -= IncomingCalls_PropertyChanged;
+                MainWindowView.MiniView = null;
+            };
         }
 
         private void IncomingCalls_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -155,7 +163,9 @@ namespace DradaTra.Views
 
         private void DialInput_OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            ClearTextBox();
+            // Only the placeholder is cleared; a typed number stays.
+            if (DialInput.Text == Properties.Resources.DialInputDefaultText)
+                ClearTextBox();
         }
 
         public void DialButton(object sender, RoutedEventArgs e)

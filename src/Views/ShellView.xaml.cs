@@ -6,6 +6,7 @@ namespace DradaTra.Views
     {
         public ShellView()
         {
+            InitializeComponent();
         }
     }
 }
