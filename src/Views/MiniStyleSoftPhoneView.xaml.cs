@@ -312,11 +312,7 @@ namespace DradaTra.Views
             // The placeholder is never copied back as a number. The comparison ignores case.
             if (CallNumber.ToLowerInvariant() != Properties.Resources.DialInputDefaultText.ToLowerInvariant())
                 MainWindowView.DialInput.Text = CallNumber;
-            MuteNoMicImgVisibility.PropertyChanged -= MuteNoMicImgVisibility_PropertyChanged;
-            ActiveCalls.PropertyChanged -= ActiveCalls_PropertyChanged;
-            IncomingCalls.PropertyChanged -= IncomingCalls_PropertyChanged;
-            // Clears the main window's reference so it no longer treats this window as open.
-            MainWindowView.MiniView = null;
+            // Closing releases the handlers and the main window's reference (see the constructor).
             Close();
         }
 
