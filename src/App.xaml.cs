@@ -79,9 +79,9 @@ namespace DradaTra
                 // The short pause gives the new process time to start before this one exits.
                 System.Threading.Thread.Sleep(500);
             }
-            catch (Exception exr)
+            catch (Exception ex)
             {
-                MilelixLogger.LOGGER.ErrorException("Global unhandler restart fail", exr);
+                MilelixLogger.LOGGER.ErrorException("Global unhandler restart fail", ex);
             }
             MilelixLogger.LOGGER.Error("Global unhandler restart OK Good Luck Next RUn");
 
@@ -169,12 +169,12 @@ namespace DradaTra
             if (restart)
             {
                 MilelixLogger.LOGGER.Trace("RestartRequest Killing Machine ...");
-                foreach (var dump in list)
+                foreach (var process in list)
                 {
-                    if (thisProc.Id != dump.Id)
+                    if (thisProc.Id != process.Id)
                     {
-                        MilelixLogger.LOGGER.Trace(" Killing Machine1 Kill  " + (dump.Id).ToString());
-                        ProcessUtilities.KillProcessTree(dump);
+                        MilelixLogger.LOGGER.Trace(" Killing Machine1 Kill  " + (process.Id).ToString());
+                        ProcessUtilities.KillProcessTree(process);
                     }
                 }
             }
@@ -193,12 +193,12 @@ namespace DradaTra
                         DradaTra.HelpWindows.MessageBoxType.ConfirmationWithYesNoCancel, DradaTra.HelpWindows.MessageBoxImage.IsAlreadyRunning);
                     if (dialogResult == MessageBoxResult.Yes)
                     {
-                        foreach (var dump in list)
+                        foreach (var process in list)
                         {
-                            if (thisProc.Id != dump.Id)
+                            if (thisProc.Id != process.Id)
                             {
-                                MilelixLogger.LOGGER.Trace("Killing Machine2 Kill  " + (dump.Id).ToString());
-                                ProcessUtilities.KillProcessTree(dump);
+                                MilelixLogger.LOGGER.Trace("Killing Machine2 Kill  " + (process.Id).ToString());
+                                ProcessUtilities.KillProcessTree(process);
                             }
                         }
                     }
@@ -214,13 +214,13 @@ namespace DradaTra
                         {
                             // No brings the existing copy's window forward and then kills this
                             // process, so only the older copy stays.
-                            foreach (var dump in list)
+                            foreach (var process in list)
                             {
-                                if (thisProc.Id != dump.Id)
+                                if (thisProc.Id != process.Id)
                                 {
-                                    ProcessUtilities.SetForegroundWindow(dump.MainWindowHandle);
-                                    ProcessUtilities.SetProcWindowPos(dump.MainWindowHandle);
-                                    ProcessUtilities.ShowWindow(dump.MainWindowHandle);
+                                    ProcessUtilities.SetForegroundWindow(process.MainWindowHandle);
+                                    ProcessUtilities.SetProcWindowPos(process.MainWindowHandle);
+                                    ProcessUtilities.ShowWindow(process.MainWindowHandle);
                                 }
                             }
                             MilelixLogger.LOGGER.Trace("Kill myself, Let anothr one live today ..." + thisProc.Id.ToString());

@@ -864,11 +864,11 @@ namespace DradaTra
             // The mini view reads the result through this field: it is reset to Hidden, and
             // MergeButton_Click sets it to Visible only when a merge fails with a null event
             // argument.
-            _IsVisisbleMeregeInMiniView = Visibility.Hidden;
+            _IsVisibleMergeInMiniView = Visibility.Hidden;
 
             MergeButton_Click(elemntToShow, null);
 
-            return _IsVisisbleMeregeInMiniView;
+            return _IsVisibleMergeInMiniView;
         }
         private void MergeButton_Click(object sender, RoutedEventArgs e)
         {
@@ -887,7 +887,7 @@ namespace DradaTra
 
                     if (e != null) MergeAlertImg.Visibility = Visibility.Visible; else
                     {
-                        _IsVisisbleMeregeInMiniView = Visibility.Visible;
+                        _IsVisibleMergeInMiniView = Visibility.Visible;
                     }
 
                     MainFocus();

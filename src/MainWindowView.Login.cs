@@ -302,7 +302,7 @@ namespace DradaTra
             // With no domain, response.ID stays -1 and the SAML sign-in is skipped.
             if(!string.IsNullOrEmpty(domain))
             {
-                response =  SamlHelper.IsSamlDomail(domain);
+                response =  SamlHelper.IsSamlDomain(domain);
             }
 
             if (!IsLogOut)
@@ -432,7 +432,7 @@ namespace DradaTra
                 settings.MilelixSocketInfoLabel = SocketStatus;
                 settings.SipUserText = vcLogin.ExtensionUsername;
                 settings.SipPassword = vcLogin.ExtensionPassword;
-                settings.ServerAdress = vcLogin.ServerIP;
+                settings.ServerAddress = vcLogin.ServerIP;
                 if (vcLogin.IsSRtp)
                 {
                     settings.SettingsView.ProtocolComboBox.SelectedValue = "TLS";
@@ -528,7 +528,7 @@ namespace DradaTra
             AuthResultLoginID = 2;
 
             // Create Google People API service.
-            peolpleServiceGoogle = new PeopleService(new BaseClientService.Initializer()
+            peopleServiceGoogle = new PeopleService(new BaseClientService.Initializer()
             {
                 HttpClientInitializer = credentialGoogle,
                 ApplicationName = ApplicationName,
@@ -536,7 +536,7 @@ namespace DradaTra
         }
         public void SignOutGoogle()
         {
-            peolpleServiceGoogle = null;
+            peopleServiceGoogle = null;
             string credPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             credPath = System.IO.Path.Combine(credPath, ".credentials/people-dotnet-quickstart");
             try
@@ -601,8 +601,8 @@ namespace DradaTra
                         // Number is empty or null.
                         for (int i = person.PhoneNumbers.Count - 1; i >= 0; i--)
                         {
-                            PhoneNumber phne = person.PhoneNumbers[i];
-                            number = phne.CanonicalForm ?? phne.Value;
+                            PhoneNumber phone = person.PhoneNumbers[i];
+                            number = phone.CanonicalForm ?? phone.Value;
                     
                             if (!string.IsNullOrEmpty(number))
                             {

@@ -74,10 +74,10 @@ namespace DradaTra
         public bool ExitDialogState = false;
         private SipController sipController = SipController.Instance;
         public CallHistoryController callHistoryController = CallHistoryController.Instance;
-        private Visibility _IsVisisbleMeregeInMiniView = Visibility.Hidden;
+        private Visibility _IsVisibleMergeInMiniView = Visibility.Hidden;
         private System.Windows.Controls.Grid currentGrid = null;
         private double currentWidth = 0;
-        private Visibility _IsVisisbleConfInMiniView = Visibility.Hidden;
+        private Visibility _IsVisibleConfInMiniView = Visibility.Hidden;
         protected internal MiniStyleSoftPhoneView MiniView = null;
         private Storyboard board = new Storyboard();
         private bool _IsShowInfoClicked = false;

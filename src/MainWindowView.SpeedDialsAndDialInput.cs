@@ -635,7 +635,7 @@ namespace DradaTra
         /// of -20 gives 280, which is not above 290, so 300 is kept. A diff of +15 gives 315. The
         /// assignment to property only changes the local parameter.
         /// </summary>
-        protected internal double CalculateHeightOfUIElememnt(double diff, double property, double heightByDefault)
+        protected internal double CalculateHeightOfUIElement(double diff, double property, double heightByDefault)
         {
             var heightOfElement = property + diff;
             var resultOfcalculus = heightOfElement > heightByDefault - 10 ? heightOfElement : property;
@@ -645,35 +645,35 @@ namespace DradaTra
 
         private void SetHeightTabCallHistory(double diff)
         {
-            HeightTabCallHistory.Value = CalculateHeightOfUIElememnt(diff, HeightTabCallHistory.Value, _HeightTabCallHistoryByDefault);
+            HeightTabCallHistory.Value = CalculateHeightOfUIElement(diff, HeightTabCallHistory.Value, _HeightTabCallHistoryByDefault);
         }
 
         private void SetHeightSpeedDialList(double diff)
         {
-            HeightTabSpeedDialList.Value = CalculateHeightOfUIElememnt(diff, HeightTabSpeedDialList.Value, _HeightTabSpeedDialListByDefault);
+            HeightTabSpeedDialList.Value = CalculateHeightOfUIElement(diff, HeightTabSpeedDialList.Value, _HeightTabSpeedDialListByDefault);
         }
 
         private void SetHeightStatusLogList(double diff)
         {
-            HeightStatusLogList.Value = CalculateHeightOfUIElememnt(diff, HeightStatusLogList.Value, _HeightStatusLogListDefault);
+            HeightStatusLogList.Value = CalculateHeightOfUIElement(diff, HeightStatusLogList.Value, _HeightStatusLogListDefault);
         }
 
         private void SetHeightBreaksDuration(double diff)
         {
-            HeightBreaksDuration.Value = CalculateHeightOfUIElememnt(diff, HeightBreaksDuration.Value, _HeightBreaksDurationDefault);
+            HeightBreaksDuration.Value = CalculateHeightOfUIElement(diff, HeightBreaksDuration.Value, _HeightBreaksDurationDefault);
         }
 
         private void ParentCallDataGrid_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            CalculateHeightDiffernce(e);
+            CalculateHeightDifference(e);
         }
 
         private void ParentIncomingCallsDataGrid_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            CalculateHeightDiffernce(e);
+            CalculateHeightDifference(e);
         }
 
-        private void CalculateHeightDiffernce(SizeChangedEventArgs e)
+        private void CalculateHeightDifference(SizeChangedEventArgs e)
         {
             try
             {
@@ -704,7 +704,7 @@ namespace DradaTra
             }
             catch (Exception ex)
             {
-                MilelixLogger.LOGGER.Error("CalculateHeightDiffernce Exception :" + ex.ToString());
+                MilelixLogger.LOGGER.Error("CalculateHeightDifference Exception :" + ex.ToString());
             }
         }
         #endregion

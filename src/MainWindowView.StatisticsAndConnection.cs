@@ -432,12 +432,12 @@ namespace DradaTra
                 // catch logs and nothing plays.
                 mp3Src = (Properties.Settings.Default.RingFolder + "Click\\" + mp3File).Replace("\\", "/") + ".mp3";
                 Mp3FileReader mp3 = new Mp3FileReader(mp3Src);
-                var WO = new WaveOutEvent();
+                var waveOut = new WaveOutEvent();
                 // The device is set before Init opens it; both are released when the sound ends.
-                WO.DeviceNumber = sipController.GetSpeakerRingDeviceID((int.Parse(Properties.Settings.Default.SpeakersRing)));
-                WO.Init(mp3);
-                WO.PlaybackStopped += (s, e) => { WO.Dispose(); mp3.Dispose(); };
-                WO.Play();
+                waveOut.DeviceNumber = sipController.GetSpeakerRingDeviceID((int.Parse(Properties.Settings.Default.SpeakersRing)));
+                waveOut.Init(mp3);
+                waveOut.PlaybackStopped += (s, e) => { waveOut.Dispose(); mp3.Dispose(); };
+                waveOut.Play();
             }
             catch (Exception Exp)
             {

@@ -28,15 +28,15 @@ namespace DradaTra
         {
             // Hidden is the default. ConferenceButton_Click sets Visible when it has fewer than
             // two calls, and the caller reads the result.
-            _IsVisisbleConfInMiniView = System.Windows.Visibility.Hidden;
+            _IsVisibleConfInMiniView = System.Windows.Visibility.Hidden;
             ConferenceButton_Click(elemntToShow, null);
-            return _IsVisisbleConfInMiniView;
+            return _IsVisibleConfInMiniView;
         }
 
 
         /// <summary>
         /// Needs at least two active calls to merge. With fewer it plays an error sound and shows
-        /// the alert: on the main window for a real click, or through _IsVisisbleConfInMiniView
+        /// the alert: on the main window for a real click, or through _IsVisibleConfInMiniView
         /// when e is null.
         /// </summary>
         private void ConferenceButton_Click(object sender, RoutedEventArgs e)
@@ -52,7 +52,7 @@ namespace DradaTra
                         ConfAlertImg.Visibility = Visibility.Visible;
                     else
                     {
-                        _IsVisisbleConfInMiniView = System.Windows.Visibility.Visible; ;
+                        _IsVisibleConfInMiniView = System.Windows.Visibility.Visible; ;
                     }
                 }));
                 MainFocus();
@@ -118,7 +118,7 @@ namespace DradaTra
             }));
         }
 
-        private void UpdateTEamExtensionsTime(object sender = null, EventArgs e = null)
+        private void UpdateTeamExtensionsTime(object sender = null, EventArgs e = null)
         {
             this.Dispatcher.Invoke(new Action(() =>
             {

@@ -203,7 +203,7 @@ namespace DradaTra
                     {
                         // The Google service is kept on the window, so signing in happens once per
                         // window and later reloads reuse it.
-                        if (peolpleServiceGoogle is null)
+                        if (peopleServiceGoogle is null)
                         {
                             try
                             {
@@ -215,12 +215,12 @@ namespace DradaTra
                             }
 
                         }
-                        if (peolpleServiceGoogle != null)
+                        if (peopleServiceGoogle != null)
                         {
                             // The running Google count is cleared first so a reload does not add
                             // to the previous total.
                             _googleSummaryContacts = 0;
-                            ProvideContactGoogle(peolpleServiceGoogle);
+                            ProvideContactGoogle(peopleServiceGoogle);
                         }
                     }
                     else
@@ -235,7 +235,7 @@ namespace DradaTra
             }
         }
 
-        PeopleService peolpleServiceGoogle = null;
+        PeopleService peopleServiceGoogle = null;
         public UserCredential credentialGoogle;
         private SpeedDialsResources.InfoDialog _InfoDialog;
         protected internal UpdateWindow updateWindow;
@@ -428,7 +428,7 @@ namespace DradaTra
             {
                 teamStatisticsTimer = new DispatcherTimer();
                 teamStatisticsTimer.Interval = TimeSpan.FromMilliseconds(1000);
-                teamStatisticsTimer.Tick += UpdateTEamExtensionsTime;
+                teamStatisticsTimer.Tick += UpdateTeamExtensionsTime;
                 teamStatisticsTimer.Start();
             }
             if (refreshTokenTimer == null)

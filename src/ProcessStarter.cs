@@ -20,13 +20,13 @@ namespace DradaTra
                     {
                         Process.Start("chrome.exe", command);
                     }
-                    catch (Exception exxxx)
+                    catch (Exception ex)
                     {
 
                         // If Chrome cannot be started, the shell opens command with its default
                         // handler. If that also throws, the outer catch returns false.
                         Process.Start(command);
-                        MilelixLogger.LOGGER.Error("Error in ProcessStarter: Failed open chrome" + exxxx);
+                        MilelixLogger.LOGGER.Error("Error in ProcessStarter: Failed open chrome" + ex);
                     }
                 }
                 else
@@ -67,9 +67,9 @@ namespace DradaTra
                 }
                 return true;
             }
-            catch (Exception ex9)
+            catch (Exception ex)
             {
-                MilelixLogger.LOGGER.Error("SOFTLOG Error in ProcessStarter-> Start", ex9);
+                MilelixLogger.LOGGER.Error("SOFTLOG Error in ProcessStarter-> Start", ex);
                 return false;
             }
         }

@@ -38,7 +38,7 @@ namespace DradaTra
             var success = _mainWindowView.SendTransferBySessionId(_sessionId, CallNumber);
             if (success == true)
             {
-                SendTrunsferButton.Visibility = Visibility.Collapsed;
+                SendTransferButton.Visibility = Visibility.Collapsed;
                 CloseButton.Visibility = Visibility.Visible;
                 // On success the input is hidden too, so the label shows the number that was
                 // actually sent.
@@ -47,7 +47,7 @@ namespace DradaTra
             }
             else
             {
-                SendTrunsferButton.Visibility = Visibility.Collapsed;
+                SendTransferButton.Visibility = Visibility.Collapsed;
                 MainLabel.Content = "Transferring failed";
                 CloseButton.Visibility = Visibility.Visible;
             }

@@ -94,10 +94,10 @@ namespace DradaTra.HelpWindows
         {
             // The owner's reference is cleared only when the owner is a MainWindowView, so the
             // next request creates a fresh window.
-            MainWindowView MW = this.Owner as MainWindowView;
-            if (MW != null)
+            MainWindowView mainWindow = this.Owner as MainWindowView;
+            if (mainWindow != null)
             {
-                MW.updateWindow = null;
+                mainWindow.updateWindow = null;
             }
             this.Close();
         }

@@ -13,11 +13,11 @@ namespace DradaTra.Helpers
         /// Built by a static initializer, so the level switch and the global context values are
         /// applied once, on first access to this class.
         /// </summary>
-        public static Logger LOGGER = GetAppLooger();
+        public static Logger LOGGER = GetAppLogger();
 
         public static string loggerLEVEL;
 
-        public static Logger GetAppLooger()
+        public static Logger GetAppLogger()
         {
             loggerLEVEL = DradaTra.Properties.Settings.Default.LoggerLEVEL;
 

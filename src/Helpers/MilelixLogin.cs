@@ -189,7 +189,7 @@ namespace DradaTra.Helpers
 
             LoginStatusList = answer["Statuses"].ToObject<List<LoginStatus>>();
             db.ClearLoginStatusTable();
-            db.InsertIntoLoginStatusTanble(LoginStatusList);
+            db.InsertIntoLoginStatusTable(LoginStatusList);
 
             realtimeListener?.Stop();
             realtimeListener = new MilelixRealtimeListener(ServiceUrl("/realtime?token=" + Uri.EscapeDataString((string)answer["Token"] ?? "")), "EXTENSION", "CALL");

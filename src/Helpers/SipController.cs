@@ -53,14 +53,14 @@ namespace DradaTra.Helpers
                 currentLine = value > MAX_LINES ? MAX_LINES : value < FIRST_LINE ? FIRST_LINE : value;
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    var mainWindows = (MainWindowView)System.Windows.Application.Current.MainWindow;
+                    var mainWindow = (MainWindowView)System.Windows.Application.Current.MainWindow;
                     if (ActiveCall.popupButtonHeaders.TryGetValue(GetCurrentCallSessionID(), out headerVal))
                     {
-                        mainWindows.PopupButton.Visibility = Visibility.Visible;
+                        mainWindow.PopupButton.Visibility = Visibility.Visible;
                     }
                     else
                     {
-                        mainWindows.PopupButton.Visibility = Visibility.Collapsed;
+                        mainWindow.PopupButton.Visibility = Visibility.Collapsed;
                     }
                 });
             }
@@ -241,21 +241,21 @@ namespace DradaTra.Helpers
             {
                 if (!activeCallsList.Any() && !incomingCallsList.Any())
                 {
-                    line = 0;
+                    line = FIRST_LINE;
                     return true;
                 }
-                if ((activeCallsList.Count + incomingCallsList.Count) < 3)
+                if ((activeCallsList.Count + incomingCallsList.Count) < MAX_LINES)
                 {
-                    int line_test = 0;
-                    while (line_test < 3)
+                    int candidateLine = FIRST_LINE;
+                    while (candidateLine < MAX_LINES)
                     {
-                        if (!activeCallsList.Where(x => x.Line == line_test).Any() &&
-                                         !incomingCallsList.Where(x => x.Line == line_test).Any())
+                        if (!activeCallsList.Where(x => x.Line == candidateLine).Any() &&
+                                         !incomingCallsList.Where(x => x.Line == candidateLine).Any())
                         {
-                            line = line_test;
+                            line = candidateLine;
                             return true;
                         }
-                        line_test++;
+                        candidateLine++;
                     }
                     return false;
                 }
@@ -660,7 +660,7 @@ namespace DradaTra.Helpers
             }
         }
 
-        public void AnswerCall(int sessionId, bool IsClick2Call = false, bool stropRinging = true)
+        public void AnswerCall(int sessionId, bool IsClick2Call = false, bool stopRinging = true)
         {
 
             if (!SIPInitialized || !Connected)
@@ -673,7 +673,7 @@ namespace DradaTra.Helpers
 
                 HoldOtherCalls(sessionId);
                 portSipLib.answerCall(sessionId, enableVideoCalls);
-                if (stropRinging)
+                if (stopRinging)
                 {
                     StopRinging();
                 }
@@ -848,7 +848,7 @@ namespace DradaTra.Helpers
                     return;
                 portSipLib.rejectCall(sessionId, 603);
                 StopRinging();
-                RemoveincomingCall(sessionId, false, true);
+                RemoveIncomingCall(sessionId, false, true);
             }
             catch (Exception e)
             {
@@ -877,26 +877,26 @@ namespace DradaTra.Helpers
             HoldToggle(GetCurrentCallSessionID());
         }
 
-        public void RemoveincomingCall(int sessionID, bool isMissed = false, bool addToHistory = true)
+        public void RemoveIncomingCall(int sessionID, bool isMissed = false, bool addToHistory = true)
         {
             try
             {
                 ActiveCall ac = incomingCallsList.Where(x => x.SessionID == sessionID).FirstOrDefault();
-                RemoveincomingCall(ac, isMissed, addToHistory);
+                RemoveIncomingCall(ac, isMissed, addToHistory);
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    var mainWindows = (MainWindowView)System.Windows.Application.Current.MainWindow;
-                    mainWindows.TeamStaticticsViewModel.SetSessionIDafterRemoveCall(sessionID);
+                    var mainWindow = (MainWindowView)System.Windows.Application.Current.MainWindow;
+                    mainWindow.TeamStaticticsViewModel.SetSessionIDafterRemoveCall(sessionID);
                 });
             }
             catch (Exception e)
             {
-                MilelixLogger.LOGGER.ErrorException("RemoveincomingCall Exception", e);
+                MilelixLogger.LOGGER.ErrorException("RemoveIncomingCall Exception", e);
             }
 
         }
 
-        public void RemoveincomingCall(ActiveCall activeCall, bool isMissed = false, bool addToHistory = true)
+        public void RemoveIncomingCall(ActiveCall activeCall, bool isMissed = false, bool addToHistory = true)
         {
             try
             {
@@ -910,7 +910,7 @@ namespace DradaTra.Helpers
             }
             catch (Exception e)
             {
-                MilelixLogger.LOGGER.ErrorException("ERROR: RemoveincomingCall", e);
+                MilelixLogger.LOGGER.ErrorException("ERROR: RemoveIncomingCall", e);
             }
         }
 
@@ -923,7 +923,7 @@ namespace DradaTra.Helpers
                 if (ac1.Count() > 0)
                 {
                     ac = ac1.First();
-                    RemoveincomingCall(ac, false, false);
+                    RemoveIncomingCall(ac, false, false);
 
                     ac.resetCallTime();
 
@@ -1011,9 +1011,9 @@ namespace DradaTra.Helpers
                 ActiveCall.popupButtonHeaders.TryRemove(sessionID, out headstrTmp);
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    var mainWindows = (MainWindowView)System.Windows.Application.Current.MainWindow;
-                    if (ActiveCall.popupButtonHeaders.Count < 1) mainWindows.PopupButton.Visibility = Visibility.Hidden;
-                    mainWindows.TeamStaticticsViewModel.SetSessionIDafterRemoveCall(sessionID); 
+                    var mainWindow = (MainWindowView)System.Windows.Application.Current.MainWindow;
+                    if (ActiveCall.popupButtonHeaders.Count < 1) mainWindow.PopupButton.Visibility = Visibility.Hidden;
+                    mainWindow.TeamStaticticsViewModel.SetSessionIDafterRemoveCall(sessionID); 
                 });
             }
             catch (Exception e)
@@ -1413,7 +1413,7 @@ namespace DradaTra.Helpers
             }
 
 
-            SetEnciption();
+            SetEncryption();
 
             return true;
         }
@@ -1442,7 +1442,7 @@ namespace DradaTra.Helpers
             return false;
         }
 
-        public bool SetEnciption()
+        public bool SetEncryption()
         {
             if (!SIPInitialized)
                 return false;
@@ -1455,7 +1455,7 @@ namespace DradaTra.Helpers
             }
             catch (Exception e)
             {
-                MilelixLogger.LOGGER.ErrorException("ERROR: SetEnciption", e);
+                MilelixLogger.LOGGER.ErrorException("ERROR: SetEncryption", e);
             }
 
             return true;
@@ -1876,7 +1876,7 @@ namespace DradaTra.Helpers
                     foreach (ActiveCall ac in incomingCallsList)
                     {
                         portSipLib.rejectCall(ac.SessionID, 486);
-                        RemoveincomingCall(ac, false, true);
+                        RemoveIncomingCall(ac, false, true);
                     }
                 }
                 MilelixLogger.LOGGER.Info("ONClose" + this.Connected);
@@ -1908,11 +1908,11 @@ namespace DradaTra.Helpers
 
             Application.Current.Dispatcher.Invoke(() =>
             {
-                var mainWindows = (MainWindowView)System.Windows.Application.Current.MainWindow;
-                if (mainWindows.settings != null)
+                var mainWindow = (MainWindowView)System.Windows.Application.Current.MainWindow;
+                if (mainWindow.settings != null)
                 {
-                    if (mainWindows.settings.GetMicrophones?.Count == 0) mainWindows.settings.GetMicrophones = MicrophoneDevices();
-                    if (mainWindows.settings.GetSpeakers?.Count == 0) mainWindows.settings.GetSpeakers = SpeakerDevices();
+                    if (mainWindow.settings.GetMicrophones?.Count == 0) mainWindow.settings.GetMicrophones = MicrophoneDevices();
+                    if (mainWindow.settings.GetSpeakers?.Count == 0) mainWindow.settings.GetSpeakers = SpeakerDevices();
                 }
             });
             AutoAnswerMode = (AUTOANSWERMODE)Enum.Parse(typeof(AUTOANSWERMODE), Properties.Settings.Default.AutoAnswerMode);
@@ -2155,7 +2155,7 @@ namespace DradaTra.Helpers
         public int onInviteClosed(int callbackIndex, int callbackObject, int sessionId)
         {
             RemoveActiveCall(sessionId);
-            RemoveincomingCall(sessionId, true);
+            RemoveIncomingCall(sessionId, true);
             StopRinging();
             TaskBarHelper.StopFlashingWindow();
 
@@ -2172,15 +2172,15 @@ namespace DradaTra.Helpers
                 {
                     if (Properties.Settings.Default.SoftphoneEndCallStatus > -1 && Properties.Settings.Default.SoftphoneEndCallStatusEnabled)
                     {
-                        var mainWindows = (MainWindowView)System.Windows.Application.Current.MainWindow;
-                        var comboItems = mainWindows.UserStatusCombo.Items;
+                        var mainWindow = (MainWindowView)System.Windows.Application.Current.MainWindow;
+                        var comboItems = mainWindow.UserStatusCombo.Items;
 
-                        foreach (object it in mainWindows.UserStatusCombo.Items)
+                        foreach (object it in mainWindow.UserStatusCombo.Items)
                         {
                             if (Convert.ToInt32(((dynamic)it).DataContext) == Properties.Settings.Default.SoftphoneEndCallStatus)
                             {
-                                mainWindows.UserStatusCombo.SelectedItem = it;
-                                if (mainWindows.MiniView != null) mainWindows.MiniView.UserStatusComboMini.SelectedIndex = mainWindows.NotifySelectedIndex.Value; 
+                                mainWindow.UserStatusCombo.SelectedItem = it;
+                                if (mainWindow.MiniView != null) mainWindow.MiniView.UserStatusComboMini.SelectedIndex = mainWindow.NotifySelectedIndex.Value; 
                                 return;
                             }
                         }
@@ -2276,8 +2276,8 @@ namespace DradaTra.Helpers
                             SavePopupUrl(sessionId); // selected header added popup button
                             System.Windows.Application.Current.Dispatcher.Invoke(() =>
                             {
-                                var mainWindows = (MainWindowView)System.Windows.Application.Current.MainWindow;
-                                mainWindows.PopupButtonAreShown.Value = true;
+                                var mainWindow = (MainWindowView)System.Windows.Application.Current.MainWindow;
+                                mainWindow.PopupButtonAreShown.Value = true;
                             });
                         }
                     }

@@ -90,8 +90,8 @@ namespace DradaTra.SQLite
                                                 + "[CallStart] DATETIME NOT NULL, [Duration] INT NOT NULL, [CallType] INT NOT NULL, "
                                                 + "[RecordUrl] NCHAR (1024) NULL, [TransferedTo] NCHAR (20) NULL, "
                                                 + "[UserName] NCHAR (50) NOT NULL, [UserID] INT NOT NULL)";
-                SQLiteCommand fmd = new SQLiteCommand(sql_create_table, dbCon);
-                fmd.ExecuteNonQuery();
+                SQLiteCommand cmd = new SQLiteCommand(sql_create_table, dbCon);
+                cmd.ExecuteNonQuery();
             }
             catch (System.Exception ex)
             {
@@ -106,8 +106,8 @@ namespace DradaTra.SQLite
             try
             {
                 string sql_create_table = "CREATE INDEX idx_calls_UserID ON calls([UserID]); ";
-                SQLiteCommand fmd = new SQLiteCommand(sql_create_table, dbCon);
-                fmd.ExecuteNonQuery();
+                SQLiteCommand cmd = new SQLiteCommand(sql_create_table, dbCon);
+                cmd.ExecuteNonQuery();
             }
             catch (System.Exception ex)
             {
@@ -134,8 +134,8 @@ namespace DradaTra.SQLite
                                                 + "[VcRefreshToken]   NCHAR (500)    NULL, "
                                                 + "[VcRefreshTokenExpiry]   NCHAR (500)    NULL"
                                                 + " )";
-                SQLiteCommand fmd = new SQLiteCommand(sql_create_table, dbCon);
-                fmd.ExecuteNonQuery();
+                SQLiteCommand cmd = new SQLiteCommand(sql_create_table, dbCon);
+                cmd.ExecuteNonQuery();
             }
             catch (System.Exception ex)
             {
@@ -153,8 +153,8 @@ namespace DradaTra.SQLite
                 string sql_create_table = "CREATE TABLE LoginStatus ( [Id] INTEGER PRIMARY KEY AUTOINCREMENT, [LoginStatusId] int NOT NULL, "
                                                 + "[LoginStatusName] NCHAR (50) NOT NULL, "
                                                 + "[LoginStatusColor] NCHAR (20) NOT NULL)";
-                SQLiteCommand fmd = new SQLiteCommand(sql_create_table, dbCon);
-                fmd.ExecuteNonQuery();
+                SQLiteCommand cmd = new SQLiteCommand(sql_create_table, dbCon);
+                cmd.ExecuteNonQuery();
             }
             catch (System.Exception ex)
             {
@@ -177,14 +177,14 @@ namespace DradaTra.SQLite
                 string sql_insert_custom_setting = "INSERT INTO `Setting`(`VcLoginUser`, `VcLoginHashPassword`, `version`, `SettingStatus`, `VcToken`, `VcTokenExpiry`, `VcRefreshToken`, `VcRefreshTokenExpiry` ) "
                                                  + "VALUES (@VcLoginUser, @VcLoginHashPassword, '0.0.0', 1, @VcToken, @VcTokenExpiry, @VcRefreshToken, @VcRefreshTokenExpiry);";
 
-                SQLiteCommand fmd = new SQLiteCommand(sql_insert_custom_setting, dbCon);
-                fmd.Parameters.AddWithValue("@VcLoginUser", AsText(setting.VcLoginUser));
-                fmd.Parameters.AddWithValue("@VcLoginHashPassword", AsText(setting.VcLoginHashPassword));
-                fmd.Parameters.AddWithValue("@VcToken", AsText(setting.VcToken));
-                fmd.Parameters.AddWithValue("@VcTokenExpiry", AsText(setting.VcTokenExpiry));
-                fmd.Parameters.AddWithValue("@VcRefreshToken", AsText(setting.VcRefreshToken));
-                fmd.Parameters.AddWithValue("@VcRefreshTokenExpiry", AsText(setting.VcRefreshTokenExpiry));
-                fmd.ExecuteNonQuery();
+                SQLiteCommand cmd = new SQLiteCommand(sql_insert_custom_setting, dbCon);
+                cmd.Parameters.AddWithValue("@VcLoginUser", AsText(setting.VcLoginUser));
+                cmd.Parameters.AddWithValue("@VcLoginHashPassword", AsText(setting.VcLoginHashPassword));
+                cmd.Parameters.AddWithValue("@VcToken", AsText(setting.VcToken));
+                cmd.Parameters.AddWithValue("@VcTokenExpiry", AsText(setting.VcTokenExpiry));
+                cmd.Parameters.AddWithValue("@VcRefreshToken", AsText(setting.VcRefreshToken));
+                cmd.Parameters.AddWithValue("@VcRefreshTokenExpiry", AsText(setting.VcRefreshTokenExpiry));
+                cmd.ExecuteNonQuery();
                 dbCon.Close();
 
             }
@@ -209,8 +209,8 @@ namespace DradaTra.SQLite
 
                 string sql_insert_custom_setting = "UPDATE `Setting` SET `SettingStatus`=2 WHERE `SettingStatus`=1 ";
 
-                SQLiteCommand fmd = new SQLiteCommand(sql_insert_custom_setting, dbCon);
-                fmd.ExecuteNonQuery();
+                SQLiteCommand cmd = new SQLiteCommand(sql_insert_custom_setting, dbCon);
+                cmd.ExecuteNonQuery();
                 dbCon.Close();
 
             }
@@ -561,13 +561,13 @@ namespace DradaTra.SQLite
                 dbCon.Open();
 
                 string sql_insert_custom_setting = "UPDATE `Setting` SET `VcToken`= @VcToken,`VcTokenExpiry`= @VcTokenExpiry,`VcRefreshToken`= @VcRefreshToken,`VcRefreshTokenExpiry`= @VcRefreshTokenExpiry WHERE `VcToken`=@PreviousToken";
-                SQLiteCommand fmd = new SQLiteCommand(sql_insert_custom_setting, dbCon);
-                fmd.Parameters.AddWithValue("@VcToken", AsText(_MilelixLoginTokenInfo.Token));
-                fmd.Parameters.AddWithValue("@VcTokenExpiry", AsText(_MilelixLoginTokenInfo.TokenExpiry));
-                fmd.Parameters.AddWithValue("@VcRefreshToken", AsText(_MilelixLoginTokenInfo.RefreshToken));
-                fmd.Parameters.AddWithValue("@VcRefreshTokenExpiry", AsText(_MilelixLoginTokenInfo.RefreshTokenExpiry));
-                fmd.Parameters.AddWithValue("@PreviousToken", AsText(previousToken));
-                fmd.ExecuteNonQuery();
+                SQLiteCommand cmd = new SQLiteCommand(sql_insert_custom_setting, dbCon);
+                cmd.Parameters.AddWithValue("@VcToken", AsText(_MilelixLoginTokenInfo.Token));
+                cmd.Parameters.AddWithValue("@VcTokenExpiry", AsText(_MilelixLoginTokenInfo.TokenExpiry));
+                cmd.Parameters.AddWithValue("@VcRefreshToken", AsText(_MilelixLoginTokenInfo.RefreshToken));
+                cmd.Parameters.AddWithValue("@VcRefreshTokenExpiry", AsText(_MilelixLoginTokenInfo.RefreshTokenExpiry));
+                cmd.Parameters.AddWithValue("@PreviousToken", AsText(previousToken));
+                cmd.ExecuteNonQuery();
                 dbCon.Close();
 
             }
@@ -630,7 +630,7 @@ namespace DradaTra.SQLite
         /// Inserts one row per status, each on its own connection; a failed row yields -500 and the
         /// loop continues.
         /// </summary>
-        protected internal void InsertIntoLoginStatusTanble(List<MilelixLogin.LoginStatus> list)
+        protected internal void InsertIntoLoginStatusTable(List<MilelixLogin.LoginStatus> list)
         {
             foreach (var status in list)
             {

@@ -29,7 +29,7 @@ namespace DradaTra.Helpers
         /// Asks the service whether the domain signs in through SSO; -1 when it does not or the
         /// service cannot tell.
         /// </summary>
-        public static ResponseSAML IsSamlDomail(string domain)
+        public static ResponseSAML IsSamlDomain(string domain)
         {
             try
             {
@@ -42,7 +42,7 @@ namespace DradaTra.Helpers
             }
             catch (Exception ex)
             {
-                MilelixLogger.LOGGER.ErrorException("IsSamlDomail exception", ex);
+                MilelixLogger.LOGGER.ErrorException("IsSamlDomain exception", ex);
                 return new ResponseSAML { ID = -1 };
             }
         }

@@ -42,7 +42,7 @@ namespace DradaTra.SpeedDialsResources
         /// No property setter calls this, so changes to individual fields do not notify bound
         /// views.
         /// </summary>
-        private void OnPropertyChanched(string propertyName)
+        private void OnPropertyChanged(string propertyName)
         {
             if (PropertyChanged != null)
             {
@@ -71,7 +71,7 @@ namespace DradaTra.SpeedDialsResources
             set
             {
                 speedDialList = value;
-                OnPropertyChanched("SpeedDialList");
+                OnPropertyChanged("SpeedDialList");
             }
         }
 
@@ -110,7 +110,7 @@ namespace DradaTra.SpeedDialsResources
             }
         }
 
-        private void OnPropertyChanched(string propertyName)
+        private void OnPropertyChanged(string propertyName)
         {
             if (PropertyChanged != null)
             {

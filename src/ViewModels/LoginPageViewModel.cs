@@ -95,7 +95,7 @@ namespace DradaTra.ViewModels
 
                 if (!String.IsNullOrEmpty(domain))
                 {
-                    response = SamlHelper.IsSamlDomail(domain);
+                    response = SamlHelper.IsSamlDomain(domain);
                 }
                 else
                 {
@@ -264,7 +264,7 @@ namespace DradaTra.ViewModels
 
             _settingsViewModel.SipUserText = vcLogin.ExtensionUsername;
             _settingsViewModel.SipPassword = vcLogin.ExtensionPassword;
-            _settingsViewModel.ServerAdress = vcLogin.ServerIP;
+            _settingsViewModel.ServerAddress = vcLogin.ServerIP;
 
             // SRTP lines get TLS with forced encryption; all others get UDP with no encryption.
             if (vcLogin.IsSRtp)

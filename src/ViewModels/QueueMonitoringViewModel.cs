@@ -100,7 +100,7 @@ namespace DradaTra.ViewModels
                 // The new height is passed through the main window's calculation together with the
                 // current and default heights (490). The value set is therefore not necessarily
                 // the value stored.
-                _HeightTab = _MainWindowView.CalculateHeightOfUIElememnt(value, _HeightTab, _HeightTabByDefault);
+                _HeightTab = _MainWindowView.CalculateHeightOfUIElement(value, _HeightTab, _HeightTabByDefault);
                 OnPropertyChanged(nameof(HeightTab));
             }
         }
@@ -424,11 +424,11 @@ namespace DradaTra.ViewModels
                     if (eventName == "ALL_QUEUES")
                     {
                         var result = JsonConvert.DeserializeObject<RootObject>(data.ToString());
-                        List<Queue> lisqeue = result.queues;
+                        List<Queue> queues = result.queues;
                         // ALL_QUEUES is a full snapshot, so existing queues are cleared before
                         // rebuilding. Otherwise the same queues would be listed twice.
                         if (ListColQueues.Count != 0) ListColQueues.Clear();
-                        foreach (var queue in lisqeue)
+                        foreach (var queue in queues)
                         {
                             // Calls are ordered by join time, so the earliest joiner comes first.
                             // AddCallToTheQueue then gives it position "1".
@@ -510,8 +510,8 @@ namespace DradaTra.ViewModels
                     using (StreamReader r = new StreamReader(fileName))
                     {
                         string json = r.ReadToEnd();
-                        List<Queue> lisqeue = JsonConvert.DeserializeObject<List<Queue>>(json);
-                        foreach (var queue in lisqeue)
+                        List<Queue> queues = JsonConvert.DeserializeObject<List<Queue>>(json);
+                        foreach (var queue in queues)
                         {
                             List<Call> listCallsSort = queue.Calls.OrderBy(c => GetDateTimeFromTimeStamp(c.JoinTimeStamp)).ToList();
                             // With server time 0, the wait is 0 minus a positive join time, which

@@ -31,18 +31,18 @@ namespace DradaTra.ViewModels
 
         public SettingsView SettingsView { get; } = new SettingsView();
 
-        private string _milelixSocketInfoLabel, _sipUserText, _sipPassword, _serverAdress;
+        private string _milelixSocketInfoLabel, _sipUserText, _sipPassword, _serverAddress;
         public string MilelixSocketInfoLabel { get => _milelixSocketInfoLabel; set { _milelixSocketInfoLabel = value; OnPropertyChanged(nameof(MilelixSocketInfoLabel)); } }
         public string SipUserText { get => _sipUserText; set { _sipUserText = value; OnPropertyChanged(nameof(SipUserText)); } }
         public string SipPassword { get => _sipPassword; set { _sipPassword = value; OnPropertyChanged(nameof(SipPassword)); } }
-        public string ServerAdress { get => _serverAdress; set { _serverAdress = value; OnPropertyChanged(nameof(ServerAdress)); } }
+        public string ServerAddress { get => _serverAddress; set { _serverAddress = value; OnPropertyChanged(nameof(ServerAddress)); } }
 
         public SettingsViewModel()
         {
             SettingsView.DataContext = this;
             SipUserText = Properties.Settings.Default.SipUserName;
             SipPassword = Properties.Settings.Default.SipPassword;
-            ServerAdress = Properties.Settings.Default.SipServer;
+            ServerAddress = Properties.Settings.Default.SipServer;
             SettingsView.ProtocolComboBox.ItemsSource = Protocols.Keys;
             SettingsView.EncryptionComboBox.ItemsSource = Encryptions.Keys;
             SettingsView.DTMFComboBox.ItemsSource = DtmfModes.Keys;
@@ -110,7 +110,7 @@ namespace DradaTra.ViewModels
             var settings = Properties.Settings.Default;
             settings.SipUserName = SipUserText ?? "";
             settings.SipPassword = SipPassword ?? "";
-            settings.SipServer = ServerAdress ?? "";
+            settings.SipServer = ServerAddress ?? "";
             if (SettingsView.ProtocolComboBox.SelectedValue is string protocol) settings.TransportType = Protocols[protocol];
             if (SettingsView.EncryptionComboBox.SelectedValue is string encryption) settings.EncryptionMode = Encryptions[encryption];
             if (SettingsView.DTMFComboBox.SelectedValue is string dtmf) settings.DTMFMode = DtmfModes[dtmf];

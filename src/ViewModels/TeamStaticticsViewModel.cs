@@ -97,7 +97,7 @@ namespace DradaTra.ViewModels
             {
                 // The requested height is passed with the current height and the default of 490 to
                 // the main window helper, which decides the stored value.
-                _HeightTab = _MainWindowView.CalculateHeightOfUIElememnt(value, _HeightTab, _HeightTabByDefault);
+                _HeightTab = _MainWindowView.CalculateHeightOfUIElement(value, _HeightTab, _HeightTabByDefault);
                 OnPropertyChanged("HeightTab");
             }
         }
@@ -568,15 +568,15 @@ namespace DradaTra.ViewModels
                                      .Union(Settings.Default.SpeedDialsTeamExtensions.Where(_s => _s.extension_user == extenUserFromChanel2));
 
 
-            foreach (SpeedDialsJsonMapper setteingResult in setting)
+            foreach (SpeedDialsJsonMapper settingResult in setting)
             {
                 // This takes the two characters starting at index 3 of the conference code, for
                 // example "*88123" gives "12". It is then compared with the caller name of the
                 // softphone's calls, and a code shorter than 5 characters throws. A setting
                 // without a conference code (no permission) cannot link a call.
-                if (setteingResult?.conference == null)
+                if (settingResult?.conference == null)
                     continue;
-                var speedDialNumber = setteingResult?.conference.Substring(3, 2);
+                var speedDialNumber = settingResult?.conference.Substring(3, 2);
 
                 // For outgoing calls, the first setting with a matching active call wins.
                 // Otherwise the last lookup result, -1, is returned.

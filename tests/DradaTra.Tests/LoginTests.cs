@@ -150,9 +150,9 @@ namespace DradaTra.Tests
         {
             Assert.Equal("google-sso.example", SamlHelper.GetDomain("a@Google-SSO.example"));
             Assert.Equal("", SamlHelper.GetDomain("no-domain"));
-            Assert.Equal(2, SamlHelper.IsSamlDomail("google-sso.example").ID);
-            Assert.Equal(1, SamlHelper.IsSamlDomail("microsoft-sso.example").ID);
-            Assert.Equal(-1, SamlHelper.IsSamlDomail("example.com").ID);
+            Assert.Equal(2, SamlHelper.IsSamlDomain("google-sso.example").ID);
+            Assert.Equal(1, SamlHelper.IsSamlDomain("microsoft-sso.example").ID);
+            Assert.Equal(-1, SamlHelper.IsSamlDomain("example.com").ID);
         }
 
         [Fact]

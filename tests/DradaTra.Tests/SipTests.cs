@@ -139,7 +139,7 @@ namespace DradaTra.Tests
             Assert.Equal("Dana", call.CallerName);
             Assert.Equal(CALL_STATES.ringing, call.State);
 
-            sip.RemoveincomingCall(call, isMissed: true);
+            sip.RemoveIncomingCall(call, isMissed: true);
             Assert.Empty(sip.incomingCallsList);
             var missed = CallHistoryController.Instance.callHistoryList.First();
             Assert.Equal("0541112222", missed.CallerID);
