@@ -289,8 +289,7 @@ namespace DradaTra
 
         private void AddUIcontentToUserStatusCombo()
         {
-            List<LoginStatus> loginStatusColl = new List<LoginStatus>();
-            loginStatusColl = LoginStatusList;
+            List<LoginStatus> loginStatusColl = LoginStatusList;
             // The items are rebuilt from scratch each time; if LoginStatusList is null the combo
             // is left empty.
             UserStatusCombo.Items.Clear();

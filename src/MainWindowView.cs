@@ -151,9 +151,7 @@ namespace DradaTra
                         MilelixLogger.LOGGER.Trace("UpdatePersonalMonitor sending :");
                         client.Headers[HttpRequestHeader.Accept] = "application/json";
                         client.Headers[HttpRequestHeader.ContentType] = "application/json";
-                        var q = new { };
-
-                        var s = JsonConvert.SerializeObject(q);
+                        var s = JsonConvert.SerializeObject(new { });
                         client.UploadDataCompleted += new UploadDataCompletedEventHandler(UpdateStatistics);
                         client.UploadDataAsync(new Uri(Settings.Default.StatisticsUrl + "?code=" + Settings.Default.MilelixUserCode), UTF8Encoding.UTF8.GetBytes(s));
                         MilelixLogger.LOGGER.Trace("UpdatePersonalMonitor sending sent :");
@@ -189,9 +187,7 @@ namespace DradaTra
                             client.Headers[HttpRequestHeader.Accept] = "application/json";
                             client.Headers[HttpRequestHeader.ContentType] = "application/json";
                             client.Headers[HttpRequestHeader.Authorization] = "Bearer " + MilelixLoginTokenInfo.Token;
-                            var q = new { };
-
-                            var s = JsonConvert.SerializeObject(q);
+                            var s = JsonConvert.SerializeObject(new { });
                             client.UploadDataCompleted += new UploadDataCompletedEventHandler(UpdateQueuesHeaderAdditional);
                             client.UploadDataAsync(new Uri(Settings.Default.QueuesHeaderAdditionalUrl), UTF8Encoding.UTF8.GetBytes(s));
                             MilelixLogger.LOGGER.Trace("End of uploading queues header additional field from API:");
@@ -269,9 +265,7 @@ namespace DradaTra
                                         // The refresh call is authorised with the refresh token,
                                         // not the access token.
                                         client.Headers[HttpRequestHeader.Authorization] = "Bearer " + MilelixLoginTokenInfo.RefreshToken;
-                                        var q = new { };
-
-                                        var s = JsonConvert.SerializeObject(q);
+                                        var s = JsonConvert.SerializeObject(new { });
                                         // The completion goes to an UpdateLoginToken overload that
                                         // takes UploadDataCompletedEventArgs.
                                         client.UploadDataCompleted += new UploadDataCompletedEventHandler(UpdateLoginToken);

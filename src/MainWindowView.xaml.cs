@@ -146,7 +146,7 @@ namespace DradaTra
                         // The download is synchronous and runs on the calling thread before the
                         // first await.
                         var json = client.DownloadData(speedDialUrl);
-                        Response SDresponse = (Response)JsonConvert.DeserializeObject(Encoding.UTF8.GetString(json), typeof(Response));
+                        Response SDresponse = JsonConvert.DeserializeObject<Response>(Encoding.UTF8.GetString(json));
 
 
                         // A null Data, or an item with a null Type, throws here or in the loop.

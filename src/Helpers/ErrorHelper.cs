@@ -5,8 +5,7 @@ namespace DradaTra.Helpers
         public static string ErrorMessage(string className, string method, string error)
         {
             // Example: ("DB", "Load", "x") gives "Error in - DB, Method - Load \n x \n".
-            string message = "Error in - " + className + ", Method - " + method + " \n " + error + " \n";
-            return message;
+            return "Error in - " + className + ", Method - " + method + " \n " + error + " \n";
         }
     }
 }

@@ -1085,12 +1085,12 @@ namespace DradaTra.Helpers
             {
                 MilelixLogger.LOGGER.Trace("createConference 1");
 
-                if (portSipLib.createConference(IntPtr.Zero, VIDEO_RESOLUTION.VIDEO_NONE, false) != 0)
+                if (portSipLib.createConference(IntPtr.Zero, VIDEO_RESOLUTION.VIDEO_NONE, false) != PortSIP.PortSIP_Errors.ECoreErrorNone)
                 {
                     MilelixLogger.LOGGER.Trace("Call portSipLib.destroyConference()");
                     portSipLib.destroyConference();
                     MilelixLogger.LOGGER.Trace("createConference 2");
-                    if (portSipLib.createConference(IntPtr.Zero, VIDEO_RESOLUTION.VIDEO_NONE, false) != 0)
+                    if (portSipLib.createConference(IntPtr.Zero, VIDEO_RESOLUTION.VIDEO_NONE, false) != PortSIP.PortSIP_Errors.ECoreErrorNone)
                     {
                         MilelixLogger.LOGGER.Trace("createConference  = -530");
                         return -530;
@@ -1109,7 +1109,7 @@ namespace DradaTra.Helpers
             {
                 MilelixLogger.LOGGER.Trace("joinToConference");
                 int ret = portSipLib.joinToConference(sessionID);
-                if (ret == 0)
+                if (ret == PortSIP.PortSIP_Errors.ECoreErrorNone)
                 {
                     ActiveCall call = activeCallsList.Where(x => x.SessionID == sessionID).FirstOrDefault();
                     call.State = CALL_STATES.conf;
@@ -1224,7 +1224,7 @@ namespace DradaTra.Helpers
                         {
                             if (ac.State == CALL_STATES.hold)
                             {
-                                if (portSipLib.unHold(ac.SessionID) == 0)
+                                if (portSipLib.unHold(ac.SessionID) == PortSIP.PortSIP_Errors.ECoreErrorNone)
                                 {
                                     ac.State = CALL_STATES.talking;
                                     ac.OnHold = false;
@@ -1307,7 +1307,7 @@ namespace DradaTra.Helpers
             {
                 if (!SIPInitialized || !Connected)
                     return;
-                if (portSipLib.hold(call.SessionID) == 0)
+                if (portSipLib.hold(call.SessionID) == PortSIP.PortSIP_Errors.ECoreErrorNone)
                 {
                     call.State = CALL_STATES.hold;
                     call.OnHold = true;
@@ -1328,7 +1328,7 @@ namespace DradaTra.Helpers
             {
                 if (!SIPInitialized || !Connected)
                     return;
-                if (portSipLib.unHold(call.SessionID) == 0)
+                if (portSipLib.unHold(call.SessionID) == PortSIP.PortSIP_Errors.ECoreErrorNone)
                 {
                     call.State = CALL_STATES.talking;
                     call.OnHold = false;
@@ -1486,7 +1486,7 @@ namespace DradaTra.Helpers
 
             string STUN_SERVER = Properties.Settings.Default.StunServer.Trim() != "" ? Properties.Settings.Default.StunServer : "";
 
-            int STUN_PORT = Properties.Settings.Default.StunPort != 0 ? Properties.Settings.Default.StunPort : 0;
+            int STUN_PORT = Properties.Settings.Default.StunPort;
 
             if (!string.IsNullOrEmpty(agent) && !string.IsNullOrEmpty(AuthName) && !string.IsNullOrEmpty(SIP_SERVER))
             {
@@ -1665,7 +1665,7 @@ namespace DradaTra.Helpers
                 MilelixLogger.LOGGER.ErrorException("setAudioDevice ErrorException", e);
                 DradaTra.HelpWindows.AlertBox.Show("Attention", "AudioDevice error, doesn't support device", MessageBoxType.Warning, DradaTra.HelpWindows.MessageBoxImage.Warning);
             }
-            if (nRet == 0)
+            if (nRet == PortSIP.PortSIP_Errors.ECoreErrorNone)
             {
                 return true;
             }

@@ -734,14 +734,11 @@ namespace DradaTra.ViewModels
         private string GetStatusByID(int statusID)
         {
             string StatusName = string.Empty;
-            List<MilelixLogin.LoginStatus> li = new List<MilelixLogin.LoginStatus>();
             try
             {
-
-                li = MilelixLogin.LoginStatusList;
                 // An unknown status id makes SingleOrDefault return null. The exception is then
                 // logged, and an empty name is returned.
-                StatusName = li.Where(c => c.LoginStatusId == statusID).SingleOrDefault().LoginStatusName;
+                StatusName = MilelixLogin.LoginStatusList.Where(c => c.LoginStatusId == statusID).SingleOrDefault().LoginStatusName;
 
             }
             catch (Exception e)
