@@ -228,7 +228,7 @@ namespace DradaTra
             bool userLoginStatusEnabled = Properties.Settings.Default.HaveUserLoginStatus;
             bool disableAgentStatus = Properties.Settings.Default.DisableAgentStatus;
 
-            ComboBoxUserStatusIsEnabled.Value = disableAgentStatus ? false : true;
+            ComboBoxUserStatusIsEnabled.Value = !disableAgentStatus;
 
             try
             {

@@ -215,7 +215,7 @@ namespace DradaTra
         }
         #endregion
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void MiniButton_Click(object sender, RoutedEventArgs e)
         {
             // The main window stays hidden while the mini view is shown modally.
             Hide();

@@ -52,7 +52,7 @@ namespace DradaTra
                         ConfAlertImg.Visibility = Visibility.Visible;
                     else
                     {
-                        _IsVisibleConfInMiniView = System.Windows.Visibility.Visible; ;
+                        _IsVisibleConfInMiniView = System.Windows.Visibility.Visible;
                     }
                 }));
                 MainFocus();

@@ -863,7 +863,7 @@ namespace DradaTra.Helpers
                 if (!SIPInitialized || !Connected)
                     return;
                 var dnd = this.DND.Value ? 0 : 1;
-                this.DND.Value = dnd == 1 ? true : false;
+                this.DND.Value = dnd == 1;
                 portSipLib.setDoNotDisturb(this.DND.Value);
             }
             catch (Exception e)

@@ -192,7 +192,7 @@ namespace DradaTra.ViewModels
                 _RepresentativeStatusFullName = value;
                 if (value == "Log out")
                 {
-                    RepresentativeStatus = Int32.MaxValue; ;
+                    RepresentativeStatus = Int32.MaxValue;
                 }
                 OnPropertyChanged("RepresentativeStatusFullName");
             }
@@ -418,7 +418,7 @@ namespace DradaTra.ViewModels
             string speedDial,
             int userID)
         {
-            Calls = new List<TeamStatisticsExtensionJsonMapper.Call>(); ;
+            Calls = new List<TeamStatisticsExtensionJsonMapper.Call>();
             CurrentStatusDuration = currentStatusDuration;
             CurrentStatusDurationTimeSpanFormat = currentStatusDurationTimeSpanFormat;
             Interval = interval;

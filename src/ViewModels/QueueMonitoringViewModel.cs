@@ -196,7 +196,7 @@ namespace DradaTra.ViewModels
                     var queue = toggleButton?.DataContext as QueueMain;
                     if (queue != null)
                     {
-                        queue.IsVisibleGridBottom = toggleButton?.IsChecked == true ? true : false;
+                        queue.IsVisibleGridBottom = toggleButton?.IsChecked == true;
 
                         if (toggleButton.IsChecked == true)
                         {

@@ -31,7 +31,7 @@ namespace DradaTra.Views
                 MilelixLogger.LOGGER.ErrorException("LoginPageView_OnMouseLeftButtonDown exception", ex);
             }
         }
-        private void UIElement_OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void LoginTextBox_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             // Clears the placeholder text on the first click. Anything else the user typed is
             // kept.
@@ -41,7 +41,7 @@ namespace DradaTra.Views
         /// <summary>
         /// Every click into the box wipes the password, so it must be typed again in full.
         /// </summary>
-        private void UIElement_OnMouseLeftButtonDown2(object sender, MouseButtonEventArgs e)
+        private void PasswordBox_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             ((sender as System.Windows.Controls.PasswordBox).Password) = "";
         }
