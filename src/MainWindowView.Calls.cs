@@ -802,19 +802,19 @@ namespace DradaTra
 
         public bool SendTransferBySessionId(int sessionId, String DialToNumber)
         {
-            bool tranFiled = false;
+            bool transferred = false;
             try
             {
                 sipController.BlindTransfer(DialToNumber, sessionId);
 
-                tranFiled = true;
+                transferred = true;
             }
             catch (Exception ex)
             {
                 MilelixLogger.LOGGER.ErrorException("Got tranferFailed  exception.", ex);
 
             }
-            return tranFiled;
+            return transferred;
 
         }
         public void SendTransfer()
@@ -827,7 +827,7 @@ namespace DradaTra
             }
             else
             {
-                bool tranFiled = false;
+                bool transferFailed = false;
                 try
                 {
                     // The transfer target is the session id held in MainTranBtn.DataContext. On
@@ -838,11 +838,11 @@ namespace DradaTra
                 }
                 catch (Exception ex)
                 {
-                    tranFiled = true;
+                    transferFailed = true;
                     MilelixLogger.LOGGER.ErrorException("Got tranferFailed  exception.", ex);
                 }
 
-                if (!tranFiled)
+                if (!transferFailed)
                 {
                     TranGrid.Visibility = Visibility.Collapsed;
                     TranDialInput.Text = "";

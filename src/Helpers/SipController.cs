@@ -577,7 +577,7 @@ namespace DradaTra.Helpers
                 return;
             }
 
-            string destanation = GetSipURL(numberToCall);
+            string destination = GetSipURL(numberToCall);
             int line;
             if (GetNewLine(out line))
             {
@@ -595,11 +595,11 @@ namespace DradaTra.Helpers
                         MilelixLogger.LOGGER.ErrorException("ERROR: IN (Call)", e);
                     }
                     HoldOtherCalls(0);
-                    int isCall = portSipLib.call(destanation, hasSDP, enableVideoCalls);
+                    int isCall = portSipLib.call(destination, hasSDP, enableVideoCalls);
                     var call = new ActiveCall();
                     call.Direction = CALL_DIRECTION.OUTGOING;
                     call.SessionID = isCall;
-                    call.CallerID = NormilizeCallerName(destanation);
+                    call.CallerID = NormilizeCallerName(destination);
                     if (CallFrom == "Unknown")
                     {
                         CallFrom = call.CallerID;

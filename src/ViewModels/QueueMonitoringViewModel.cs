@@ -577,8 +577,7 @@ namespace DradaTra.ViewModels
             datesArray = new string[3];
             try
             {
-                String answertime1 = TimeSpan.Zero.ToString();
-                String answertimeStr = answertime1;
+                String answertimeStr = TimeSpan.Zero.ToString();
                 if (sender is QueueMonitoringViewModel)
                 {
                     var starttime = GetDateTimeFromTimeStamp(joinTimeStamp);
