@@ -230,6 +230,7 @@ namespace DradaTra
             try
             {
                 fullPath = Settings.Default.MuteUnMute;
+                ActiveCall target = null;
 
                 // Only one call is targeted. It is the first call that is not on hold, or the only
                 // call when there is just one. The break stops later calls from adding a second
@@ -238,10 +239,9 @@ namespace DradaTra
                     if (!call.OnHold || ActiveCalls.Count == 1)
                     {
                         // State 1 is sent from this handler and state 0 from the other one. The
-                        // call's record flags are flipped before the server answers.
+                        // call's record flags are flipped when the server accepts the request.
                         fullPath = fullPath + "?ivrid=" + call.ivrid + "&state=" + 1;
-                        call.isUnRecorded = true;
-                        call.isRecorded = false;
+                        target = call;
                         break;
                     }
 
@@ -263,7 +263,7 @@ namespace DradaTra
                     httpWebRequest.UploadDataCompleted += RecordActive_OnMouseLeftButtonUp;
                     // The upload is asynchronous, so the result arrives in the completion handler
                     // rather than here.
-                    httpWebRequest.UploadDataAsync(new Uri(fullPath), Encoding.UTF8.GetBytes(jsonString));
+                    httpWebRequest.UploadDataAsync(new Uri(fullPath), null, Encoding.UTF8.GetBytes(jsonString), target);
                 }
             }
             catch (Exception ex)
@@ -277,7 +277,7 @@ namespace DradaTra
         {
             MilelixLogger.LOGGER.Trace("RecordActive_OnMouseLeftButtonUp begin");
             // The error branch runs when there is an error, when there is no result, or when the
-            // result is empty. Only a non-empty reply with no error switches the icons.
+            // result is empty. Only a non-empty reply with no error switches the icons and flags.
             if (!(e.Error == null && e.Result != null) || e.Result.Length == 0)
             {
                 MilelixLogger.LOGGER.Trace("RecordActive_OnMouseLeftButtonUp error :" + e.Error?.ToString());
@@ -286,6 +286,7 @@ namespace DradaTra
             {
                 try
                 {
+                    if (e.UserState is ActiveCall call) { call.isUnRecorded = true; call.isRecorded = false; }
                     // The completion event may be raised off the UI thread. Dispatcher.Invoke runs
                     // the visibility change on the window's thread.
                     Dispatcher.Invoke(() =>
@@ -308,17 +309,17 @@ namespace DradaTra
             try
             {
                 fullPath = Settings.Default.MuteUnMute;
+                ActiveCall target = null;
 
                 // This is the mirror of the record-on handler. Here a call on hold is preferred,
                 // or the only call when there is just one.
                 foreach (var call in ActiveCalls)
                     if (call.OnHold || ActiveCalls.Count == 1)
                     {
-                        // State 0 is sent, and the local flags are set to recorded before the
-                        // reply arrives.
+                        // State 0 is sent, and the local flags are set to recorded when the
+                        // server accepts the request.
                         fullPath = fullPath + "?ivrid=" + call.ivrid + "&state=" + 0;
-                        call.isUnRecorded = false;
-                        call.isRecorded = true;
+                        target = call;
                         break;
                     }
 
@@ -333,7 +334,7 @@ namespace DradaTra
                     var jsonString = JsonConvert.SerializeObject(requestString);
 
                     httpWebRequest.UploadDataCompleted += RecordUnActive_OnMouseLeftButtonDown;
-                    httpWebRequest.UploadDataAsync(new Uri(fullPath), Encoding.UTF8.GetBytes(jsonString));
+                    httpWebRequest.UploadDataAsync(new Uri(fullPath), null, Encoding.UTF8.GetBytes(jsonString), target);
                 }
             }
             catch (Exception ex)
@@ -353,8 +354,9 @@ namespace DradaTra
             {
                 try
                 {
-                    // The icons swap only after a successful non-empty reply. On failure, the
-                    // icons and the call flags can disagree.
+                    // The icons and the call's flags change only after a successful non-empty
+                    // reply.
+                    if (e.UserState is ActiveCall call) { call.isUnRecorded = false; call.isRecorded = true; }
                     Dispatcher.Invoke(() =>
                     {
                         UnRecord.Value = Visibility.Collapsed;
