@@ -481,6 +481,8 @@ namespace DradaTra.SQLite
                         CallStart = DateTime.Parse(sqlite_select_rdr["CallStart"].ToString()),
                         CallType = (CALL_HISTORY_TYPES)int.Parse(sqlite_select_rdr["CallType"].ToString()),
                         TransferedTo = sqlite_select_rdr["TransferedTo"].ToString(),
+                        // [Duration] is declared INT, so the reader converts a fractional value to
+                        // whole seconds before int.Parse reads it.
                         duration = TimeSpan.FromSeconds(int.Parse(sqlite_select_rdr["duration"].ToString())),
                     });
 
