@@ -859,14 +859,14 @@ namespace DradaTra
             SmallTranPressedStyleChange(-1);
             MainFocus();
         }
-        public Visibility MergeClick(object elemntToShow)
+        public Visibility MergeClick(object elementToShow)
         {
             // The mini view reads the result through this field: it is reset to Hidden, and
             // MergeButton_Click sets it to Visible only when a merge fails with a null event
             // argument.
             _IsVisibleMergeInMiniView = Visibility.Hidden;
 
-            MergeButton_Click(elemntToShow, null);
+            MergeButton_Click(elementToShow, null);
 
             return _IsVisibleMergeInMiniView;
         }

@@ -42,11 +42,11 @@ namespace DradaTra
                     if (MicrophoneAlertCount < 1)
                     {
                         MicrophoneAlertCount++;
-                            tray.ShowBaloon("Please connect any microphone device.", "You're not connected to Milelix", 5000, System.Windows.Forms.ToolTipIcon.Error);
+                            tray.ShowBalloon("Please connect any microphone device.", "You're not connected to Milelix", 5000, System.Windows.Forms.ToolTipIcon.Error);
                     }
                     MuteBtn.Visibility = Visibility.Hidden;
                     MuteNoMicImgVisibility.Value = Visibility.Visible;
-                    StatusCheckfrequency = 5;
+                    StatusCheckFrequency = 5;
 
                     // -1 marks the line as blocked for lack of a microphone. Only an idle line (0)
                     // is changed.
@@ -79,7 +79,7 @@ namespace DradaTra
                         trayConnectedAlert = true;
                         MuteBtn.Visibility = Visibility.Visible;
                         MuteNoMicImgVisibility.Value = Visibility.Collapsed;
-                        StatusCheckfrequency = 5;
+                        StatusCheckFrequency = 5;
 
                         // Only the -1 set when the microphone went missing is undone. Any other
                         // line value is kept.
@@ -268,20 +268,20 @@ namespace DradaTra
             var response = new ResponseSAML { ID = -1 };
             var vcLogin = new MilelixLogin();
             vcLogin.StartRecButton += ((MainWindowView)Application.Current.MainWindow).RecordButtonEvent;
-            string enviromentUsername = "";
+            string environmentUsername = "";
 
             try
             {
                 // On machines where the current principal cannot be resolved this throws, and the
                 // name stays empty.
-                enviromentUsername = UserPrincipal.Current.UserPrincipalName;
+                environmentUsername = UserPrincipal.Current.UserPrincipalName;
             }
             catch (Exception ex)
             {
                 MilelixLogger.LOGGER.Error("SOFTLOG: UserPrincipalName Error: " + ex.Message);
             }
 
-            MilelixLogger.LOGGER.Info("SOFTLOG enviroment user - " + enviromentUsername + " , try to login to Softphone");
+            MilelixLogger.LOGGER.Info("SOFTLOG enviroment user - " + environmentUsername + " , try to login to Softphone");
 
             bool firstEntry = false;
 
@@ -297,7 +297,7 @@ namespace DradaTra
             // Newest calls come first.
             _CallHistoryView.SortDescriptions.Add(new SortDescription("CallStart", ListSortDirection.Descending));
 
-            string domain = SamlHelper.GetDomain(enviromentUsername);
+            string domain = SamlHelper.GetDomain(environmentUsername);
 
             // With no domain, response.ID stays -1 and the SAML sign-in is skipped.
             if(!string.IsNullOrEmpty(domain))
@@ -331,7 +331,7 @@ namespace DradaTra
 
             if (!(response.ID == -1))
             {
-                string softphoneUsername = enviromentUsername;
+                string softphoneUsername = environmentUsername;
 
                 MilelixLogger.LOGGER.Info("Active Directory user - " + softphoneUsername + " try login Softphone");
 
@@ -384,7 +384,7 @@ namespace DradaTra
             if (connectSipStatus == 400)
             {
                 MilelixLogger.LOGGER.Trace("Window_Loaded ConnectSipStatus 400 LoadSettingWindow ");
-                LoadSettingWindow(false, enviromentUsername);
+                LoadSettingWindow(false, environmentUsername);
             }
 
             sipController.IncomingCallEvent += sipController_IncomingCallEvent;
@@ -398,13 +398,13 @@ namespace DradaTra
             // Timers are started here only when no user name is stored.
             if (DradaTra.Properties.Settings.Default.MilelixUserName.Length > 0)
             {
-                ConntedUserLabel.Content = DradaTra.Properties.Settings.Default.MilelixUserName;
-                ConntedUserLabelNeedToUpdate = false;
+                ConnectedUserLabel.Content = DradaTra.Properties.Settings.Default.MilelixUserName;
+                ConnectedUserLabelNeedToUpdate = false;
             }
             else
             {
                 StartTimers();
-                ConntedUserLabel.Content = "Not Login";
+                ConnectedUserLabel.Content = "Not Login";
                 settings.ShowLoginPage();
             }
             MicrophoneCheckDevice();

@@ -287,11 +287,11 @@ namespace DradaTra
             MainFocus();
         }
 
-        private void IncomingCallsDataBaloon(ActiveCall newCall)
+        private void IncomingCallsDataBalloon(ActiveCall newCall)
         {
             // The balloon stays up for 5000 ms; the text reads as "Incoming call from
             // <name>-<caller id>".
-            tray.ShowBaloon("Incoming call from " + newCall.CallerName + "-" + newCall.CallerID, newCall.CallerName, 5000, System.Windows.Forms.ToolTipIcon.Info);
+            tray.ShowBalloon("Incoming call from " + newCall.CallerName + "-" + newCall.CallerID, newCall.CallerName, 5000, System.Windows.Forms.ToolTipIcon.Info);
         }
 
         /// <summary>
@@ -305,12 +305,12 @@ namespace DradaTra
                 if (e.Action == NotifyCollectionChangedAction.Add)
                 {
                     // A failed balloon is only logged, so the height update below still runs.
-                    IncomingCallsDataBaloon((ActiveCall)e.NewItems[0]);
+                    IncomingCallsDataBalloon((ActiveCall)e.NewItems[0]);
                 }
             }
             catch (Exception ex1)
             {
-                MilelixLogger.LOGGER.ErrorException("IncomingCallsDataBaloon Exception", ex1);
+                MilelixLogger.LOGGER.ErrorException("IncomingCallsDataBalloon Exception", ex1);
             }
 
             // Invoke keeps the height change on the UI thread when the collection is changed from

@@ -66,7 +66,7 @@ namespace DradaTra
                                                "Contacts.Read"};
         public AppUpdate appUpdateManager = new AppUpdate();
         private bool IsFirstUserStatusLoginChange = true;
-        private int StatusCheckfrequency = 5;
+        private int StatusCheckFrequency = 5;
         private int StatusSecToCheck = 5;
         private int MicrophoneAlertCount = 0;
         private bool MicrophoneAlert = false;
@@ -81,7 +81,7 @@ namespace DradaTra
         protected internal MiniStyleSoftPhoneView MiniView = null;
         private Storyboard board = new Storyboard();
         private bool _IsShowInfoClicked = false;
-        private bool ConntedUserLabelNeedToUpdate = true;
+        private bool ConnectedUserLabelNeedToUpdate = true;
         public List<StatusLogItem> StatusLog = new List<StatusLogItem>();
         public NotifyObject<Visibility> Record { get; set; }
         public NotifyObject<Visibility> UnRecord { get; set; }
@@ -192,7 +192,7 @@ namespace DradaTra
             StateChanged += MainWindow_StateChanged;
             // tray is only assigned inside the try block. If setup failed before that line, this
             // call throws out of the constructor.
-            tray.ShowBaloon("let's talk business...", "Welcome to Milelix ", 1000, System.Windows.Forms.ToolTipIcon.Info);
+            tray.ShowBalloon("let's talk business...", "Welcome to Milelix ", 1000, System.Windows.Forms.ToolTipIcon.Info);
             LoadDefaultStatusColors();
             LoadUserStatusCombo();
             PopupButton.Visibility = Visibility.Collapsed;

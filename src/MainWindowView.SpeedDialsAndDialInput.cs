@@ -729,16 +729,16 @@ namespace DradaTra
                         @string = str[0];
                         if (!@string.Equals("") && comboBox.SelectedIndex != 0)
                         {
-                            CALL_HISTORY_TYPES CallHistotyTypes;
+                            CALL_HISTORY_TYPES callHistoryType;
                             // Enum.TryParse is case-sensitive here, so the label is upper-cased
                             // before it is matched against the CALL_HISTORY_TYPES member names.
-                            var x = Enum.TryParse(@string.ToUpper(), out CallHistotyTypes);
-                            // The predicate captures CallHistotyTypes, so each new selection
+                            var x = Enum.TryParse(@string.ToUpper(), out callHistoryType);
+                            // The predicate captures callHistoryType, so each new selection
                             // replaces the filter instead of adding to it.
                             _CallHistoryView.Filter = obj =>
                             {
                                 var c = obj as HistoryCall;
-                                return (c.CallType == CallHistotyTypes);
+                                return (c.CallType == callHistoryType);
                             };
                             FilterHistoryIsShown.Value = true;
                         }

@@ -273,18 +273,18 @@ namespace DradaTra
 
         #region connected listeners
 
-        private void ConntedStatusBtn_Click(object sender, RoutedEventArgs e)
+        private void ConnectedStatusBtn_Click(object sender, RoutedEventArgs e)
         {
             // Ignores clicks while a connect attempt is running so a second ConnectSip is not
             // started on top of it.
             if (sipController.ConnectSipIsRunning)
             {
-                MilelixLogger.LOGGER.Trace("ConntedStatusBtn_Click call...ConnectSipIsRunning = true...return");
+                MilelixLogger.LOGGER.Trace("ConnectedStatusBtn_Click call...ConnectSipIsRunning = true...return");
                 return;
             }
             else
             {
-                MilelixLogger.LOGGER.Trace("ConntedStatusBtn_Click call...");
+                MilelixLogger.LOGGER.Trace("ConnectedStatusBtn_Click call...");
             }
 
             // Reconnect only when no call is active or ringing, so a click never drops a live
@@ -308,7 +308,7 @@ namespace DradaTra
                 }
                 catch (Exception Exp)
                 {
-                    MilelixLogger.LOGGER.ErrorException("ConntedStatusBtn_Click   exception.", Exp);
+                    MilelixLogger.LOGGER.ErrorException("ConnectedStatusBtn_Click   exception.", Exp);
                 }
             }
 

@@ -283,7 +283,7 @@ namespace DradaTra
 
                 Dispatcher.Invoke(new Action(() =>
                 {
-                    this.ConntedUserLabel.Content = Properties.Settings.Default.MilelixUserName;
+                    this.ConnectedUserLabel.Content = Properties.Settings.Default.MilelixUserName;
                 }));
 
             }
@@ -305,7 +305,7 @@ namespace DradaTra
 
                 if (!sipController.SipCheckStatusReconnectActive)
                 {
-                    tray.ShowBaloon("If you are logged in, sit tight, you will be reconnected", "You're not connected to Milelix", 5000, System.Windows.Forms.ToolTipIcon.Error); //SPONT-1001
+                    tray.ShowBalloon("If you are logged in, sit tight, you will be reconnected", "You're not connected to Milelix", 5000, System.Windows.Forms.ToolTipIcon.Error); //SPONT-1001
                     trayConnectedAlert = true;
                 }
                 // -1 marks the line as unavailable while disconnected. It goes back to 0 on
@@ -320,29 +320,29 @@ namespace DradaTra
                 {
                     Dispatcher.Invoke(new Action(() =>
                     {
-                        tray.ShowBaloon("You are now connected to Milelix", "You're back online!", 5000, System.Windows.Forms.ToolTipIcon.Info);//SPONT-1001
+                        tray.ShowBalloon("You are now connected to Milelix", "You're back online!", 5000, System.Windows.Forms.ToolTipIcon.Info);//SPONT-1001
                     }));
                     trayConnectedAlert = false;
                 }
-                if (this.ConntedUserLabelNeedToUpdate == true)
+                if (this.ConnectedUserLabelNeedToUpdate == true)
                 {
                     // An empty stored user name shows "Not Login" instead.
                     if (Properties.Settings.Default.MilelixUserName.Length > 0)
                     {
                         Dispatcher.Invoke(new Action(() =>
                         {
-                            this.ConntedUserLabel.Content = Properties.Settings.Default.MilelixUserName;
+                            this.ConnectedUserLabel.Content = Properties.Settings.Default.MilelixUserName;
                         }));
                     }
                     else
                     {
                         Dispatcher.Invoke(new Action(() =>
                         {
-                            this.ConntedUserLabel.Content = "Not Login";
+                            this.ConnectedUserLabel.Content = "Not Login";
                         }));
 
                     }
-                    this.ConntedUserLabelNeedToUpdate = false;
+                    this.ConnectedUserLabelNeedToUpdate = false;
                 }
 
             }
@@ -350,7 +350,7 @@ namespace DradaTra
 
         private void DoStatusCheck()
         {
-            // This is called once per tick. The microphone is checked every StatusCheckfrequency
+            // This is called once per tick. The microphone is checked every StatusCheckFrequency
             // ticks. With frequency 30 the countdown runs 30 down to 0, so the check falls on
             // every 31st tick.
             if (StatusSecToCheck > 0)
@@ -364,7 +364,7 @@ namespace DradaTra
                 if (sipController.activeCallsList.Count > 0)
                     return;
 
-                StatusSecToCheck = StatusCheckfrequency;
+                StatusSecToCheck = StatusCheckFrequency;
 
                 try
                 {

@@ -22,14 +22,14 @@ namespace DradaTra
         /// <summary>
         /// This function is called when user tell the phone to conference 
         /// </summary>
-        /// <param name="elemntToShow"></param>
+        /// <param name="elementToShow"></param>
         /// <returns></returns>
-        internal Visibility ConferenceClick(Object elemntToShow)
+        internal Visibility ConferenceClick(Object elementToShow)
         {
             // Hidden is the default. ConferenceButton_Click sets Visible when it has fewer than
             // two calls, and the caller reads the result.
             _IsVisibleConfInMiniView = System.Windows.Visibility.Hidden;
-            ConferenceButton_Click(elemntToShow, null);
+            ConferenceButton_Click(elementToShow, null);
             return _IsVisibleConfInMiniView;
         }
 

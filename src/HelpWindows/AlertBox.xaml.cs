@@ -118,39 +118,39 @@ namespace DradaTra.HelpWindows
             switch (image)
             {
                 case MessageBoxImage.Warning:
-                    vm.IsVisibleFirstFootter = vm.IsVisibleSecondFootter = vm.IsVisibleFirstRectangle = vm.IsVisibleSecondRectangle = false;
+                    vm.IsVisibleFirstFooter = vm.IsVisibleSecondFooter = vm.IsVisibleFirstRectangle = vm.IsVisibleSecondRectangle = false;
                     vm.Color = "#154756";
                     break;
                 case MessageBoxImage.NoInternet:
-                    vm.IsVisibleFirstFootter = vm.IsVisibleSecondFootter = true;
+                    vm.IsVisibleFirstFooter = vm.IsVisibleSecondFooter = true;
                     vm.IsVisibleFirstRectangle = vm.IsVisibleSecondRectangle = false;
                     vm.Color = "#EE4242";
                     break;
                 case MessageBoxImage.UnregistereExtension:
-                    vm.IsVisibleFirstFootter = vm.IsVisibleSecondFootter = true;
+                    vm.IsVisibleFirstFooter = vm.IsVisibleSecondFooter = true;
                     vm.IsVisibleFirstRectangle = false;
                     vm.IsVisibleSecondRectangle = true;
                     vm.Color = "#154756";
                     break;
                 case MessageBoxImage.NoAudioDevice:
-                    vm.IsVisibleFirstFootter = vm.IsVisibleSecondFootter = true;
+                    vm.IsVisibleFirstFooter = vm.IsVisibleSecondFooter = true;
                     vm.IsVisibleFirstRectangle = vm.IsVisibleSecondRectangle = false;
                     vm.Color = "#EE4242";
                     break;
                 case MessageBoxImage.UserNameOrPassIsIncorrect:
-                    vm.IsVisibleFirstFootter = vm.IsVisibleSecondFootter = true;
+                    vm.IsVisibleFirstFooter = vm.IsVisibleSecondFooter = true;
                     vm.IsVisibleFirstRectangle = vm.IsVisibleSecondRectangle = false;
                     vm.Color = "#154756";
                     break;
                 case MessageBoxImage.IsAlreadyRunning:
-                    vm.IsVisibleFirstFootter = vm.IsVisibleSecondFootter = false;
+                    vm.IsVisibleFirstFooter = vm.IsVisibleSecondFooter = false;
                     vm.IsVisibleFirstRectangle = true;
                     vm.IsVisibleSecondRectangle = false;
                     vm.Color = "#154756";
                     break;
                 case MessageBoxImage.AnErrorHasOccured:
-                    vm.IsVisibleFirstFootter = false;
-                    vm.IsVisibleSecondFootter = true;
+                    vm.IsVisibleFirstFooter = false;
+                    vm.IsVisibleSecondFooter = true;
                     vm.IsVisibleFirstRectangle = vm.IsVisibleSecondRectangle = false;
                     vm.Color = "#EE4242";
                     break;

@@ -18,7 +18,7 @@ namespace DradaTra.Helpers
         private string callerID = Empty;
         public string callerName = Empty;
         private bool selected = false;
-        private bool selectedTotransfer = false;
+        private bool selectedToTransfer = false;
         private bool onHold = false;
         private int line = 0;
         private DateTime callStartTime = DateTime.Now;
@@ -82,7 +82,7 @@ namespace DradaTra.Helpers
             }
         }
         /// <summary>
-        /// Selected, SelectedTotransfer, Line and Direction raise no change notice, so bound views
+        /// Selected, SelectedToTransfer, Line and Direction raise no change notice, so bound views
         /// do not update when they are set.
         /// </summary>
         public bool Selected
@@ -96,15 +96,15 @@ namespace DradaTra.Helpers
                 selected = value;
             }
         }
-        public bool SelectedTotransfer
+        public bool SelectedToTransfer
         {
             get
             {
-                return selectedTotransfer;
+                return selectedToTransfer;
             }
             set
             {
-                selectedTotransfer = value;
+                selectedToTransfer = value;
             }
         }
         public bool OnHold

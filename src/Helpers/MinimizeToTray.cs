@@ -51,7 +51,7 @@ namespace DradaTra.Helpers.MinimizeToTray
             };
         }
 
-        public void ShowBaloon(string text, string title, int timeout, Forms.ToolTipIcon icon)
+        public void ShowBalloon(string text, string title, int timeout, Forms.ToolTipIcon icon)
         {
             _notifyIcon?.ShowBalloonTip(timeout, title, text, icon);
         }

@@ -190,7 +190,7 @@ namespace DradaTra.Helpers
         private bool PlayingDialtone = false;
         public bool ConnectSipIsRunning = false;
         public bool NetworkStatus = true;
-        public DateTime SipSignalingLastTimeStemp = DateTime.Now;
+        public DateTime SipSignalingLastTimeStamp = DateTime.Now;
         private SipController()
         {
             activeCallsList = new ObservableImmutableList<ActiveCall>();
@@ -286,7 +286,7 @@ namespace DradaTra.Helpers
                 MilelixLogger.LOGGER.ErrorException("ERROR: SetCurrentLine ", e);
             }
         }
-        public void sendEventonIncomingCall()
+        public void sendEventOnIncomingCall()
         {
             try
             {
@@ -295,7 +295,7 @@ namespace DradaTra.Helpers
             }
             catch (Exception e)
             {
-                MilelixLogger.LOGGER.ErrorException("ERROR: sendEventonIncomingCall ", e);
+                MilelixLogger.LOGGER.ErrorException("ERROR: sendEventOnIncomingCall ", e);
             }
         }
 
@@ -599,7 +599,7 @@ namespace DradaTra.Helpers
                     var call = new ActiveCall();
                     call.Direction = CALL_DIRECTION.OUTGOING;
                     call.SessionID = isCall;
-                    call.CallerID = NormilizeCallerName(destination);
+                    call.CallerID = NormalizeCallerName(destination);
                     if (CallFrom == "Unknown")
                     {
                         CallFrom = call.CallerID;
@@ -1831,7 +1831,7 @@ namespace DradaTra.Helpers
 
         }
 
-        public string NormilizeCallerName(string rawCallerName)
+        public string NormalizeCallerName(string rawCallerName)
         {
             string normalized = string.Empty;
             try
@@ -1844,7 +1844,7 @@ namespace DradaTra.Helpers
             }
             catch (Exception e)
             {
-                MilelixLogger.LOGGER.ErrorException("ERRR: NormilizeCallerName", e);
+                MilelixLogger.LOGGER.ErrorException("ERRR: NormalizeCallerName", e);
             }
             return normalized;
         }
@@ -2004,7 +2004,7 @@ namespace DradaTra.Helpers
                 var call = new ActiveCall();
                 call.State = CALL_STATES.ringing;
                 call.SessionID = sessionId;
-                call.CallerID = NormilizeCallerName(caller);
+                call.CallerID = NormalizeCallerName(caller);
                 if (!string.IsNullOrWhiteSpace(callerDisplayName) && call.CallerID != callerDisplayName)
                 {
                     call.CallerName = callerDisplayName;
@@ -2015,12 +2015,12 @@ namespace DradaTra.Helpers
                     call.callerName = call.CallerID;
                 }
 
-                call.CallerID = NormilizeCallerName(caller);
+                call.CallerID = NormalizeCallerName(caller);
 
                 call.Line = line;
                 call.Direction = CALL_DIRECTION.INCOMING;
                 incomingCallsList.Add(call);
-                sendEventonIncomingCall();
+                sendEventOnIncomingCall();
                 if (playRinging)
                     PlayRinging();
             }
@@ -2092,7 +2092,7 @@ namespace DradaTra.Helpers
                 if (calleeDisplayName != "")
                     call.CallerName = calleeDisplayName;
                 if (!callee.Contains("qp_"))
-                    call.CallerID = NormilizeCallerName(callee);
+                    call.CallerID = NormalizeCallerName(callee);
                 if (CurrentLine != call.Line)
                     Hold(call);
             }
@@ -2264,7 +2264,7 @@ namespace DradaTra.Helpers
             {
                 MilelixLogger.LOGGER.Info(String.Format("onReceivedSignaling: {0}", signaling.ToString()));
                 // Update last signal to keep the active connection alive
-                SipSignalingUpdateTimeStemp();
+                SipSignalingUpdateTimeStamp();
                 // get headers signaling
                 if (signaling.ToString().StartsWith("INVITE"))
                 {
@@ -2319,9 +2319,9 @@ namespace DradaTra.Helpers
             return 0;
         }
 
-        private void SipSignalingUpdateTimeStemp()
+        private void SipSignalingUpdateTimeStamp()
         {
-            SipSignalingLastTimeStemp = DateTime.Now;
+            SipSignalingLastTimeStamp = DateTime.Now;
         }
 
         public void SipCheckStatus()
@@ -2331,7 +2331,7 @@ namespace DradaTra.Helpers
                 if (activeCallsList.Count > 0)
                     return;
 
-                if (DateTime.Now.Subtract(SipSignalingLastTimeStemp).TotalSeconds > 150)
+                if (DateTime.Now.Subtract(SipSignalingLastTimeStamp).TotalSeconds > 150)
                 {
                     SipCheckStatusReconnectActive = true;
                     try

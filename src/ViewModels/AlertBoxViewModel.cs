@@ -7,8 +7,8 @@ namespace DradaTra.ViewModels
     public class AlertBoxViewModel : ViewModelBase
     {
         private string _Color;
-        private bool _IsVisibleFirstFootter;
-        private bool _IsVisibleSecondFootter;
+        private bool _IsVisibleFirstFooter;
+        private bool _IsVisibleSecondFooter;
         private bool _IsVisibleFirstRectangle;
         private bool _IsVisibleSecondRectangle;
         private int _ErrorIcon;
@@ -26,26 +26,26 @@ namespace DradaTra.ViewModels
         }
         /// <summary>
         /// The property names passed to OnPropertyChanged must match the properties exactly,
-        /// including the Footter spelling, or bindings will not update.
+        /// or bindings will not update.
         /// </summary>
-        public bool IsVisibleFirstFootter
+        public bool IsVisibleFirstFooter
         {
-            get { return _IsVisibleFirstFootter; }
+            get { return _IsVisibleFirstFooter; }
             set
             {
 
-                this._IsVisibleFirstFootter = value;
-                OnPropertyChanged("IsVisibleFirstFootter");
+                this._IsVisibleFirstFooter = value;
+                OnPropertyChanged("IsVisibleFirstFooter");
             }
         }
 
-        public bool IsVisibleSecondFootter
+        public bool IsVisibleSecondFooter
         {
-            get { return _IsVisibleSecondFootter; }
+            get { return _IsVisibleSecondFooter; }
             set
             {
-                this._IsVisibleSecondFootter = value;
-                OnPropertyChanged("IsVisibleSecondFootter");
+                this._IsVisibleSecondFooter = value;
+                OnPropertyChanged("IsVisibleSecondFooter");
             }
         }
 

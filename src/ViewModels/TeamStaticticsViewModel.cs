@@ -556,16 +556,16 @@ namespace DradaTra.ViewModels
             }
         }
 
-        private int SetSessionIDByExtensionUser(Extension extension, TeamStatisticsExtensionJsonMapper.Call call, bool isIncominCall = false)
+        private int SetSessionIDByExtensionUser(Extension extension, TeamStatisticsExtensionJsonMapper.Call call, bool isIncomingCall = false)
         {
             int ExtensionSessionID = extension.SessionID;
             // The extension user is taken from the channel name, for example "SIP/201-0000a1"
             // gives "201". A channel without "-" makes Substring throw.
-            string extenUserFromChanel1 = call.channel.Replace("SIP/", "").Substring(0, call.channel.Replace("SIP/", "").IndexOf("-"));
-            string extenUserFromChanel2 = call.channel2.Replace("SIP/", "").Substring(0, call.channel2.Replace("SIP/", "").IndexOf("-"));
+            string extensionUserFromChannel1 = call.channel.Replace("SIP/", "").Substring(0, call.channel.Replace("SIP/", "").IndexOf("-"));
+            string extensionUserFromChannel2 = call.channel2.Replace("SIP/", "").Substring(0, call.channel2.Replace("SIP/", "").IndexOf("-"));
 
-            var setting = Settings.Default.SpeedDialsTeamExtensions.Where(_s => _s.extension_user == extenUserFromChanel1)
-                                     .Union(Settings.Default.SpeedDialsTeamExtensions.Where(_s => _s.extension_user == extenUserFromChanel2));
+            var setting = Settings.Default.SpeedDialsTeamExtensions.Where(_s => _s.extension_user == extensionUserFromChannel1)
+                                     .Union(Settings.Default.SpeedDialsTeamExtensions.Where(_s => _s.extension_user == extensionUserFromChannel2));
 
 
             foreach (SpeedDialsJsonMapper settingResult in setting)
@@ -580,7 +580,7 @@ namespace DradaTra.ViewModels
 
                 // For outgoing calls, the first setting with a matching active call wins.
                 // Otherwise the last lookup result, -1, is returned.
-                if (!isIncominCall)
+                if (!isIncomingCall)
                 {
                     ExtensionSessionID = _MainWindowView.ActiveCalls.Where(c => c.callerName == speedDialNumber)?.FirstOrDefault()?.SessionID ?? -1;
                     if (ExtensionSessionID >= 0)

@@ -25,7 +25,7 @@ namespace DradaTra.Views
         public NotifyObject<Visibility> GridSplitterInTwoCallsVisibility { get; } = new NotifyObject<Visibility>();
         public NotifyObject<Visibility> GridSplitterInTwoIncomingCallsVisibility { get; } = new NotifyObject<Visibility>();
         public NotifyObject<bool> CurrentLineHoldStatus => MainWindowView.CurrentLineHoldStatus;
-        public string UserName => MainWindowView.ConntedUserLabel.Content.ToString();
+        public string UserName => MainWindowView.ConnectedUserLabel.Content.ToString();
         public NotifyObject<Visibility> NotifyUserStatusLoadingVisibility => MainWindowView.NotifyUserStatusLoadingVisibility;
         public NotifyObject<ItemCollection> NotifyComboBoxItemCollection => MainWindowView.NotifyComboBoxItemCollection;
         public NotifyObject<Visibility> ComboBoxUserStatusVisibility => MainWindowView.ComboBoxUserStatusVisibility;
