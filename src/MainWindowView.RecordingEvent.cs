@@ -27,9 +27,9 @@ namespace DradaTra
                 {
                     // Takes the last entry as the answered call, so Last() throws if the list is
                     // empty.
-                    var curactive = ActiveCalls.Last();
+                    var currentCall = ActiveCalls.Last();
 
-                    curactive.ivrid = data.calls[0].data.ivrid;
+                    currentCall.ivrid = data.calls[0].data.ivrid;
 
                     // An empty file name hides both controls; a missing recording or Filename
                     // member throws at runtime through the dynamic binder.

@@ -634,15 +634,12 @@ namespace DradaTra
         /// <summary>
         /// The new height is accepted only when it is above heightByDefault minus 10. Otherwise the
         /// current value stays. Example: with a default of 300 and a current value of 300, a diff
-        /// of -20 gives 280, which is not above 290, so 300 is kept. A diff of +15 gives 315. The
-        /// assignment to property only changes the local parameter.
+        /// of -20 gives 280, which is not above 290, so 300 is kept. A diff of +15 gives 315.
         /// </summary>
         protected internal double CalculateHeightOfUIElement(double diff, double property, double heightByDefault)
         {
             var heightOfElement = property + diff;
-            var resultOfcalculus = heightOfElement > heightByDefault - 10 ? heightOfElement : property;
-            property = resultOfcalculus;
-            return resultOfcalculus;
+            return heightOfElement > heightByDefault - 10 ? heightOfElement : property;
         }
 
         private void SetHeightTabCallHistory(double diff)

@@ -134,7 +134,6 @@ namespace DradaTra
                         // barPercentage never divides by zero; bars therefore never quite reach
                         // full width, e.g. durations 30 and 70 give 30/101 and 70/101.
                         int totalBreaks = statistics.BreaksStatistics.Sum(breakData => breakData.Duration) + 1;
-                        int index = 0; 
                         foreach (var statData in statistics.BreaksStatistics)
                         {
                             if (!statData.ActionName.StartsWith("End"))
@@ -145,7 +144,7 @@ namespace DradaTra
                                 string hex = "#61b5ff";
                                 // The status name match ignores case; with no list loaded or no
                                 // match the default blue stays.
-                                var status = MilelixLogin.LoginStatusList?.Where(c => c.LoginStatusName.ToUpper() == statData.ActionName.ToUpper()).FirstOrDefault() ?? null;
+                                var status = MilelixLogin.LoginStatusList?.Where(c => c.LoginStatusName.ToUpper() == statData.ActionName.ToUpper()).FirstOrDefault();
                                 if (status != null)
                                 {
                                     // "#000" counts as no colour, so such statuses fall back to a

@@ -146,13 +146,13 @@ namespace DradaTra
                         // The download is synchronous and runs on the calling thread before the
                         // first await.
                         var json = client.DownloadData(speedDialUrl);
-                        Response SDresponse = JsonConvert.DeserializeObject<Response>(Encoding.UTF8.GetString(json));
+                        Response speedDialResponse = JsonConvert.DeserializeObject<Response>(Encoding.UTF8.GetString(json));
 
 
                         // A null Data, or an item with a null Type, throws here or in the loop.
                         // The outer catch then ends the whole load, so the Microsoft and Google
                         // lists are skipped too.
-                        List<SpeedDialContact> SDContacts = SDresponse.Data.ToObject<List<SpeedDialContact>>();
+                        List<SpeedDialContact> SDContacts = speedDialResponse.Data.ToObject<List<SpeedDialContact>>();
                         foreach (var item in SDContacts)
                         {
                             string image = "Resources/Icons/organization_icon.png";

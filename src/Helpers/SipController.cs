@@ -315,9 +315,9 @@ namespace DradaTra.Helpers
             }
         }
 
-        public void GetMicVolLevel(out int Micvol, out int Speakervol)
+        public void GetMicVolLevel(out int micVolume, out int speakerVolume)
         {
-            portSipLib.getDynamicVolumeLevel(out Speakervol, out Micvol);
+            portSipLib.getDynamicVolumeLevel(out speakerVolume, out micVolume);
         }
 
         public void PlayRinging()
@@ -702,11 +702,9 @@ namespace DradaTra.Helpers
             {
                 if (!SIPInitialized || !Connected)
                     return false;
-                var r = false;
-                var header = new StringBuilder();
                 var sb = new StringBuilder() { Length = 1024 };
-                r = ActiveCall.inviteHeaders.TryGetValue(sessionId, out header);
-                var IsPopHeader = portSipLib.getExtensionHeaderValue(header.ToString(), "X-VC-JSON-URL", sb);
+                ActiveCall.inviteHeaders.TryGetValue(sessionId, out var header);
+                portSipLib.getExtensionHeaderValue(header.ToString(), "X-VC-JSON-URL", sb);
                 if (!String.IsNullOrEmpty(sb.ToString()))
                 {
                     ActiveCall.popupButtonHeaders.TryAdd(sessionId, sb.ToString());
@@ -727,26 +725,23 @@ namespace DradaTra.Helpers
             {
                 if (!SIPInitialized || !Connected)
                     return;
-                var phone = "";
                 var Username = Properties.Settings.Default.MilelixUserName;
-                var header = new StringBuilder();
-                var openHeader = false;
                 var lastPopupURL = "";
-                openHeader = ActiveCall.inviteHeaders.TryGetValue(sessionId, out header);
+                var openHeader = ActiveCall.inviteHeaders.TryGetValue(sessionId, out var header);
                 MilelixLogger.LOGGER.Info(String.Format("Inside OpenHeaderURL step2 Session ID = {0}\n", sessionId));
                 if (openHeader)
                 {
                     var sb = new StringBuilder() { Length = 1024 };
                     MilelixLogger.LOGGER.Info(String.Format("User - {0}: Entry to OpenHeaderURL ", Username));
-                    var IsPopHeader = portSipLib.getExtensionHeaderValue(header.ToString(), "X-VC-JSON-URL", sb);
+                    portSipLib.getExtensionHeaderValue(header.ToString(), "X-VC-JSON-URL", sb);
                     if (!String.IsNullOrEmpty(sb.ToString()))
                     {
-                        var header1 = sb.ToString();
-                        lastPopupURL = header1;
+                        var popupUrl = sb.ToString();
+                        lastPopupURL = popupUrl;
                         if ((ActiveCall.LastPopupURL != lastPopupURL)|openWithCmd) 
                         {
-                            header1 = header1.Replace("{|extention_Name|}", Properties.Settings.Default.SipUserName);
-                            MilelixLogger.LOGGER.Info(String.Format("User - {0}: JSONURL URL1 after replace {1}", Username, header1));
+                            popupUrl = popupUrl.Replace("{|extention_Name|}", Properties.Settings.Default.SipUserName);
+                            MilelixLogger.LOGGER.Info(String.Format("User - {0}: JSONURL URL1 after replace {1}", Username, popupUrl));
                            
                             try
                             {
@@ -759,10 +754,10 @@ namespace DradaTra.Helpers
                                         myWebClient.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
                                         // Each request carries its own session, mode and URL to its completion.
                                         myWebClient.UploadStringCompleted += (s, e) => Client_UploadStringCompleted(s, e, sessionId, openWithCmd, lastPopupURL);
-                                        string requestUrl = header1.Split('?')[0];
+                                        string requestUrl = popupUrl.Split('?')[0];
                                         if (IsWebUrl(requestUrl))
                                         {
-                                            myWebClient.UploadStringAsync(new Uri(requestUrl), header1.Split('?')[1]);
+                                            myWebClient.UploadStringAsync(new Uri(requestUrl), popupUrl.Split('?')[1]);
                                         }
                                         else
                                         {
@@ -801,8 +796,6 @@ namespace DradaTra.Helpers
                 {                    
                     string popupLink = "";
                     var Username = Properties.Settings.Default.MilelixUserName;
-                    var header = new StringBuilder();
-                    var openHeader = false;
                     String response = e.Result;
                     response = response.Trim(new Char[] { '"' });
                     response = response.Replace("\\", "");
@@ -997,18 +990,15 @@ namespace DradaTra.Helpers
 
         public void RemoveActiveCall(int sessionID)
         {
-            var headersTmp = new StringBuilder();
-            var headstrTmp = "";
-
             bool endCall = false;
             try
             {
                 ActiveCall ac = activeCallsList.Where(x => x.SessionID == sessionID).FirstOrDefault();
                 endCall = ac != null ? ac.hasDuration : false;
                 RemoveActiveCall(ac);
-                ActiveCall.inviteHeaders.TryRemove(sessionID, out headersTmp);
-                ActiveCall.openedInviteHeaders.TryRemove(sessionID, out headersTmp);
-                ActiveCall.popupButtonHeaders.TryRemove(sessionID, out headstrTmp);
+                ActiveCall.inviteHeaders.TryRemove(sessionID, out _);
+                ActiveCall.openedInviteHeaders.TryRemove(sessionID, out _);
+                ActiveCall.popupButtonHeaders.TryRemove(sessionID, out _);
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     var mainWindow = (MainWindowView)System.Windows.Application.Current.MainWindow;
@@ -2545,11 +2535,7 @@ namespace DradaTra.Helpers
         //convert hebrew
         public string EncodeUTF8Hebrew(string element)
         {
-            var encode1251 = Encoding.Default;
-            var bytes1251 = Encoding.Default.GetBytes(element.ToString());
-
-            Encoding converter = Encoding.UTF8;
-            return converter.GetString(bytes1251);
+            return Encoding.UTF8.GetString(Encoding.Default.GetBytes(element));
         }
     }
 }
