@@ -209,7 +209,7 @@ namespace DradaTra
             // The login status is set before the saved credentials are cleared, and the settings
             // are saved before the SIP unregister, so a failure in unregistering still leaves
             // nothing stored for the next start.
-            login.SetLoginStatus(2, false);
+            login.SetLoginStatus((int)Common.Enums.LoginStatus.Offline, false);
 
             Settings.Default.MilelixLoginEmail = "";
             Settings.Default.MilelixUserName = "";
@@ -278,7 +278,7 @@ namespace DradaTra
             // Digit keys arrive as names such as "D5", so a two-character name starting with "D"
             // is cut to its digit. Other key names stay long and fall through DialDigit without
             // sending a tone.
-            if (c.Length == 2 && c.Substring(0, 1) == "D") //on number in extention 'DIGIT0'(hotphones)
+            if (c.Length == 2 && c.Substring(0, 1) == "D") //on number in extension 'DIGIT0'(hotphones)
             {
                 c = c.Substring(1, 1);
             }
@@ -905,7 +905,7 @@ namespace DradaTra
             ListBox sourceListBox = sender as ListBox;
             if (sourceListBox != null)
             {
-                //Start ther user on the first calling
+                //Start the user on the first calling
                 ActiveCall selectedCall = sourceListBox.SelectedItem as ActiveCall;
                 // The current call is set even when the selection is null. Record indicators
                 // change only for a real selection.

@@ -758,7 +758,7 @@ namespace DradaTra
         #endregion
 
         #region LoadColorSetting Method
-        // Load the default color for the swiching status
+        // Load the default color for the switching status
         private void LoadDefaultStatusColors()
         {
             try

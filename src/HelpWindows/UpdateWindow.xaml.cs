@@ -61,7 +61,7 @@ namespace DradaTra.HelpWindows
 
                 ApplicationDeployment ad = ApplicationDeployment.CurrentDeployment;
 
-                //ask for updats
+                //ask for updates
                 ad.CheckForUpdateCompleted -= ad_CheckForUpdateCompleted;
                 ad.CheckForUpdateCompleted += new CheckForUpdateCompletedEventHandler(ad_CheckForUpdateCompleted);
                 // The check finishes in ad_CheckForUpdateCompleted, which starts the download when
@@ -138,7 +138,7 @@ namespace DradaTra.HelpWindows
             {
                 ApplicationDeployment ad = ApplicationDeployment.CurrentDeployment;
 
-                //ask for updats
+                //ask for updates
                 ad.CheckForUpdateCompleted += new CheckForUpdateCompletedEventHandler(ad_CheckForUpdateCompleted);
 
                 //progress

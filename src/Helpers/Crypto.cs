@@ -111,7 +111,7 @@ namespace DradaTra.Helpers
                     aesAlg.Key = key.GetBytes(aesAlg.KeySize / 8);
                     // Get the initialization vector from the encrypted stream
                     aesAlg.IV = ReadByteArray(msDecrypt);
-                    // Create a decrytor to perform the stream transform.
+                    // Create a decryptor to perform the stream transform.
                     var decryptor = aesAlg.CreateDecryptor(aesAlg.Key, aesAlg.IV);
                     using (var csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read))
                     {

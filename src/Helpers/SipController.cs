@@ -1505,7 +1505,7 @@ namespace DradaTra.Helpers
                     portSipLib.unInitialize();
                     portSipLib.releaseCallbackHandlers();
                 }
-                // Perforamance regarding media traffic  
+                // Performance regarding media traffic  
                 portSipLib.setKeepAliveTime(30);
 
                 if (nRet != PortSIP.PortSIP_Errors.ECoreErrorNone)

@@ -267,7 +267,7 @@ namespace DradaTra.SQLite
         }
         #endregion
 
-        #region ExecuteNonQuery, exequte sql query, Return the affected rows, return -500 for fail
+        #region ExecuteNonQuery, execute sql query, Return the affected rows, return -500 for fail
 
         /// <summary>
         /// Opens its own connection, runs the statement and closes it, also when it fails. Returns

@@ -429,7 +429,7 @@ namespace DradaTra.ViewModels
             RepresentativeStatusFullName = representativeStatusFullName;
             ExtenUser = extenUser;
 
-            //For showing and hidding speed dial panel at the row
+            //For showing and hiding speed dial panel at the row
             IsVisibleSpeedDial = false;
 
             LastCallEventEpoch = lastCallEventEpoch;
