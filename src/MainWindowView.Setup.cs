@@ -211,7 +211,7 @@ namespace DradaTra
         {
             try
             {
-                AddUIcontentToUserStatusCombo();
+                AddUIContentToUserStatusCombo();
                 // Restores the caller's index after a rebuild, since Clear dropped the selection.
                 // An index past the end leaves nothing selected.
                 UserStatusCombo.SelectedIndex = selectedItem;
@@ -232,7 +232,7 @@ namespace DradaTra
 
             try
             {
-                AddUIcontentToUserStatusCombo(); // Use cache
+                AddUIContentToUserStatusCombo(); // Use cache
                 if (UserStatusCombo.Items.Count > 0) NotifyUserStatusLoadingVisibility.Value = Visibility.Collapsed;
             }
             catch (Exception ex)
@@ -287,7 +287,7 @@ namespace DradaTra
             }
         }
 
-        private void AddUIcontentToUserStatusCombo()
+        private void AddUIContentToUserStatusCombo()
         {
             List<LoginStatus> loginStatusColl = LoginStatusList;
             // The items are rebuilt from scratch each time; if LoginStatusList is null the combo

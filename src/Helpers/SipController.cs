@@ -682,7 +682,7 @@ namespace DradaTra.Helpers
                 MilelixLogger.LOGGER.Info(String.Format("POPUP STATE AnswerCall: AutoPopup = {0},  PrevPopupInActiveCall = {1}, inActiveCall = {2}", Properties.Settings.Default.AutoPopup, Properties.Settings.Default.PrevPopupInActiveCall, isPrevPopupInActiveCall));
                 if (Properties.Settings.Default.AutoPopup && !(Properties.Settings.Default.PrevPopupInActiveCall && isPrevPopupInActiveCall))
                 {
-                    MilelixLogger.LOGGER.Info(String.Format("IF POPUP  AnswerCall \n"));
+                    MilelixLogger.LOGGER.Info("IF POPUP  AnswerCall \n");
                     OpenVcJsonUrl(sessionId);
                 }
                 else
@@ -720,7 +720,7 @@ namespace DradaTra.Helpers
 
         public void OpenVcJsonUrl(int sessionId, bool openWithCmd = false)
         {
-            MilelixLogger.LOGGER.Info(String.Format("Inside OpenHeaderURL step1 \n"));
+            MilelixLogger.LOGGER.Info("Inside OpenHeaderURL step1 \n");
             try
             {
                 if (!SIPInitialized || !Connected)
@@ -2296,7 +2296,7 @@ namespace DradaTra.Helpers
                     MilelixLogger.LOGGER.Info(String.Format("POPUP STATE: onReceivedSignaling: AutoPopup = {0},  PrevPopupInActiveCall = {1}, inActiveCall = {2}", Properties.Settings.Default.AutoPopup, Properties.Settings.Default.PrevPopupInActiveCall, isPrevPopupInActiveCall));
                     if (!ActiveCall.openedInviteHeaders.ContainsKey(sessionId) && ActiveCall.inviteHeaders.ContainsKey(sessionId) && !Properties.Settings.Default.AutoPopup && !(Properties.Settings.Default.PrevPopupInActiveCall && isPrevPopupInActiveCall))
                     {
-                        MilelixLogger.LOGGER.Info(String.Format("IF POPUP  onInviteIncoming \n"));
+                        MilelixLogger.LOGGER.Info("IF POPUP  onInviteIncoming \n");
                         OpenVcJsonUrl(sessionId);
                     }
                }

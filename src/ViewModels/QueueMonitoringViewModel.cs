@@ -515,7 +515,7 @@ namespace DradaTra.ViewModels
                         {
                             List<Call> listCallsSort = queue.Calls.OrderBy(c => GetDateTimeFromTimeStamp(c.JoinTimeStamp)).ToList();
                             // With server time 0, the wait is 0 minus a positive join time, which
-                            // Calltimecalc clamps to zero. Every call from the file therefore
+                            // CalculateCallTime clamps to zero. Every call from the file therefore
                             // starts at 00:00:00.
                             QueueMain queueMain = new QueueMain(queue.QueueID, queue.QueueName, "", 0);
                             foreach (var call in listCallsSort)
@@ -559,7 +559,7 @@ namespace DradaTra.ViewModels
             }
         }
 
-        private static TimeSpan Calltimecalc(DateTime starttime, DateTime servertime)
+        private static TimeSpan CalculateCallTime(DateTime starttime, DateTime servertime)
         {
             TimeSpan result = servertime.Subtract(starttime);
             // A join time later than the server time would give a negative wait, so it is clamped
@@ -582,7 +582,7 @@ namespace DradaTra.ViewModels
                 {
                     var starttime = GetDateTimeFromTimeStamp(joinTimeStamp);
                     var servertime = GetDateTimeFromTimeStamp(serverTimeStamp);
-                    TimeSpan durationTo = Calltimecalc(starttime, servertime);
+                    TimeSpan durationTo = CalculateCallTime(starttime, servertime);
                     // This format uses Hours, not TotalHours, so waits of a day or more lose the
                     // days. For example, 25h 3m 4s shows as "01:03:04".
                     answertimeStr = string.Format("{0:D2}:{1:D2}:{2:D2}",
@@ -594,7 +594,7 @@ namespace DradaTra.ViewModels
                 {
                     var starttime = GetDateTimeFromTimeStamp(joinTimeStamp);
                     var servertime = GetDateTimeFromTimeStamp(serverTimeStamp);
-                    TimeSpan durationTo = Calltimecalc(starttime, servertime);
+                    TimeSpan durationTo = CalculateCallTime(starttime, servertime);
                     // Team statistics use the whole TotalHours, so hours are not wrapped: 25h 3m
                     // 4s gives "25:03:04".
                     answertimeStr = string.Format("{0:D2}:{1:D2}:{2:D2}",
