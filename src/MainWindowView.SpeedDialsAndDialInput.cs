@@ -729,7 +729,7 @@ namespace DradaTra
                             CALL_HISTORY_TYPES callHistoryType;
                             // Enum.TryParse is case-sensitive here, so the label is upper-cased
                             // before it is matched against the CALL_HISTORY_TYPES member names.
-                            var x = Enum.TryParse(@string.ToUpper(), out callHistoryType);
+                            Enum.TryParse(@string.ToUpper(), out callHistoryType);
                             // The predicate captures callHistoryType, so each new selection
                             // replaces the filter instead of adding to it.
                             _CallHistoryView.Filter = obj =>
